@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+
+namespace ZalraNo.Model.Event
+{
+    public class ChannelSelection
+    {
+        /// <summary>
+        /// True only when both MainChannels and ExtraChannels are empty. SubTypes is not
+        /// considered.
+        /// </summary>
+        public bool Empty
+        {
+            get
+            {
+                if (MainChannels.Count == 0 && ExtraChannels.Count == 0)
+                {
+                    return true;
+                }
+
+                return false;
+            }
+        }
+
+        private bool useSubtypes = true;
+
+        public bool UseSubtypes
+        {
+            get { return useSubtypes; }
+            set { useSubtypes = value; }
+        }
+
+        private List<string> channelNames = new List<string>();
+
+        public List<string> MainChannels
+        {
+            get { return channelNames; }
+            // The setters replace the list reference. Assigning null makes Empty throw.
+            set { channelNames = value; }
+        }
+
+        private List<string> typeNames = new List<string>();
+
+        public List<string> SubTypes
+        {
+            get { return typeNames; }
+            set { typeNames = value; }
+        }
+
+        private List<string> extraChannels = new List<string>();
+
+        public List<string> ExtraChannels
+        {
+            get { return extraChannels; }
+            set { extraChannels = value; }
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System.Windows.Forms;
+
+namespace ZalraNo.Utils
+{    
+    /// <summary>
+    /// A class of static methods that provide reuseful functions associated with Windows.Forms controls.
+    /// </summary>
+    public static class ControlUtil
+    {
+         /// <summary>
+         /// Returns true when the vertical scroll position plus offset reaches the last line. For
+         /// example, with 100 lines, scrollPos 95 and offset 4, 99 &gt;= 99 gives true. Offset
+         /// allows a caller to count lines still visible below the scroll position.
+         /// </summary>
+         public static bool ScrolledToBottom(TextBox textBox, int offset) 
+        {
+            // Marshalled so this can be called from a background thread, but textBox.Lines below
+            // is read on the calling thread.
+            int scrollPos = ZalraNo.Utils.InvokeHelper.GetScrollPosition(textBox, 1);
+            int offsetPos = offset;            
+            int val = scrollPos + offsetPos;
+            
+            //textBox.Lines is zero-based, but
+            //scrollble lines are 1-based, so subtract 1.
+            if (val >= textBox.Lines.Length - 1)
+            {
+                return true;
+            }
+            else
+            {
+                return false;
+            }            
+        }      
+    }
+}
