@@ -9,7 +9,6 @@ using BoPQSmart;
 using PQSmart.Properties;
 using PQSmart.Utilities;
 using PQSmart.ViewObjects;
-using FwMessages;
 using DomainEntities;
 
 namespace PQSmart

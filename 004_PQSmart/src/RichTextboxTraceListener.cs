@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using PQSmart.Utilities;
 using System.Drawing;
+using ZalraNo.Utils;
 
 namespace PQSmart
 {

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Threading;
 using ZedGraph ;
 using ZalraNo;
+using ZalraNo.Utils;
 using System.Drawing.Drawing2D;
 using BoPQSmart;
 using DomainEntities;
@@ -85,24 +86,23 @@ namespace PQSmart
         }
 
 
-        private void zedGraphControl_ContextMenuBuilder(ZedGraphControl sender, ContextMenu menu, Point mousePt)
+        private void zedGraphControl_ContextMenuBuilder(ZedGraphControl sender, ContextMenuStrip menu, Point mousePt, ZedGraphControl.ContextMenuObjectState objState)
         {
-            // These indices depend on the order of ZedGraph's built-in context menu. Item 8 is
-            // treated as the undo-zoom entry.
-            menu.MenuItems[4].Visible = menu.MenuItems[5].Visible = menu.MenuItems[7].Visible = menu.MenuItems[9].Visible = false;
+            // ZedGraph names its built-in entries; "undo_all" is treated as the undo-zoom entry.
+            menu.Items["show_val"].Visible = menu.Items["unzoom"].Visible = menu.Items["set_default"].Visible = false;
 
             // Tag carries the graph so the click handler knows whose zoom to reset.
-            menu.MenuItems[8].Tag = sender;
-            menu.MenuItems[8].Click += new EventHandler(UndoZoom_Click);
+            menu.Items["undo_all"].Tag = sender;
+            menu.Items["undo_all"].Click += new EventHandler(UndoZoom_Click);
 
-            MenuItem clear = new MenuItem(ZalraNo.AppTextsCalrevel.CLEAR);
-            menu.MenuItems.Add(clear);
+            ToolStripMenuItem clear = new ToolStripMenuItem(ZalraNo.AppTextsCalrevel.CLEAR);
+            menu.Items.Add(clear);
             clear.Click += new EventHandler(clearItem_Click);
         }
 
         private void UndoZoom_Click(object sender, EventArgs e)
         {
-            MenuItem item = (MenuItem)sender;
+            ToolStripItem item = (ToolStripItem)sender;
             ZedGraphControl zgc = (ZedGraphControl)item.Tag;
             // Null makes the next redraw fall back to the automatic "last minute" window.
             zoomStates[zgc] = null;
@@ -223,42 +223,42 @@ namespace PQSmart
             LineItem minGraph = gp.AddCurve("", pp_min, c, SymbolType.None);
             LineItem maxGraph = gp.AddCurve("", pp_max, c, SymbolType.None);
 
-            avgGraph.IsLegendLabelVisible = minGraph.IsLegendLabelVisible = maxGraph.IsLegendLabelVisible = false;
+            avgGraph.Label.IsVisible = minGraph.Label.IsVisible = maxGraph.Label.IsVisible = false;
 
             avgGraph.Line.Width = 2F;
             minGraph.Line.Width = maxGraph.Line.Width = 1F;
             minGraph.Line.Style = maxGraph.Line.Style = DashStyle.Dot;
 
             // Background color of the plot area:
-            gp.PaneFill = new Fill(lighterScreen, lighterScreen, 45.0F);
-            gp.YAxis.IsShowGrid = gp.XAxis.IsShowGrid = true;
+            gp.Fill = new Fill(lighterScreen, lighterScreen, 45.0F);
+            gp.YAxis.MajorGrid.IsVisible = gp.XAxis.MajorGrid.IsVisible = true;
 
             // Graph text fonts: 
-            gp.YAxis.TitleFontSpec.Family = gp.YAxis.ScaleFontSpec.Family = gp.XAxis.ScaleFontSpec.Family = gp.FontSpec.Family = nerdyFont;
-            gp.YAxis.TitleFontSpec.Size = gp.YAxis.ScaleFontSpec.Size = gp.XAxis.ScaleFontSpec.Size = gp.FontSpec.Size = 22F;
+            gp.YAxis.Title.FontSpec.Family = gp.YAxis.Scale.FontSpec.Family = gp.XAxis.Scale.FontSpec.Family = gp.Title.FontSpec.Family = nerdyFont;
+            gp.YAxis.Title.FontSpec.Size = gp.YAxis.Scale.FontSpec.Size = gp.XAxis.Scale.FontSpec.Size = gp.Title.FontSpec.Size = 22F;
 
             gp.Legend.IsVisible = false;
-            gp.IsShowTitle = false;
+            gp.Title.IsVisible = false;
 
             // Y-axis
-            gp.YAxis.Title = AppTextsCalrevel.VOLTAGE + " (V)";
+            gp.YAxis.Title.Text = AppTextsCalrevel.VOLTAGE + " (V)";
             gp.YAxis.IsVisible = true;
 
             // X-axis
-            gp.XAxis.IsShowTitle = false;
+            gp.XAxis.Title.IsVisible = false;
 
             // Show the last half of visibleSpan up to 'now'. If there are fewer values
             // since start, the graph starts at the first value:
             int idxOfMiddleOfSpan = lastIndex - (int)(visibleSpan.TotalSeconds / 2.0);
             // With visibleSpan of 2 minutes, half is 60 points. lastIndex 200 gives Min 140, Max
             // 200; lastIndex 30 gives Min 0, Max 60.
-            gp.XAxis.Min = Math.Max(0, idxOfMiddleOfSpan);
-            gp.XAxis.Max = gp.XAxis.Min + (int)(visibleSpan.TotalSeconds / 2.0);
+            gp.XAxis.Scale.Min = Math.Max(0, idxOfMiddleOfSpan);
+            gp.XAxis.Scale.Max = gp.XAxis.Scale.Min + (int)(visibleSpan.TotalSeconds / 2.0);
 
-            gp.XAxis.IsScaleVisible = true;
+            gp.XAxis.Scale.IsVisible = true;
             gp.XAxis.Type = AxisType.Text;
 
-            gp.AxisFill.IsVisible = false; // Don't show panel area outside graphs
+            gp.Chart.Fill.IsVisible = false; // Don't show panel area outside graphs
 
             // Applied after the automatic window so a user zoom or pan overrides it.
             if (zoomStates[zgc] != null) { zoomStates[zgc].ApplyState(gp); }

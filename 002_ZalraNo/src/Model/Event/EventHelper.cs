@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MathNet.Numerics;
+using System.Numerics;
 
 namespace ZalraNo.Model.Event
 {
@@ -245,7 +245,7 @@ namespace ZalraNo.Model.Event
             {
                 // When pos equals exactly 1 the divisor is zero.
                 Complex c = Vsymm2[i] / (Complex.One - Vsymm1[i]);
-                angles.Add(((double)360) / (2 * Math.PI) * c.Argument);
+                angles.Add(((double)360) / (2 * Math.PI) * c.Phase);
             }
 
             return angles;
@@ -376,7 +376,7 @@ namespace ZalraNo.Model.Event
             List<double> modulus = new List<double>();
             foreach (Complex c in values)
             {
-                modulus.Add(c.Modulus);
+                modulus.Add(c.Magnitude);
             }
             return modulus;
         }

@@ -1,0 +1,132 @@
+namespace DomainEntities
+{
+    /// <summary>
+    /// Strongly typed access to the localized texts in AppTexts_PQSmart.resx.
+    /// </summary>
+    public class AppTexts_PQSmart
+    {
+        private static global::System.Resources.ResourceManager resourceMan;
+
+        private static global::System.Globalization.CultureInfo resourceCulture;
+
+        /// <summary>
+        /// The resource manager of these texts.
+        /// </summary>
+        public static global::System.Resources.ResourceManager ResourceManager
+        {
+            get
+            {
+                if (object.ReferenceEquals(resourceMan, null))
+                {
+                    resourceMan = new global::System.Resources.ResourceManager("DomainEntities.AppTexts_PQSmart", typeof(AppTexts_PQSmart).Assembly);
+                }
+                return resourceMan;
+            }
+        }
+
+        /// <summary>
+        /// Overrides the current UI culture for lookups.
+        /// </summary>
+        public static global::System.Globalization.CultureInfo Culture
+        {
+            get { return resourceCulture; }
+            set { resourceCulture = value; }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Exit".
+        /// </summary>
+        public static string EXIT
+        {
+            get { return ResourceManager.GetString("EXIT", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "File".
+        /// </summary>
+        public static string FILE
+        {
+            get { return ResourceManager.GetString("FILE", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Flagging".
+        /// </summary>
+        public static string FLAGGING
+        {
+            get { return ResourceManager.GetString("FLAGGING", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Help".
+        /// </summary>
+        public static string HELP
+        {
+            get { return ResourceManager.GetString("HELP", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "L-N".
+        /// </summary>
+        public static string L_N_SHORT
+        {
+            get { return ResourceManager.GetString("L_N_SHORT", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "N-Earth".
+        /// </summary>
+        public static string N_EARTH_SHORT
+        {
+            get { return ResourceManager.GetString("N_EARTH_SHORT", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "No meter connected".
+        /// </summary>
+        public static string NO_METER_CONNECTED
+        {
+            get { return ResourceManager.GetString("NO_METER_CONNECTED", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Trend graphs".
+        /// </summary>
+        public static string TREND_GRAPHS
+        {
+            get { return ResourceManager.GetString("TREND_GRAPHS", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "User defined settings (no reports)".
+        /// </summary>
+        public static string USER_DEFINED_SETTINGS_NO_REPORTS
+        {
+            get { return ResourceManager.GetString("USER_DEFINED_SETTINGS_NO_REPORTS", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "The storage intervals are changed. The unit&#x27;s recorded data will not fit a report. Continue?".
+        /// </summary>
+        public static string W_CHANGE_STORAGE_INTERVALS
+        {
+            get { return ResourceManager.GetString("W_CHANGE_STORAGE_INTERVALS", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "With user defined settings no reports can be made.".
+        /// </summary>
+        public static string W_NO_REPORT
+        {
+            get { return ResourceManager.GetString("W_NO_REPORT", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Write the configuration to the unit?".
+        /// </summary>
+        public static string W_WRITE_CONFIG_TO_UNIT
+        {
+            get { return ResourceManager.GetString("W_WRITE_CONFIG_TO_UNIT", resourceCulture); }
+        }
+    }
+}

@@ -1,0 +1,205 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Threading;
+using System.Windows.Forms;
+using BoPQSmart;
+using DomainEntities;
+using PQSmart.Properties;
+using ZalraNo;
+using ZalraNo.Utils;
+
+namespace PQSmart
+{
+    /// <summary>
+    /// The main window: connects to the meter over USB when it loads, shows the connected unit
+    /// and logs the trace messages of categories I, W and E.
+    /// </summary>
+    public class Main : Form
+    {
+        private MenuStrip menuStrip;
+        private ToolStripMenuItem menuFile;
+        private ToolStripMenuItem menuItemExit;
+        private ToolStripMenuItem menuUnit;
+        private ToolStripMenuItem menuHelp;
+        private ToolStripMenuItem menuItemAbout;
+        private GroupBox groupBoxMeter;
+        private Label labelModel;
+        private Label labelModelName;
+        private Label labelSerial;
+        private Label labelSerialNumber;
+        private Label labelDsp;
+        private Label labelDspVersion;
+        private RichTextBox richTextBoxLog;
+
+        /// <summary>
+        /// Builds the window and hooks its log box to the trace.
+        /// </summary>
+        public Main()
+        {
+            InitializeComponent();
+            if (Utilities.Utilities.CAMode)
+            {
+                this.Icon = Resources.CAIxralin;
+            }
+            this.Text = Utilities.Utilities.IPPMode ? "IPP Quality Home Box Controller" : "PQSmart Controller";
+            this.menuFile.Text = AppTexts_PQSmart.FILE;
+            this.menuItemExit.Text = AppTexts_PQSmart.EXIT;
+            this.menuUnit.Text = AppTextsCalrevel.METER;
+            this.menuHelp.Text = AppTexts_PQSmart.HELP;
+            this.menuItemAbout.Text = AppTextsCalrevel.ABOUT;
+            this.groupBoxMeter.Text = AppTextsCalrevel.METER;
+            this.labelModel.Text = AppTextsCalrevel.MODEL;
+            this.labelSerial.Text = AppTextsCalrevel.SERIAL_NUMBER;
+            this.labelDsp.Text = AppTextsCalrevel.DSP_VERSION;
+
+            // One listener per category, each showing only its own messages.
+            Trace.Listeners.Add(new RichTextboxTraceListener(richTextBoxLog, "I"));
+            Trace.Listeners.Add(new RichTextboxTraceListener(richTextBoxLog, "W"));
+            Trace.Listeners.Add(new RichTextboxTraceListener(richTextBoxLog, "E"));
+        }
+
+        private void InitializeComponent()
+        {
+            this.menuStrip = new MenuStrip();
+            this.menuFile = new ToolStripMenuItem();
+            this.menuItemExit = new ToolStripMenuItem();
+            this.menuUnit = new ToolStripMenuItem();
+            this.menuHelp = new ToolStripMenuItem();
+            this.menuItemAbout = new ToolStripMenuItem();
+            this.groupBoxMeter = new GroupBox();
+            this.labelModel = new Label();
+            this.labelModelName = new Label();
+            this.labelSerial = new Label();
+            this.labelSerialNumber = new Label();
+            this.labelDsp = new Label();
+            this.labelDspVersion = new Label();
+            this.richTextBoxLog = new RichTextBox();
+            this.menuStrip.SuspendLayout();
+            this.groupBoxMeter.SuspendLayout();
+            this.SuspendLayout();
+            //
+            // menuStrip
+            //
+            this.menuStrip.Items.AddRange(new ToolStripItem[] { this.menuFile, this.menuUnit, this.menuHelp });
+            this.menuStrip.Location = new Point(0, 0);
+            this.menuStrip.Name = "menuStrip";
+            this.menuFile.DropDownItems.Add(this.menuItemExit);
+            this.menuFile.Name = "menuFile";
+            this.menuItemExit.Name = "menuItemExit";
+            this.menuItemExit.Click += new EventHandler(menuItemExit_Click);
+            this.menuUnit.Name = "menuUnit";
+            this.menuHelp.DropDownItems.Add(this.menuItemAbout);
+            this.menuHelp.Name = "menuHelp";
+            this.menuItemAbout.Name = "menuItemAbout";
+            this.menuItemAbout.Click += new EventHandler(menuItemAbout_Click);
+            //
+            // groupBoxMeter
+            //
+            this.groupBoxMeter.Controls.Add(this.labelModel);
+            this.groupBoxMeter.Controls.Add(this.labelModelName);
+            this.groupBoxMeter.Controls.Add(this.labelSerial);
+            this.groupBoxMeter.Controls.Add(this.labelSerialNumber);
+            this.groupBoxMeter.Controls.Add(this.labelDsp);
+            this.groupBoxMeter.Controls.Add(this.labelDspVersion);
+            this.groupBoxMeter.Location = new Point(12, 32);
+            this.groupBoxMeter.Name = "groupBoxMeter";
+            this.groupBoxMeter.Size = new Size(560, 96);
+            this.labelModel.Location = new Point(12, 22);
+            this.labelModel.Size = new Size(140, 20);
+            this.labelModelName.Location = new Point(160, 22);
+            this.labelModelName.Size = new Size(380, 20);
+            this.labelModelName.Name = "labelModelName";
+            this.labelSerial.Location = new Point(12, 44);
+            this.labelSerial.Size = new Size(140, 20);
+            this.labelSerialNumber.Location = new Point(160, 44);
+            this.labelSerialNumber.Size = new Size(380, 20);
+            this.labelSerialNumber.Name = "labelSerialNumber";
+            this.labelDsp.Location = new Point(12, 66);
+            this.labelDsp.Size = new Size(140, 20);
+            this.labelDspVersion.Location = new Point(160, 66);
+            this.labelDspVersion.Size = new Size(380, 20);
+            this.labelDspVersion.Name = "labelDspVersion";
+            //
+            // richTextBoxLog
+            //
+            this.richTextBoxLog.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            this.richTextBoxLog.Location = new Point(12, 420);
+            this.richTextBoxLog.Name = "richTextBoxLog";
+            this.richTextBoxLog.ReadOnly = true;
+            this.richTextBoxLog.Size = new Size(760, 130);
+            //
+            // Main
+            //
+            this.ClientSize = new Size(784, 562);
+            this.Controls.Add(this.richTextBoxLog);
+            this.Controls.Add(this.groupBoxMeter);
+            this.Controls.Add(this.menuStrip);
+            this.MainMenuStrip = this.menuStrip;
+            this.Name = "Main";
+            this.StartPosition = FormStartPosition.CenterScreen;
+            this.menuStrip.ResumeLayout(false);
+            this.menuStrip.PerformLayout();
+            this.groupBoxMeter.ResumeLayout(false);
+            this.ResumeLayout(false);
+            this.PerformLayout();
+        }
+
+        /// <summary>
+        /// Prepares the USB link with this window's handle and connects off the UI thread, since
+        /// the first command waits five seconds.
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            BoConnection.PrepareConnection(Handle);
+            Thread connectThread = new Thread(ConnectToUnit);
+            connectThread.IsBackground = true;
+            connectThread.Start();
+        }
+
+        private void ConnectToUnit()
+        {
+            try
+            {
+                if (BoConnection.Connect())
+                {
+                    PQSmartUnit unit = State.ConnectedUnit;
+                    InvokeHelper.SetText(labelModelName, unit.ModelName);
+                    InvokeHelper.SetText(labelSerialNumber, unit.Serial);
+                    InvokeHelper.SetText(labelDspVersion, unit.DSPVersion);
+                    Trace.WriteLine(AppTextsCalrevel.CONNECTED + ": " + unit.ModelName + " " + unit.Serial, "I");
+                }
+                else
+                {
+                    InvokeHelper.SetText(labelModelName, AppTexts_PQSmart.NO_METER_CONNECTED);
+                    Trace.WriteLine(AppTexts_PQSmart.NO_METER_CONNECTED, "W");
+                }
+            }
+            catch (Exception exc)
+            {
+                Utilities.Utilities.HandleException(exc);
+            }
+        }
+
+        private void menuItemAbout_Click(object sender, EventArgs e)
+        {
+            Form about;
+            if (Utilities.Utilities.CAMode)
+            {
+                about = new AboutFormCAIxralin();
+            }
+            else
+            {
+                about = new AboutFormCalrevel();
+            }
+            about.ShowDialog(this);
+            about.Dispose();
+        }
+
+        private void menuItemExit_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+    }
+}
