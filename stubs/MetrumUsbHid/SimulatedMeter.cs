@@ -1,6 +1,8 @@
 // Stand-in for the power-quality meter on the USB link: it keeps its own state and answers each
 // command from it, in the byte layouts that BoPQSmart.BoParsing reads.
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 namespace MetrumUsbHid
@@ -35,6 +37,51 @@ namespace MetrumUsbHid
         private string model = "PQSmart 230";
         private float memory = 64f;
         private string dspVersion = "2.4.1";
+
+        /// <summary>
+        /// Difference between the unit's clock and the PC's.
+        /// </summary>
+        private TimeSpan clockOffset = TimeSpan.FromMinutes(-3);
+
+        /// <summary>
+        /// When the unit began recording; it records until its clock's now.
+        /// </summary>
+        private DateTime dataStart = DateTime.Now.AddHours(-6);
+
+        /// <summary>
+        /// Events counted: sags, swells, short and long interrupts, transients, HF transients,
+        /// voltage leaps Ustat and Umax.
+        /// </summary>
+        private int[] eventCounts = new int[] { 3, 1, 0, 1, 2, 0, 1, 0 };
+
+        /// <summary>
+        /// The latest event in the text layout Parser.ParseEvent reads, empty when none.
+        /// </summary>
+        private string latestEvent = "";
+
+        /// <summary>
+        /// The unit's configuration: parameter tag to value text ("B3" is the nominal voltage).
+        /// </summary>
+        private Dictionary<string, string> configuration = new Dictionary<string, string>()
+        {
+            { "B3", "230" },
+        };
+
+        /// <summary>
+        /// The unit's clock.
+        /// </summary>
+        public DateTime Now
+        {
+            get { return DateTime.Now + clockOffset; }
+        }
+
+        /// <summary>
+        /// The configured nominal voltage (tag B3).
+        /// </summary>
+        public double NominalVoltage
+        {
+            get { return double.Parse(configuration["B3"], CultureInfo.InvariantCulture); }
+        }
 
         /// <summary>
         /// Hex serial number.
