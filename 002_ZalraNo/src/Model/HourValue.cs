@@ -21,12 +21,13 @@ namespace ZalraNo.Model
         private StatusCode status;
 
         /// <summary>
-        /// Energy value of active import (kWh)
+        /// Energy value of active import (kWh), also kept as the "Active" channel that day sums and
+        /// OneDayHourValuesToLtd read.
         /// </summary>
         public double ActiveImported
         {
             get { return this.activeImported; }
-            set { this.activeImported = value; }
+            set { this.activeImported = this.valuesByChannel[ENERGY_ACTIVE] = value; }
         }
 
         /// <summary>
@@ -39,12 +40,12 @@ namespace ZalraNo.Model
         }
 
         /// <summary>
-        /// Energy value of reactive import (kvarh)
+        /// Energy value of reactive import (kvarh), also kept as the "Reactive" channel.
         /// </summary>
         public double ReactiveImported
         {
             get { return this.reactiveImported; }
-            set { this.reactiveImported = value; }
+            set { this.reactiveImported = this.valuesByChannel[ENERGY_REACTIVE] = value; }
         }
 
         /// <summary>

@@ -53,11 +53,34 @@ namespace ZalraNo.Parsing
         }
 
         /// <summary>
-        /// Writes a value with its unit.
+        /// Writes a value with its unit, scaled to a metric prefix: 1500 "Wh" gives "1.5 kWh".
+        /// With withValue false only the prefixed unit is returned, so a rescale factor of 1000
+        /// with "V" gives "kV" and a factor of 1 gives "V".
         /// </summary>
         public static string DoubleToUnit(double value, string unit, bool withValue = true)
         {
-            throw new NotImplementedException();
+            double abs = Math.Abs(value);
+            double scale = 1;
+            string prefix = "";
+            string[] prefixes = { "G", "M", "k" };
+            for (int i = 0; i < prefixes.Length && prefix.Length == 0; i++)
+            {
+                if (abs >= Math.Pow(1000, 3 - i))
+                {
+                    scale = Math.Pow(1000, 3 - i);
+                    prefix = prefixes[i];
+                }
+            }
+            if (abs > 0 && abs < 1)
+            {
+                scale = 1e-3;
+                prefix = "m";
+            }
+            if (!withValue)
+            {
+                return prefix + unit;
+            }
+            return (value / scale).ToString("0.###") + " " + prefix + unit;
         }
     }
 }

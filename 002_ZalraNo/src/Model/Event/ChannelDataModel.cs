@@ -139,7 +139,7 @@ namespace ZalraNo.Model.Event
             {
                 ch1 = "A";
             }
-            else if (ch1.Equals(AppTextsCalrevel.ACTIVE, StringComparison.CurrentCultureIgnoreCase))
+            else if (ch1.Equals(AppTextsCalrevel.REACTIVE, StringComparison.CurrentCultureIgnoreCase))
             {
                 ch1 = "R";
             }

@@ -352,7 +352,7 @@ namespace ZalraNo.Model.Event
             switch (ltdId)
             {
                 case ID_FLICKER_PST:
-                case ID_FLICKER_PLT_L2:
+                case ID_FLICKER_PST_L2:
                     return true;
                 default:
                     return false;
@@ -391,7 +391,7 @@ namespace ZalraNo.Model.Event
             switch (ltdId)
             {
                 case ID_FLICKER_PLT:
-                case ID_FLICKER_PST_L2:
+                case ID_FLICKER_PLT_L2:
                     return true;
                 default:
                     return false;
@@ -497,7 +497,8 @@ namespace ZalraNo.Model.Event
         public static LongTimeData Copy(LongTimeData ltd)
         {
             LongTimeData ltdCopy = (LongTimeData)ltd.MemberwiseClone();
-            //otherwise the copies would share the channel data objects
+            //otherwise the copies would share the channel dictionary and the channel data objects
+            ltdCopy.channelData = new Dictionary<int, ChannelDataModel>();
             for (int i = 0; i < ltd.ChannelData.Count; i++)
                 ltdCopy.ChannelData[i] = (ChannelDataModel)ltd.ChannelData[i].Clone();
             return ltdCopy;
@@ -1654,8 +1655,8 @@ namespace ZalraNo.Model.Event
         }
 
         /// <summary>
-        /// Needs at least index + 24 values after the start, otherwise returns MaxValue as "no full
-        /// day".
+        /// Needs at least index + 25 values after the start (the day's 24 hours read values index
+        /// to index + 24), otherwise returns MaxValue as "no full day".
         /// </summary>
         private static DateTime GetFirstFullDayWithOneLastHourBefore(LongTimeData energy, ref int index)
         {
@@ -1665,7 +1666,7 @@ namespace ZalraNo.Model.Event
                 firstFullDay = firstFullDay.AddHours(1);
                 index++;
             }
-            if (energy.channelData[0].Values.Count < index + 24)// Ends first day
+            if (energy.channelData[0].Values.Count < index + 25)// Ends first day
                 return DateTime.MaxValue;
             return firstFullDay;
         }
