@@ -1,6 +1,5 @@
 using System.Net.Sockets;
 using System.Collections;
-using ZalraNo.Model.MplusStandard;
 using ZalraNo.Model;
 
 namespace ZalraNo.Connection

@@ -1,5 +1,4 @@
 using System;
-using ZalraNo.Model.MplusStandard;
 
 namespace ZalraNo.Connection
 {

@@ -5,10 +5,7 @@ using System.IO.Ports;
 using System.Threading;
 using ZalraNo.Parsing;
 using System.Windows.Forms;
-using ZalraNo.UI;
 using ZalraNo.Model;
-using ZalraNo.DAO;
-using ZalraNo.Model.TDCH;
 using ZalraNo.Utils;
 
 namespace ZalraNo.Connection

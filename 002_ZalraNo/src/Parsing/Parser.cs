@@ -59,5 +59,74 @@ namespace ZalraNo.Parsing
         {
             throw new NotImplementedException();
         }
+
+        /// <summary>
+        /// The text encoding of meter replies: Latin-1, one character per byte.
+        /// </summary>
+        public static System.Text.Encoding GetEncoding()
+        {
+            return System.Text.Encoding.GetEncoding(28591);
+        }
+
+        /// <summary>
+        /// Turns a version written "major.minor.revision.build" into its numbers.
+        /// </summary>
+        public static int[] VersionStringToIntArray(string version)
+        {
+            string[] parts = version.Trim().Split('.');
+            int[] numbers = new int[parts.Length];
+            for (int i = 0; i < parts.Length; i++)
+            {
+                numbers[i] = int.Parse(parts[i], CultureInfo.InvariantCulture);
+            }
+            return numbers;
+        }
+
+        /// <summary>
+        /// Reads the 80-byte reply to "l0": the DSP version in 40 bytes, then the AVR version in
+        /// 40 bytes, each ASCII padded with NULs.
+        /// </summary>
+        public static ZalraNo.Model.Versions_PQ100 ParseVersionsPQ100(byte[] data)
+        {
+            int index = 0;
+            ZalraNo.Model.Versions_PQ100 versions = new ZalraNo.Model.Versions_PQ100();
+            versions.DspVersion = ParseStringWithNullTrunc(data, ref index, 40);
+            versions.AvrVersion = ParseStringWithNullTrunc(data, ref index, 40);
+            return versions;
+        }
+
+        /// <summary>
+        /// Reads a 26-byte block header, ASCII hex: blocks left (4 digits, counting this one; 0
+        /// ends the blocks), block id (8), info (4), data length (8), then CR LF.
+        /// </summary>
+        public static ZalraNo.Model.BlockHeader ParseBlockHeader(byte[] data)
+        {
+            string text = System.Text.Encoding.ASCII.GetString(data, 0, 24);
+            ZalraNo.Model.BlockHeader header = new ZalraNo.Model.BlockHeader();
+            header.NoOfBlocksLeft = Convert.ToInt32(text.Substring(0, 4), 16);
+            header.BlockId = Convert.ToInt32(text.Substring(4, 8), 16);
+            header.Info = Convert.ToInt16(text.Substring(12, 4), 16);
+            header.DataLength = Convert.ToInt64(text.Substring(16, 8), 16);
+            return header;
+        }
+
+        /// <summary>
+        /// Reads an ASCII field of the given length, cut at its first NUL, and moves past it.
+        /// </summary>
+        public static string ParseStringWithNullTrunc(byte[] data, ref int index, int length)
+        {
+            string text = System.Text.Encoding.ASCII.GetString(data, index, length);
+            index += length;
+            int nul = text.IndexOf((char)0);
+            return nul == -1 ? text : text.Substring(0, nul);
+        }
+
+        /// <summary>
+        /// Reads one byte and moves past it.
+        /// </summary>
+        public static byte ParseByte(byte[] data, ref int index)
+        {
+            return data[index++];
+        }
     }
 }
