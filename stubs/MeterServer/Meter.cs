@@ -1,0 +1,377 @@
+// Stand-in for a power-quality meter reached over TCP: its own state (clock, configuration,
+// recorded data, events, firmware versions and images, licence options) and the answers it
+// builds from that state.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+
+namespace MeterServer
+{
+    /// <summary>
+    /// The meter's state, shared by all links to it.
+    /// </summary>
+    public class Meter
+    {
+        /// <summary>
+        /// How times are written in commands and replies.
+        /// </summary>
+        public const string TimeFormat = "yyyy-MM-dd;HH:mm:ss;fff";
+
+        private string serial;
+        private string user = "Admin";
+        private string password = "<password>";
+        private TimeSpan clockOffset = TimeSpan.Zero;
+        private DateTime lastSynchronized;
+        private DateTime recordingStart;
+        private string configuration = "B3=230\r\nB6=300\r\nC8=EN 50160 LV\r\n$";
+        private List<DateTime> events = new List<DateTime>();
+        private string dspVersion = "0.4.5.0";
+        private string avrVersion = "3.3.2.0";
+        private byte[] avrImage;
+        private byte[] dspImage;
+
+        /// <summary>
+        /// Licence options by id (as in ZalraNo.Model.LicenseInfo), each "0000" (not active).
+        /// </summary>
+        private SortedDictionary<string, string> licences = new SortedDictionary<string, string>()
+        {
+            { "01", "0000" }, { "02", "0000" }, { "03", "0000" }, { "04", "0000" },
+        };
+
+        /// <summary>
+        /// A meter with this ten-character serial that has recorded for the last three days.
+        /// </summary>
+        public Meter(string serial)
+        {
+            this.serial = serial;
+            lastSynchronized = Now;
+            recordingStart = Now.AddDays(-3);
+            events.Add(Now.AddDays(-2));
+            events.Add(Now.AddHours(-5));
+        }
+
+        /// <summary>
+        /// The meter's serial.
+        /// </summary>
+        public string Serial
+        {
+            get { return serial; }
+        }
+
+        /// <summary>
+        /// The user the login dialogue takes.
+        /// </summary>
+        public string User
+        {
+            get { return user; }
+        }
+
+        /// <summary>
+        /// The password the login dialogue takes.
+        /// </summary>
+        public string Password
+        {
+            get { return password; }
+        }
+
+        /// <summary>
+        /// The meter's clock.
+        /// </summary>
+        public DateTime Now
+        {
+            get { return DateTime.Now + clockOffset; }
+        }
+
+        /// <summary>
+        /// The configuration text, "TAG=value" lines ended by '$'.
+        /// </summary>
+        public string Configuration
+        {
+            get { lock (this) { return configuration; } }
+        }
+
+        /// <summary>
+        /// Recorded voltage events not yet erased.
+        /// </summary>
+        public int EventCount
+        {
+            get { lock (this) { return events.Count; } }
+        }
+
+        /// <summary>
+        /// DSP and AVR firmware versions.
+        /// </summary>
+        public string[] Versions
+        {
+            get { lock (this) { return new string[] { dspVersion, avrVersion }; } }
+        }
+
+        /// <summary>
+        /// Sets the clock.
+        /// </summary>
+        public void SetClock(DateTime time)
+        {
+            lock (this)
+            {
+                clockOffset = time - DateTime.Now;
+                lastSynchronized = time;
+            }
+        }
+
+        /// <summary>
+        /// Takes a new configuration; false (and nothing kept) unless it ends in '$', every line
+        /// is "TAG=value", and it holds a number for B3 (nominal voltage) and a positive whole
+        /// number of seconds for B6 (storage interval).
+        /// </summary>
+        public bool SetConfiguration(string text)
+        {
+            Dictionary<string, string> tags = ReadTags(text);
+            double nominal;
+            int interval;
+            if (tags == null || !tags.ContainsKey("B3") || !tags.ContainsKey("B6")
+                || !double.TryParse(tags["B3"], NumberStyles.Float, CultureInfo.InvariantCulture, out nominal)
+                || !int.TryParse(tags["B6"], out interval) || interval <= 0)
+            {
+                return false;
+            }
+            lock (this)
+            {
+                configuration = text;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Erases recorded data and events; recording starts again now.
+        /// </summary>
+        public void EraseAll()
+        {
+            lock (this)
+            {
+                recordingStart = Now;
+                events.Clear();
+            }
+        }
+
+        /// <summary>
+        /// Erases the events before the given time.
+        /// </summary>
+        public void EraseEvents(DateTime before)
+        {
+            lock (this)
+            {
+                events.RemoveAll(e => e < before);
+            }
+        }
+
+        /// <summary>
+        /// The data recorded between two times: a line per storage interval, with its time and
+        /// the mean phase voltages, currents and frequency of that interval.
+        /// </summary>
+        public byte[] Recorded(DateTime from, DateTime to)
+        {
+            StringBuilder sb = new StringBuilder();
+            lock (this)
+            {
+                TimeSpan interval = TimeSpan.FromSeconds(StorageInterval);
+                DateTime now = Now;
+                for (DateTime t = recordingStart + interval; t <= now; t += interval)
+                {
+                    if (t < from || t > to)
+                    {
+                        continue;
+                    }
+                    float[] v = Values(t);
+                    sb.Append(t.ToString(TimeFormat, CultureInfo.InvariantCulture));
+                    for (int i = 0; i < 7; i++)
+                    {
+                        sb.Append(';').Append(v[i].ToString("0.00", CultureInfo.InvariantCulture));
+                    }
+                    sb.Append("\r\n");
+                }
+            }
+            return Encoding.ASCII.GetBytes(sb.ToString());
+        }
+
+        /// <summary>
+        /// All the data recorded.
+        /// </summary>
+        public byte[] Recorded()
+        {
+            return Recorded(DateTime.MinValue, DateTime.MaxValue);
+        }
+
+        /// <summary>
+        /// The 212-byte real-time reply: four 23-byte times (clock, recording start, latest
+        /// record, latest clock setting), then 30 floats: U1-U3, UN-E, I1-I4, frequency, P1-P3,
+        /// Q1-Q3, S1-S3, PF1-PF3, THD U1-U3, THD I1-I3, events, records, storage interval.
+        /// </summary>
+        public byte[] RealTime()
+        {
+            byte[] b = new byte[212];
+            lock (this)
+            {
+                DateTime now = Now;
+                TimeSpan interval = TimeSpan.FromSeconds(StorageInterval);
+                long records = Math.Max(0, (now - recordingStart).Ticks / interval.Ticks);
+                DateTime[] times = new DateTime[] { now, recordingStart, recordingStart + TimeSpan.FromTicks(records * interval.Ticks), lastSynchronized };
+                for (int i = 0; i < 4; i++)
+                {
+                    Encoding.ASCII.GetBytes(times[i].ToString(TimeFormat, CultureInfo.InvariantCulture), 0, 23, b, i * 23);
+                }
+                float[] v = Values(now);
+                List<float> f = new List<float>();
+                f.AddRange(new float[] { v[0], v[1], v[2], 0.4f, v[3], v[4], v[5], 0.1f, v[6] });
+                for (int i = 0; i < 3; i++)
+                {
+                    f.Add(v[i] * v[3 + i] * 0.95f);
+                }
+                for (int i = 0; i < 3; i++)
+                {
+                    f.Add(v[i] * v[3 + i] * 0.31f);
+                }
+                for (int i = 0; i < 3; i++)
+                {
+                    f.Add(v[i] * v[3 + i]);
+                }
+                f.AddRange(new float[] { 0.95f, 0.95f, 0.95f, 2.1f, 2.3f, 2.2f, 8.5f, 9.1f, 7.7f, events.Count, records, StorageInterval });
+                for (int i = 0; i < 30; i++)
+                {
+                    Array.Copy(BitConverter.GetBytes(f[i]), 0, b, 92 + i * 4, 4);
+                }
+            }
+            return b;
+        }
+
+        /// <summary>
+        /// The 80-byte version reply: DSP and AVR versions, 40 NUL-padded bytes each.
+        /// </summary>
+        public byte[] VersionBytes()
+        {
+            byte[] b = new byte[80];
+            string[] v = Versions;
+            Encoding.ASCII.GetBytes(v[0], 0, v[0].Length, b, 0);
+            Encoding.ASCII.GetBytes(v[1], 0, v[1].Length, b, 40);
+            return b;
+        }
+
+        /// <summary>
+        /// The licence options as blocks: per option a 26-byte header (ASCII hex blocks left,
+        /// block id, info, data length, then CR LF) and its id and value; a header with no blocks
+        /// left ends them.
+        /// </summary>
+        public byte[] LicenceBlocks()
+        {
+            StringBuilder sb = new StringBuilder();
+            lock (this)
+            {
+                int left = licences.Count;
+                foreach (KeyValuePair<string, string> licence in licences)
+                {
+                    sb.AppendFormat("{0:X4}{1:X8}{2:X4}{3:X8}\r\n", left, licences.Count - left + 1, 0, 6);
+                    sb.Append(licence.Key).Append(licence.Value);
+                    left--;
+                }
+            }
+            sb.AppendFormat("{0:X4}{1:X8}{2:X4}{3:X8}\r\n", 0, 0, 0, 0);
+            return Encoding.ASCII.GetBytes(sb.ToString());
+        }
+
+        /// <summary>
+        /// Keeps a firmware image until the upgrade; returns its length, 0 when it is empty.
+        /// </summary>
+        public int Upload(bool dsp, byte[] image)
+        {
+            lock (this)
+            {
+                if (dsp)
+                {
+                    dspImage = image.Length > 0 ? image : null;
+                }
+                else
+                {
+                    avrImage = image.Length > 0 ? image : null;
+                }
+            }
+            return image.Length;
+        }
+
+        /// <summary>
+        /// Installs the uploaded image, raising the build number of that firmware; false when
+        /// none was uploaded.
+        /// </summary>
+        public bool Upgrade(bool dsp)
+        {
+            lock (this)
+            {
+                if ((dsp ? dspImage : avrImage) == null)
+                {
+                    return false;
+                }
+                if (dsp)
+                {
+                    dspVersion = NextBuild(dspVersion);
+                    dspImage = null;
+                }
+                else
+                {
+                    avrVersion = NextBuild(avrVersion);
+                    avrImage = null;
+                }
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// The storage interval in seconds (configuration tag B6).
+        /// </summary>
+        private int StorageInterval
+        {
+            get { return int.Parse(ReadTags(configuration)["B6"]); }
+        }
+
+        /// <summary>
+        /// The mean U1-U3, I1-I3 and frequency at a time, varying over the day around the
+        /// nominal voltage (configuration tag B3).
+        /// </summary>
+        private float[] Values(DateTime t)
+        {
+            double nominal = double.Parse(ReadTags(configuration)["B3"], CultureInfo.InvariantCulture);
+            double day = t.TimeOfDay.TotalHours / 24 * 2 * Math.PI;
+            float[] v = new float[7];
+            for (int i = 0; i < 3; i++)
+            {
+                v[i] = (float)(nominal * (1 + 0.02 * Math.Sin(day + i * 2.1)));
+                v[3 + i] = (float)(12 + 6 * Math.Sin(day - 1 + i));
+            }
+            v[6] = (float)(50 + 0.03 * Math.Sin(t.TimeOfDay.TotalMinutes));
+            return v;
+        }
+
+        private static Dictionary<string, string> ReadTags(string text)
+        {
+            if (!text.EndsWith("$"))
+            {
+                return null;
+            }
+            Dictionary<string, string> tags = new Dictionary<string, string>();
+            foreach (string line in text.TrimEnd('$').Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int eq = line.IndexOf('=');
+                if (eq < 1)
+                {
+                    return null;
+                }
+                tags[line.Substring(0, eq)] = line.Substring(eq + 1);
+            }
+            return tags;
+        }
+
+        private static string NextBuild(string version)
+        {
+            int dot = version.LastIndexOf('.');
+            return version.Substring(0, dot + 1) + (int.Parse(version.Substring(dot + 1)) + 1);
+        }
+    }
+}
