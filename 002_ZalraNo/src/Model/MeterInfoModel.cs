@@ -12,7 +12,7 @@ namespace ZalraNo.Model
         public enum ProtocolType { DEFAULT, SC }
 
         private string serialNumber = "";
-        private string connType = "TCP_SOCKET";
+        private string connType = "";
         private ProtocolType protocol = ProtocolType.DEFAULT;
         private bool isSSR = false;
         private string ipAddress = "";
