@@ -128,5 +128,61 @@ namespace DomainEntities
         {
             get { return ResourceManager.GetString("W_WRITE_CONFIG_TO_UNIT", resourceCulture); }
         }
+
+        /// <summary>
+        /// Looks up a text like "Real-time values".
+        /// </summary>
+        public static string REAL_TIME_VALUES
+        {
+            get { return ResourceManager.GetString("REAL_TIME_VALUES", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Short interrupts".
+        /// </summary>
+        public static string SHORT_INTERRUPTS
+        {
+            get { return ResourceManager.GetString("SHORT_INTERRUPTS", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Long interrupts".
+        /// </summary>
+        public static string LONG_INTERRUPTS
+        {
+            get { return ResourceManager.GetString("LONG_INTERRUPTS", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "HF transients".
+        /// </summary>
+        public static string HF_TRANSIENTS
+        {
+            get { return ResourceManager.GetString("HF_TRANSIENTS", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Memory used".
+        /// </summary>
+        public static string MEMORY_USED
+        {
+            get { return ResourceManager.GetString("MEMORY_USED", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Unit time".
+        /// </summary>
+        public static string UNIT_TIME
+        {
+            get { return ResourceManager.GetString("UNIT_TIME", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Latest event".
+        /// </summary>
+        public static string LATEST_EVENT
+        {
+            get { return ResourceManager.GetString("LATEST_EVENT", resourceCulture); }
+        }
     }
 }

@@ -31,6 +31,25 @@ namespace PQSmart
         private Label labelDsp;
         private Label labelDspVersion;
         private RichTextBox richTextBoxLog;
+        private ToolStripMenuItem menuItemTrendGraphs;
+        private GroupBox groupBoxValues;
+        private Label labelVoltageLN;
+        private Label labelVoltageNEarth;
+        private Label labelFrequency;
+        private Label labelTHD;
+        private Label labelFlicker;
+        private Label labelMemoryUsed;
+        private Label labelUnitTime;
+        private Label labelLatestEvent;
+        private Label labelSags;
+        private Label labelSwells;
+        private Label labelShortInterrupts;
+        private Label labelLongInterrupts;
+        private Label labelTransients;
+        private Label labelHFTransients;
+        private Label labelLeapsUstat;
+        private Label labelLeapsUmax;
+        private TrendGraphs trendGraphs;
 
         /// <summary>
         /// Builds the window and hooks its log box to the trace.
@@ -52,6 +71,8 @@ namespace PQSmart
             this.labelModel.Text = AppTextsCalrevel.MODEL;
             this.labelSerial.Text = AppTextsCalrevel.SERIAL_NUMBER;
             this.labelDsp.Text = AppTextsCalrevel.DSP_VERSION;
+            this.menuItemTrendGraphs.Text = AppTexts_PQSmart.TREND_GRAPHS;
+            InitializeValues();
 
             // One listener per category, each showing only its own messages.
             Trace.Listeners.Add(new RichTextboxTraceListener(richTextBoxLog, "I"));
@@ -89,6 +110,10 @@ namespace PQSmart
             this.menuItemExit.Name = "menuItemExit";
             this.menuItemExit.Click += new EventHandler(menuItemExit_Click);
             this.menuUnit.Name = "menuUnit";
+            this.menuItemTrendGraphs = new ToolStripMenuItem();
+            this.menuItemTrendGraphs.Name = "menuItemTrendGraphs";
+            this.menuItemTrendGraphs.Click += new EventHandler(menuItemTrendGraphs_Click);
+            this.menuUnit.DropDownItems.Add(this.menuItemTrendGraphs);
             this.menuHelp.DropDownItems.Add(this.menuItemAbout);
             this.menuHelp.Name = "menuHelp";
             this.menuItemAbout.Name = "menuItemAbout";
@@ -146,6 +171,55 @@ namespace PQSmart
         }
 
         /// <summary>
+        /// Builds the group of real-time values between the meter group and the log: the
+        /// voltages, frequency, THD, flicker, memory, time and latest event on the left, the event
+        /// counts on the right.
+        /// </summary>
+        private void InitializeValues()
+        {
+            this.groupBoxValues = new GroupBox();
+            this.groupBoxValues.Location = new Point(12, 136);
+            this.groupBoxValues.Name = "groupBoxValues";
+            this.groupBoxValues.Size = new Size(760, 276);
+            this.groupBoxValues.Text = AppTexts_PQSmart.REAL_TIME_VALUES;
+            this.labelVoltageLN = AddValueLabel(AppTextsCalrevel.VOLTAGE + " " + AppTexts_PQSmart.L_N_SHORT, 0, 0);
+            this.labelVoltageNEarth = AddValueLabel(AppTextsCalrevel.VOLTAGE + " " + AppTexts_PQSmart.N_EARTH_SHORT, 0, 1);
+            this.labelFrequency = AddValueLabel(AppTextsCalrevel.FREQUENCY, 0, 2);
+            this.labelTHD = AddValueLabel(AppTextsCalrevel.THD + " " + AppTexts_PQSmart.L_N_SHORT, 0, 3);
+            this.labelFlicker = AddValueLabel(AppTextsCalrevel.FLICKER + " Pst / Plt", 0, 4);
+            this.labelMemoryUsed = AddValueLabel(AppTexts_PQSmart.MEMORY_USED, 0, 5);
+            this.labelUnitTime = AddValueLabel(AppTexts_PQSmart.UNIT_TIME, 0, 6);
+            this.labelLatestEvent = AddValueLabel(AppTexts_PQSmart.LATEST_EVENT, 0, 7);
+            this.labelSags = AddValueLabel(AppTextsCalrevel.SAGS, 1, 0);
+            this.labelSwells = AddValueLabel(AppTextsCalrevel.SWELLS, 1, 1);
+            this.labelShortInterrupts = AddValueLabel(AppTexts_PQSmart.SHORT_INTERRUPTS, 1, 2);
+            this.labelLongInterrupts = AddValueLabel(AppTexts_PQSmart.LONG_INTERRUPTS, 1, 3);
+            this.labelTransients = AddValueLabel(AppTextsCalrevel.TRANSIENTS, 1, 4);
+            this.labelHFTransients = AddValueLabel(AppTexts_PQSmart.HF_TRANSIENTS, 1, 5);
+            this.labelLeapsUstat = AddValueLabel(AppTextsCalrevel.VOLTAGE_LEAPS + " Ustat", 1, 6);
+            this.labelLeapsUmax = AddValueLabel(AppTextsCalrevel.VOLTAGE_LEAPS + " Umax", 1, 7);
+            this.Controls.Add(this.groupBoxValues);
+        }
+
+        /// <summary>
+        /// Adds a caption and an empty value label in a column and row of the values group and
+        /// returns the value label.
+        /// </summary>
+        private Label AddValueLabel(string caption, int column, int row)
+        {
+            Label captionLabel = new Label();
+            captionLabel.Location = new Point(12 + column * 380, 22 + row * 30);
+            captionLabel.Size = new Size(170, 20);
+            captionLabel.Text = caption;
+            Label valueLabel = new Label();
+            valueLabel.Location = new Point(185 + column * 380, 22 + row * 30);
+            valueLabel.Size = new Size(185, 20);
+            this.groupBoxValues.Controls.Add(captionLabel);
+            this.groupBoxValues.Controls.Add(valueLabel);
+            return valueLabel;
+        }
+
+        /// <summary>
         /// Prepares the USB link with this window's handle and connects off the UI thread, since
         /// the first command waits five seconds.
         /// </summary>
@@ -169,6 +243,9 @@ namespace PQSmart
                     InvokeHelper.SetText(labelSerialNumber, unit.Serial);
                     InvokeHelper.SetText(labelDspVersion, unit.DSPVersion);
                     Trace.WriteLine(AppTextsCalrevel.CONNECTED + ": " + unit.ModelName + " " + unit.Serial, "I");
+                    Thread pollThread = new Thread(PollValues);
+                    pollThread.IsBackground = true;
+                    pollThread.Start();
                 }
                 else
                 {
@@ -180,6 +257,81 @@ namespace PQSmart
             {
                 Utilities.Utilities.HandleException(exc);
             }
+        }
+
+        /// <summary>
+        /// Runs on a background thread: while a unit is connected, reads its real-time values
+        /// every NO_OF_SECONDS_BETWEEN_SAMPLES seconds (not while another command holds the
+        /// link), shows them and adds the sample to the values since connection.
+        /// </summary>
+        private void PollValues()
+        {
+            while (true)
+            {
+                if (!BoCommands.DisableSendingCommands && State.ConnectedUnit != null)
+                {
+                    try
+                    {
+                        RealTimeData values = BoCommands.GetRealTimeData();
+                        ShowValues(values);
+                        ValuesOverTime allValues = State.AllValuesSinceConnection;
+                        Monitor.Enter(allValues);
+                        try
+                        {
+                            allValues.Add(new ValuesAtTime(values.UnitTime,
+                                values.VoltageLN_avgSinceLastCommand, values.VoltageNEarth_avgSinceLastCommand,
+                                values.VoltageLN_minSinceLastCommand, values.VoltageNEarth_minSinceLastCommand,
+                                values.VoltageLN_maxSinceLastCommand, values.VoltageNEarth_maxSinceLastCommand));
+                        }
+                        finally
+                        {
+                            Monitor.Exit(allValues);
+                        }
+                    }
+                    catch (Exception exc)
+                    {
+                        Utilities.Utilities.HandleException(exc);
+                    }
+                }
+                Thread.Sleep((int)(ValuesOverTime.NO_OF_SECONDS_BETWEEN_SAMPLES * 1000));
+            }
+        }
+
+        /// <summary>
+        /// Shows one sample on the window; called from the polling thread.
+        /// </summary>
+        private void ShowValues(RealTimeData values)
+        {
+            InvokeHelper.SetText(labelVoltageLN, values.VoltageLN_10periods.ToString("F1") + " V");
+            InvokeHelper.SetText(labelVoltageNEarth, values.VoltageNEarth_10periods.ToString("F2") + " V");
+            InvokeHelper.SetText(labelFrequency, values.Frequency.ToString("F2") + " Hz");
+            InvokeHelper.SetText(labelTHD, values.THD_LN_10periods.ToString("F1") + " %");
+            InvokeHelper.SetText(labelFlicker, values.FlickerPst.ToString("F2") + " / " + values.FlickerPlt.ToString("F2"));
+            InvokeHelper.SetText(labelMemoryUsed, values.MemoryRatio.ToString("P1"));
+            InvokeHelper.SetText(labelUnitTime, values.UnitTime.ToString("G"));
+            InvokeHelper.SetText(labelLatestEvent, values.LatestEvent.EventType.Length == 0 ? ""
+                : values.LatestEvent.EventType + "  " + values.LatestEvent.StartTime.ToString("G"));
+            InvokeHelper.SetText(labelSags, values.NoOfSags.ToString());
+            InvokeHelper.SetText(labelSwells, values.NoOfSwells.ToString());
+            InvokeHelper.SetText(labelShortInterrupts, values.NoOfShortInterrupts.ToString());
+            InvokeHelper.SetText(labelLongInterrupts, values.NoOfLongInterrupts.ToString());
+            InvokeHelper.SetText(labelTransients, values.NoOfTransients.ToString());
+            InvokeHelper.SetText(labelHFTransients, values.NoOfHFTransients.ToString());
+            InvokeHelper.SetText(labelLeapsUstat, values.NoOfVoltageLeapsUstat.ToString());
+            InvokeHelper.SetText(labelLeapsUmax, values.NoOfVoltageLeapsUmax.ToString());
+        }
+
+        /// <summary>
+        /// Opens the trend graphs; the one window hides when closed and is shown again here.
+        /// </summary>
+        private void menuItemTrendGraphs_Click(object sender, EventArgs e)
+        {
+            if (trendGraphs == null)
+            {
+                trendGraphs = new TrendGraphs();
+            }
+            trendGraphs.Show();
+            trendGraphs.Activate();
         }
 
         private void menuItemAbout_Click(object sender, EventArgs e)

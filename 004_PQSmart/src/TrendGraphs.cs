@@ -45,6 +45,13 @@ namespace PQSmart
             bufferLN = new Bitmap(zedGraphControlLN.Width, zedGraphControlLN.Height);
             bufferNEarth = new Bitmap(zedGraphControlNEarth.Width, zedGraphControlNEarth.Height);
 
+            // ZedGraph draws the drag-zoom frame through gdi32, which Mono lacks, and the program
+            // ends; there the mouse wheel zooms instead.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                zedGraphControlLN.ZoomButtons = zedGraphControlNEarth.ZoomButtons = MouseButtons.None;
+            }
+
             zedGraphControlLN.ZoomEvent += new ZedGraphControl.ZoomEventHandler(zedGraphControl_ZoomEvent);
             zedGraphControlNEarth.ZoomEvent += new ZedGraphControl.ZoomEventHandler(zedGraphControl_ZoomEvent);
 

@@ -57,7 +57,7 @@ namespace MetrumUsbHid
         /// <summary>
         /// The latest event in the text layout Parser.ParseEvent reads, empty when none.
         /// </summary>
-        private string latestEvent = "";
+        private string latestEvent = "020;" + DateTime.Now.AddHours(-2).ToString("yyyy-MM-dd;HH:mm:ss;fff", CultureInfo.InvariantCulture);
 
         /// <summary>
         /// The unit's configuration: parameter tag to value text ("B3" is the nominal voltage).
@@ -81,6 +81,7 @@ namespace MetrumUsbHid
         public double NominalVoltage
         {
             get { return double.Parse(configuration["B3"], CultureInfo.InvariantCulture); }
+            set { configuration["B3"] = value.ToString(CultureInfo.InvariantCulture); }
         }
 
         /// <summary>
@@ -120,6 +121,8 @@ namespace MetrumUsbHid
             {
                 switch (command)
                 {
+                    case 0x13:
+                        return RealTimeValues();
                     case 0x14:
                         return SystemInfo();
                     default:
@@ -140,6 +143,139 @@ namespace MetrumUsbHid
             Array.Copy(BitConverter.GetBytes(memory), 0, b, 300, 4);
             PutString(b, 304, dspVersion, 40);
             return b;
+        }
+
+        /// <summary>
+        /// When the real-time values were last asked for; "since last command" spans from here.
+        /// </summary>
+        private DateTime lastRealTimeQuery = DateTime.MinValue;
+
+        /// <summary>
+        /// Real-time values: unit time, data start and end, latest event, event counters, memory
+        /// used and max, report status, voltages, HF, frequency, THD, harmonics, flicker and one
+        /// period of each waveform, with the gaps BoParsing skips.
+        /// </summary>
+        private byte[] RealTimeValues()
+        {
+            DateTime now = Now;
+            DateTime since = lastRealTimeQuery > now.AddMinutes(-10) ? lastRealTimeQuery : now.AddSeconds(-2);
+            lastRealTimeQuery = now;
+            double min, max, avg, minN, maxN, avgN, min10, max10, avg10, minN10, maxN10, avgN10;
+            Range(since, now, out min, out max, out avg, out minN, out maxN, out avgN);
+            Range(now.AddMinutes(-10), now, out min10, out max10, out avg10, out minN10, out maxN10, out avgN10);
+            double thd = 0;
+            for (int order = 2; order < 51; order++)
+            {
+                thd += Harmonic(order) * Harmonic(order);
+            }
+            thd = Math.Sqrt(thd);
+            // The memory would fill up in 60 days of recording.
+            double memoryUsed = Math.Min(memory, Math.Max(0, (now - dataStart).TotalDays) * memory / 60);
+
+            byte[] b = new byte[3049];
+            PutString(b, 0, now.ToString("yyyy-MM-dd;HH:mm:ss;fff", CultureInfo.InvariantCulture), 23);
+            PutString(b, 23, dataStart.ToString("yyyy-MM-dd;HH:mm:ss;fff", CultureInfo.InvariantCulture), 23);
+            PutString(b, 46, now.ToString("yyyy-MM-dd;HH:mm:ss;fff", CultureInfo.InvariantCulture), 23);
+            PutString(b, 69, latestEvent, 256);
+            int i = 325;
+            foreach (int count in eventCounts)
+            {
+                PutFloats(b, ref i, count);
+            }
+            // A report needs a week of data (0 = OK, 2 = no report).
+            PutFloats(b, ref i, memoryUsed, memory, (now - dataStart).TotalDays >= 7 ? 0 : 2);
+            i += 40;
+            PutFloats(b, ref i, LineVoltage(now), NeutralVoltage(now), LineVoltage(now), NeutralVoltage(now),
+                avg, avgN, avg10, avgN10, min10, minN10, max10, maxN10, min, minN, max, maxN);
+            // Phase angle between the channels, HF level and its latest peaks.
+            PutFloats(b, ref i, 180, 0.05, 0.4, -0.4);
+            i += 40;
+            PutFloats(b, ref i, 50 + 0.02 * Math.Sin(2 * Math.PI * now.TimeOfDay.TotalSeconds / 45), thd, thd, thd, thd);
+            for (int channel = 0; channel < 2; channel++)
+            {
+                for (int order = 1; order < 51; order++)
+                {
+                    PutFloats(b, ref i, Harmonic(order));
+                }
+            }
+            i += 40;
+            // Flicker grows with the voltage leaps counted: Pst, Plt, instantaneous.
+            double pst = 0.2 + 0.1 * (eventCounts[6] + eventCounts[7]);
+            PutFloats(b, ref i, pst, 0.8 * pst, 0.5 * pst);
+            // One period of each channel, sampled 256 times, a sine whose RMS is the channel's voltage.
+            for (int n = 0; n < 256; n++)
+            {
+                PutFloats(b, ref i, Math.Sqrt(2) * LineVoltage(now) * Math.Sin(2 * Math.PI * n / 256));
+            }
+            for (int n = 0; n < 256; n++)
+            {
+                PutFloats(b, ref i, Math.Sqrt(2) * NeutralVoltage(now) * Math.Sin(2 * Math.PI * n / 256));
+            }
+            return b;
+        }
+
+        /// <summary>
+        /// L-N voltage at a time: the nominal voltage swaying 1 % over a minute and a half.
+        /// </summary>
+        private double LineVoltage(DateTime time)
+        {
+            return NominalVoltage * (1 + 0.01 * Math.Sin(2 * Math.PI * time.TimeOfDay.TotalSeconds / 90));
+        }
+
+        /// <summary>
+        /// N-Earth voltage at a time: 0.4 % of the nominal voltage, swaying by a third.
+        /// </summary>
+        private double NeutralVoltage(DateTime time)
+        {
+            return NominalVoltage * 0.004 * (1 + 0.3 * Math.Sin(2 * Math.PI * time.TimeOfDay.TotalSeconds / 37));
+        }
+
+        /// <summary>
+        /// Minimum, maximum and average of both voltages between two times.
+        /// </summary>
+        private void Range(DateTime from, DateTime to, out double min, out double max, out double avg,
+            out double minN, out double maxN, out double avgN)
+        {
+            min = minN = double.MaxValue;
+            max = maxN = double.MinValue;
+            avg = avgN = 0;
+            const int steps = 50;
+            for (int n = 0; n <= steps; n++)
+            {
+                DateTime t = from.AddTicks((to - from).Ticks * n / steps);
+                double u = LineVoltage(t), uN = NeutralVoltage(t);
+                min = Math.Min(min, u);
+                max = Math.Max(max, u);
+                minN = Math.Min(minN, uN);
+                maxN = Math.Max(maxN, uN);
+                avg += u / (steps + 1);
+                avgN += uN / (steps + 1);
+            }
+        }
+
+        /// <summary>
+        /// Harmonic of an order in percent of the fundamental: the odd ones fall off, the even
+        /// ones are nearly nil.
+        /// </summary>
+        private static double Harmonic(int order)
+        {
+            if (order == 1)
+            {
+                return 100;
+            }
+            return order % 2 == 1 ? 6.0 / order : 0.05;
+        }
+
+        /// <summary>
+        /// Writes values as 4-byte floats, moving the index on.
+        /// </summary>
+        private static void PutFloats(byte[] b, ref int index, params double[] values)
+        {
+            foreach (double value in values)
+            {
+                Array.Copy(BitConverter.GetBytes((float)value), 0, b, index, 4);
+                index += 4;
+            }
         }
 
         /// <summary>

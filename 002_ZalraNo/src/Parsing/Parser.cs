@@ -29,11 +29,21 @@ namespace ZalraNo.Parsing
         }
 
         /// <summary>
-        /// Turns a meter's event field into an event.
+        /// Turns a meter's event field into an event. The field is plain text: the event type
+        /// code, a semicolon and the start time as string2DateTime reads it, e.g.
+        /// "020;2024-05-01;12:30:15;250". An empty field (no event yet) gives an event with no type.
         /// </summary>
         public static Event ParseEvent(string eventString)
         {
-            throw new NotImplementedException();
+            Event ev = new Event();
+            string text = eventString.Trim();
+            if (text.Length > 0)
+            {
+                int separator = text.IndexOf(';');
+                ev.EventType = text.Substring(0, separator);
+                ev.StartTime = string2DateTime(text.Substring(separator + 1));
+            }
+            return ev;
         }
 
         /// <summary>
