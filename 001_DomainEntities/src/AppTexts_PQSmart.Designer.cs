@@ -128,5 +128,13 @@ namespace DomainEntities
         {
             get { return ResourceManager.GetString("W_WRITE_CONFIG_TO_UNIT", resourceCulture); }
         }
+
+        /// <summary>
+        /// Looks up a text like "The configuration was written to the unit".
+        /// </summary>
+        public static string CONFIGURATION_WRITTEN
+        {
+            get { return ResourceManager.GetString("CONFIGURATION_WRITTEN", resourceCulture); }
+        }
     }
 }

@@ -904,7 +904,7 @@ namespace PQSmart
             }
             this.comboBoxNorm.Items.Add(new ViewReportNorm("EN 50160 LV"));
             this.comboBoxNorm.Items.Add(new ViewReportNorm("FOL_2014_230V_35KV"));
-            this.comboBoxNorm.Items.Add(new ViewReportNorm(AppTexts_PQSmart.USER_DEFINED_SETTINGS_NO_REPORTS));
+            this.comboBoxNorm.Items.Add(new ViewReportNorm("USER_DEFINED"));
             // The storage-interval tab is shown only for the user-defined norm. While the page is
             // removed it is outside this.Controls, so UpdateGui below does not fill it.
             if (!State.CurrentConfiguration.ReportNormName.Equals("USER_DEFINED"))

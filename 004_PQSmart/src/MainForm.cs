@@ -21,6 +21,7 @@ namespace PQSmart
         private ToolStripMenuItem menuFile;
         private ToolStripMenuItem menuItemExit;
         private ToolStripMenuItem menuUnit;
+        private ToolStripMenuItem menuItemConfiguration;
         private ToolStripMenuItem menuHelp;
         private ToolStripMenuItem menuItemAbout;
         private GroupBox groupBoxMeter;
@@ -48,6 +49,8 @@ namespace PQSmart
             this.menuUnit.Text = AppTextsCalrevel.METER;
             this.menuHelp.Text = AppTexts_PQSmart.HELP;
             this.menuItemAbout.Text = AppTextsCalrevel.ABOUT;
+            this.menuItemConfiguration.Text = AppTextsCalrevel.CONFIGURATION;
+            BoCommands.CommandCompleted += new BoCommands.CommandCompletedEventHandler(BoCommands_CommandCompleted);
             this.groupBoxMeter.Text = AppTextsCalrevel.METER;
             this.labelModel.Text = AppTextsCalrevel.MODEL;
             this.labelSerial.Text = AppTextsCalrevel.SERIAL_NUMBER;
@@ -65,6 +68,7 @@ namespace PQSmart
             this.menuFile = new ToolStripMenuItem();
             this.menuItemExit = new ToolStripMenuItem();
             this.menuUnit = new ToolStripMenuItem();
+            this.menuItemConfiguration = new ToolStripMenuItem();
             this.menuHelp = new ToolStripMenuItem();
             this.menuItemAbout = new ToolStripMenuItem();
             this.groupBoxMeter = new GroupBox();
@@ -89,6 +93,9 @@ namespace PQSmart
             this.menuItemExit.Name = "menuItemExit";
             this.menuItemExit.Click += new EventHandler(menuItemExit_Click);
             this.menuUnit.Name = "menuUnit";
+            this.menuUnit.DropDownItems.Add(this.menuItemConfiguration);
+            this.menuItemConfiguration.Name = "menuItemConfiguration";
+            this.menuItemConfiguration.Click += new EventHandler(menuItemConfiguration_Click);
             this.menuHelp.DropDownItems.Add(this.menuItemAbout);
             this.menuHelp.Name = "menuHelp";
             this.menuItemAbout.Name = "menuItemAbout";
@@ -195,6 +202,38 @@ namespace PQSmart
             }
             about.ShowDialog(this);
             about.Dispose();
+        }
+
+        /// <summary>
+        /// Reads the unit's configuration and shows it for editing; the dialog writes it back.
+        /// </summary>
+        private void menuItemConfiguration_Click(object sender, EventArgs e)
+        {
+            if (State.ConnectedUnit == null)
+            {
+                Trace.WriteLine(AppTexts_PQSmart.NO_METER_CONNECTED, "W");
+                return;
+            }
+            try
+            {
+                BoCommands.GetConfiguration();
+                using (ConfigurationForm form = new ConfigurationForm())
+                {
+                    form.ShowDialog(this);
+                }
+            }
+            catch (Exception exc)
+            {
+                Utilities.Utilities.HandleException(exc);
+            }
+        }
+
+        private void BoCommands_CommandCompleted(CommandCompletedEventArgs ccea)
+        {
+            if (ccea.CompletedCommand == CommandCompletedEventArgs.Command.SET_CONFIGURATION && ccea.Succeeded)
+            {
+                Trace.WriteLine(AppTexts_PQSmart.CONFIGURATION_WRITTEN, "I");
+            }
         }
 
         private void menuItemExit_Click(object sender, EventArgs e)

@@ -61,10 +61,23 @@ namespace MetrumUsbHid
 
         /// <summary>
         /// The unit's configuration: parameter tag to value text ("B3" is the nominal voltage).
+        /// It leaves the factory with EN 50160 LV as report norm and its settings.
         /// </summary>
         private Dictionary<string, string> configuration = new Dictionary<string, string>()
         {
             { "B3", "230" },
+            // Unit name, report norm, flagging, 60 Hz.
+            { "AH", "PQSmart" }, { "C8", "EN 50160 LV" }, { "B4", "1" }, { "BH", "0" },
+            // Sags and swells: trig levels and hysteresis (% from nominal), pretrig and posttrig
+            // (s), sliding reference, waveforms recorded with their pretrig and posttrig (cycles).
+            { "A1", "10" }, { "A2", "10" }, { "C6", "2" }, { "C4", "1" }, { "C5", "1" },
+            { "A3", "0" }, { "B5", "1" }, { "BF", "5" }, { "BG", "10" },
+            // Transients: pretrig and posttrig (cycles), trig level (%) under both its tags.
+            { "A5", "1" }, { "A6", "2" }, { "CB", "20" }, { "CA", "20" },
+            // Voltage leaps: recorded as events, steady-state level (%).
+            { "BC", "1" }, { "7D", "3" },
+            // Storage intervals: voltage, THD, Pst and Plt in minutes, frequency in seconds.
+            { "B6", "10" }, { "B9", "10" }, { "C0", "10" }, { "C1", "120" }, { "B7", "10" },
         };
 
         /// <summary>
@@ -122,6 +135,15 @@ namespace MetrumUsbHid
                 {
                     case 0x14:
                         return SystemInfo();
+                    case 0x20:
+                        return ConfigurationText();
+                    case 0x21:
+                        if (!StoreConfiguration(data))
+                        {
+                            errorCode = 0x02;
+                            return null;
+                        }
+                        return ConfigurationText();
                     default:
                         errorCode = 0x01;
                         return null;
@@ -140,6 +162,47 @@ namespace MetrumUsbHid
             Array.Copy(BitConverter.GetBytes(memory), 0, b, 300, 4);
             PutString(b, 304, dspVersion, 40);
             return b;
+        }
+
+        /// <summary>
+        /// The configuration as UTF-8 text: a "TAG=value" line per setting, each ended by '\n',
+        /// then a line "$".
+        /// </summary>
+        private byte[] ConfigurationText()
+        {
+            StringBuilder text = new StringBuilder();
+            foreach (KeyValuePair<string, string> setting in configuration)
+            {
+                text.Append(setting.Key).Append('=').Append(setting.Value).Append('\n');
+            }
+            return Encoding.UTF8.GetBytes(text.Append('$').ToString());
+        }
+
+        /// <summary>
+        /// Stores the settings of a block in the layout ConfigurationText writes; false, storing
+        /// nothing, when a line has no '=', names a setting the unit lacks, or the "$" is missing.
+        /// </summary>
+        private bool StoreConfiguration(byte[] data)
+        {
+            Dictionary<string, string> received = new Dictionary<string, string>();
+            foreach (string line in Encoding.UTF8.GetString(data).Split('\n'))
+            {
+                if (line.StartsWith("$"))
+                {
+                    foreach (KeyValuePair<string, string> setting in received)
+                    {
+                        configuration[setting.Key] = setting.Value;
+                    }
+                    return true;
+                }
+                int split = line.IndexOf('=');
+                if (split < 0 || !configuration.ContainsKey(line.Substring(0, split)))
+                {
+                    return false;
+                }
+                received[line.Substring(0, split)] = line.Substring(split + 1);
+            }
+            return false;
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Text;
 using ZalraNo.Model.Event;
 
 namespace ZalraNo.Parsing
@@ -21,6 +22,28 @@ namespace ZalraNo.Parsing
         }
 
         /// <summary>
+        /// Fills SysParams with the USB meter's configuration tags. Texts and flags ("1"/"0") are
+        /// IString: AH unit name, C8 report norm, B4 flagging, B5 record sag/swell waveforms, BC
+        /// record voltage leaps as events, A3 sliding reference, BH 60 Hz. The rest are IDouble: B3
+        /// nominal voltage (V); A1 and A2 sag and swell trig levels (% from nominal); C4 and C5
+        /// sag/swell pretrig and posttrig (s); C6 hysteresis (%); BF and BG waveform pretrig and
+        /// posttrig (cycles); A5 and A6 transient pretrig and posttrig (cycles); CB and CA transient
+        /// trig level (%); 7D voltage leap steady-state level (%); storage intervals B6 voltage, B9
+        /// THD, C0 Pst, C1 Plt (minutes) and B7 frequency (s).
+        /// </summary>
+        static Parser()
+        {
+            foreach (string tag in new string[] { "AH", "C8", "B4", "B5", "BC", "A3", "BH" })
+            {
+                sysParams.Add(tag, new Parameter(tag, Parameter.ParameterType.IString));
+            }
+            foreach (string tag in new string[] { "B3", "A1", "A2", "C4", "C5", "C6", "BF", "BG", "A5", "A6", "CB", "CA", "7D", "B6", "B7", "B9", "C0", "C1" })
+            {
+                sysParams.Add(tag, new Parameter(tag, Parameter.ParameterType.IDouble));
+            }
+        }
+
+        /// <summary>
         /// Parses a time written "yyyy-MM-dd;HH:mm:ss;fff".
         /// </summary>
         public static DateTime string2DateTime(string time)
@@ -37,19 +60,78 @@ namespace ZalraNo.Parsing
         }
 
         /// <summary>
-        /// Turns a configuration reply into its parameters.
+        /// Turns a configuration reply into its parameters. The layout is UTF-8 text: one
+        /// "TAG=value" line per parameter, each ended by '\n', then a line "$"; what follows the "$"
+        /// (a checksum byte, padding) is not read. Values of IDouble tags are written with '.' as
+        /// decimal separator and become doubles; texts and flags ("1"/"0") stay strings. A tag
+        /// missing from SysParams, a line without '=', a number that does not parse or a missing
+        /// "$" is refused with a CalrevelParsingException.
         /// </summary>
         public static ParameterCollection ParseParameters(byte[] data)
         {
-            throw new NotImplementedException();
+            ParameterCollection parameters = new ParameterCollection();
+            foreach (string line in Encoding.UTF8.GetString(data).Split('\n'))
+            {
+                if (line.StartsWith("$"))
+                {
+                    return parameters;
+                }
+                int split = line.IndexOf('=');
+                if (split < 0)
+                {
+                    throw new CalrevelParsingException("Configuration line without '=': " + line);
+                }
+                string tag = line.Substring(0, split);
+                string value = line.Substring(split + 1);
+                if (!sysParams.ContainsKey(tag))
+                {
+                    throw new CalrevelParsingException("Unknown configuration parameter " + tag);
+                }
+                if (sysParams[tag].Type == Parameter.ParameterType.IString)
+                {
+                    parameters[tag] = value;
+                    continue;
+                }
+                try
+                {
+                    parameters[tag] = double.Parse(value, CultureInfo.InvariantCulture);
+                }
+                catch (FormatException exc)
+                {
+                    throw new CalrevelParsingException("Configuration parameter " + tag + " is not a number: " + value, exc);
+                }
+            }
+            throw new CalrevelParsingException("Configuration ended unexpectedly");
         }
 
         /// <summary>
-        /// Encodes a configuration, ending in a checksum byte.
+        /// Encodes a configuration in the layout ParseParameters(byte[]) reads, followed by a
+        /// checksum byte: the low byte of the sum of the text's bytes. A tag missing from
+        /// SysParams is refused.
         /// </summary>
         public static byte[] ParseParameters(ParameterCollection parameters)
         {
-            throw new NotImplementedException();
+            StringBuilder text = new StringBuilder();
+            foreach (KeyValuePair<string, object> parameter in parameters)
+            {
+                if (!sysParams.ContainsKey(parameter.Key))
+                {
+                    throw new CalrevelParsingException("Unknown configuration parameter " + parameter.Key);
+                }
+                string value = sysParams[parameter.Key].Type == Parameter.ParameterType.IDouble
+                    ? Convert.ToDouble(parameter.Value, CultureInfo.InvariantCulture).ToString("R", CultureInfo.InvariantCulture)
+                    : Convert.ToString(parameter.Value, CultureInfo.InvariantCulture);
+                text.Append(parameter.Key).Append('=').Append(value).Append('\n');
+            }
+            text.Append('$');
+            byte[] bytes = Encoding.UTF8.GetBytes(text.ToString());
+            byte[] data = new byte[bytes.Length + 1];
+            Array.Copy(bytes, data, bytes.Length);
+            foreach (byte b in bytes)
+            {
+                data[bytes.Length] += b;
+            }
+            return data;
         }
 
         /// <summary>
