@@ -184,5 +184,13 @@ namespace DomainEntities
         {
             get { return ResourceManager.GetString("LATEST_EVENT", resourceCulture); }
         }
+
+        /// <summary>
+        /// Looks up a text like "The configuration was written to the unit".
+        /// </summary>
+        public static string CONFIGURATION_WRITTEN
+        {
+            get { return ResourceManager.GetString("CONFIGURATION_WRITTEN", resourceCulture); }
+        }
     }
 }
