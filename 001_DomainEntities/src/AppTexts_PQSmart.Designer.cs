@@ -128,5 +128,133 @@ namespace DomainEntities
         {
             get { return ResourceManager.GetString("W_WRITE_CONFIG_TO_UNIT", resourceCulture); }
         }
+
+        /// <summary>
+        /// Looks up a text like "Download".
+        /// </summary>
+        public static string DOWNLOAD
+        {
+            get { return ResourceManager.GetString("DOWNLOAD", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Downloaded".
+        /// </summary>
+        public static string DOWNLOADED
+        {
+            get { return ResourceManager.GetString("DOWNLOADED", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Start".
+        /// </summary>
+        public static string START
+        {
+            get { return ResourceManager.GetString("START", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Stop".
+        /// </summary>
+        public static string STOP
+        {
+            get { return ResourceManager.GetString("STOP", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Open the file when done".
+        /// </summary>
+        public static string OPEN_FILE_WHEN_DONE
+        {
+            get { return ResourceManager.GetString("OPEN_FILE_WHEN_DONE", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Browse...".
+        /// </summary>
+        public static string BROWSE
+        {
+            get { return ResourceManager.GetString("BROWSE", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Erased".
+        /// </summary>
+        public static string ERASED
+        {
+            get { return ResourceManager.GetString("ERASED", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Synchronize time".
+        /// </summary>
+        public static string SYNCHRONIZE_TIME
+        {
+            get { return ResourceManager.GetString("SYNCHRONIZE_TIME", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "The unit's clock is set to the PC's time".
+        /// </summary>
+        public static string TIME_SYNCHRONIZED
+        {
+            get { return ResourceManager.GetString("TIME_SYNCHRONIZED", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Update firmware".
+        /// </summary>
+        public static string UPDATE_FIRMWARE
+        {
+            get { return ResourceManager.GetString("UPDATE_FIRMWARE", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Firmware updated".
+        /// </summary>
+        public static string FIRMWARE_UPDATED
+        {
+            get { return ResourceManager.GetString("FIRMWARE_UPDATED", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Service".
+        /// </summary>
+        public static string SERVICE
+        {
+            get { return ResourceManager.GetString("SERVICE", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Serial, model and memory".
+        /// </summary>
+        public static string SET_SYSTEM_INFO
+        {
+            get { return ResourceManager.GetString("SET_SYSTEM_INFO", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Calibrate".
+        /// </summary>
+        public static string CALIBRATE
+        {
+            get { return ResourceManager.GetString("CALIBRATE", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Calibrated".
+        /// </summary>
+        public static string CALIBRATED
+        {
+            get { return ResourceManager.GetString("CALIBRATED", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Looks up a text like "Memory".
+        /// </summary>
+        public static string MEMORY
+        {
+            get { return ResourceManager.GetString("MEMORY", resourceCulture); }
+        }
     }
 }

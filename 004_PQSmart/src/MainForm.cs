@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using BoPQSmart;
@@ -8,6 +10,9 @@ using DomainEntities;
 using PQSmart.Properties;
 using ZalraNo;
 using ZalraNo.Utils;
+using MetrumUsbHid;
+using Microsoft.VisualBasic;
+using PQSmart.Utilities;
 
 namespace PQSmart
 {
@@ -31,6 +36,20 @@ namespace PQSmart
         private Label labelDsp;
         private Label labelDspVersion;
         private RichTextBox richTextBoxLog;
+        private ToolStripMenuItem menuItemDownload;
+        private ToolStripMenuItem menuItemErase;
+        private ToolStripMenuItem menuItemSynchronizeTime;
+        private ToolStripMenuItem menuItemUpdateFirmware;
+        private ToolStripMenuItem menuItemService;
+        private ToolStripMenuItem menuItemSetSystemInfo;
+        private ToolStripMenuItem menuItemCalibrate;
+        private ProgressBar progressBarDownload;
+
+        /// <summary>
+        /// The unit's last real-time reply, null until one has come; its data start and end are
+        /// the download's default range.
+        /// </summary>
+        private RealTimeData latestRealTimeData;
 
         /// <summary>
         /// Builds the window and hooks its log box to the trace.
@@ -52,6 +71,15 @@ namespace PQSmart
             this.labelModel.Text = AppTextsCalrevel.MODEL;
             this.labelSerial.Text = AppTextsCalrevel.SERIAL_NUMBER;
             this.labelDsp.Text = AppTextsCalrevel.DSP_VERSION;
+            this.menuItemDownload.Text = AppTexts_PQSmart.DOWNLOAD + "...";
+            this.menuItemErase.Text = AppTextsCalrevel.ERASE + "...";
+            this.menuItemSynchronizeTime.Text = AppTexts_PQSmart.SYNCHRONIZE_TIME;
+            this.menuItemUpdateFirmware.Text = AppTexts_PQSmart.UPDATE_FIRMWARE + "...";
+            this.menuItemService.Text = AppTexts_PQSmart.SERVICE;
+            this.menuItemSetSystemInfo.Text = AppTexts_PQSmart.SET_SYSTEM_INFO + "...";
+            this.menuItemCalibrate.Text = AppTexts_PQSmart.CALIBRATE;
+            BoConnection.DownloadedPercent += new UsbHidWrapper.PercentEventHandler(boConnection_DownloadedPercent);
+            BoCommands.CommandCompleted += new BoCommands.CommandCompletedEventHandler(boCommands_CommandCompleted);
 
             // One listener per category, each showing only its own messages.
             Trace.Listeners.Add(new RichTextboxTraceListener(richTextBoxLog, "I"));
@@ -75,6 +103,14 @@ namespace PQSmart
             this.labelDsp = new Label();
             this.labelDspVersion = new Label();
             this.richTextBoxLog = new RichTextBox();
+            this.menuItemDownload = new ToolStripMenuItem();
+            this.menuItemErase = new ToolStripMenuItem();
+            this.menuItemSynchronizeTime = new ToolStripMenuItem();
+            this.menuItemUpdateFirmware = new ToolStripMenuItem();
+            this.menuItemService = new ToolStripMenuItem();
+            this.menuItemSetSystemInfo = new ToolStripMenuItem();
+            this.menuItemCalibrate = new ToolStripMenuItem();
+            this.progressBarDownload = new ProgressBar();
             this.menuStrip.SuspendLayout();
             this.groupBoxMeter.SuspendLayout();
             this.SuspendLayout();
@@ -89,6 +125,33 @@ namespace PQSmart
             this.menuItemExit.Name = "menuItemExit";
             this.menuItemExit.Click += new EventHandler(menuItemExit_Click);
             this.menuUnit.Name = "menuUnit";
+            //
+            // unit commands: enabled only while a unit is connected
+            //
+            this.menuUnit.DropDownItems.AddRange(new ToolStripItem[] { this.menuItemDownload, this.menuItemErase,
+                this.menuItemSynchronizeTime, this.menuItemUpdateFirmware, this.menuItemService });
+            this.menuUnit.DropDownOpening += new EventHandler(menuUnit_DropDownOpening);
+            this.menuItemDownload.Name = "menuItemDownload";
+            this.menuItemDownload.Click += new EventHandler(menuItemDownload_Click);
+            this.menuItemErase.Name = "menuItemErase";
+            this.menuItemErase.Click += new EventHandler(menuItemErase_Click);
+            this.menuItemSynchronizeTime.Name = "menuItemSynchronizeTime";
+            this.menuItemSynchronizeTime.Click += new EventHandler(menuItemSynchronizeTime_Click);
+            this.menuItemUpdateFirmware.Name = "menuItemUpdateFirmware";
+            this.menuItemUpdateFirmware.Click += new EventHandler(menuItemUpdateFirmware_Click);
+            this.menuItemService.DropDownItems.AddRange(new ToolStripItem[] { this.menuItemSetSystemInfo, this.menuItemCalibrate });
+            this.menuItemService.Name = "menuItemService";
+            this.menuItemSetSystemInfo.Name = "menuItemSetSystemInfo";
+            this.menuItemSetSystemInfo.Click += new EventHandler(menuItemSetSystemInfo_Click);
+            this.menuItemCalibrate.Name = "menuItemCalibrate";
+            this.menuItemCalibrate.Click += new EventHandler(menuItemCalibrate_Click);
+            //
+            // progressBarDownload
+            //
+            this.progressBarDownload.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            this.progressBarDownload.Location = new Point(12, 396);
+            this.progressBarDownload.Name = "progressBarDownload";
+            this.progressBarDownload.Size = new Size(760, 18);
             this.menuHelp.DropDownItems.Add(this.menuItemAbout);
             this.menuHelp.Name = "menuHelp";
             this.menuItemAbout.Name = "menuItemAbout";
@@ -133,6 +196,7 @@ namespace PQSmart
             //
             this.ClientSize = new Size(784, 562);
             this.Controls.Add(this.richTextBoxLog);
+            this.Controls.Add(this.progressBarDownload);
             this.Controls.Add(this.groupBoxMeter);
             this.Controls.Add(this.menuStrip);
             this.MainMenuStrip = this.menuStrip;
@@ -201,5 +265,159 @@ namespace PQSmart
         {
             Close();
         }
+
+        #region unit commands
+
+        /// <summary>
+        /// Runs a unit command off the UI thread; a failure is logged.
+        /// </summary>
+        private void RunCommand(ThreadStart command)
+        {
+            Thread thread = new Thread(delegate ()
+            {
+                try
+                {
+                    command();
+                }
+                catch (Exception exc)
+                {
+                    Utilities.Utilities.HandleException(exc);
+                }
+            });
+            thread.IsBackground = true;
+            thread.Start();
+        }
+
+        private void menuUnit_DropDownOpening(object sender, EventArgs e)
+        {
+            bool connected = State.ConnectedUnit != null;
+            menuItemDownload.Enabled = connected;
+            menuItemErase.Enabled = connected;
+            menuItemSynchronizeTime.Enabled = connected;
+            menuItemUpdateFirmware.Enabled = connected;
+            menuItemService.Enabled = connected;
+        }
+
+        private void menuItemDownload_Click(object sender, EventArgs e)
+        {
+            DateTime stop = DateTime.Now;
+            DateTime start = stop.AddDays(-1);
+            if (latestRealTimeData != null)
+            {
+                start = latestRealTimeData.DataStartTime;
+                stop = latestRealTimeData.DataEndTime;
+            }
+            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
+                State.ConnectedUnit.Serial + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".txt");
+            using (DownloadForm form = new DownloadForm(start, stop, file))
+            {
+                if (form.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+                DownloadArgument argument = form.Argument;
+                progressBarDownload.Value = 0;
+                RunCommand(delegate ()
+                {
+                    byte[] data = BoCommands.Download(argument.Start, argument.Stop);
+                    File.WriteAllBytes(argument.FilePath, data);
+                    Trace.WriteLine(AppTexts_PQSmart.DOWNLOADED + ": " + argument.FilePath + " (" + data.Length + " bytes)", "I");
+                    if (argument.OpenFileOnCompletedDownload)
+                    {
+                        CommandsUtil.OpenFileDefaultApp(argument.FilePath);
+                    }
+                });
+            }
+        }
+
+        private void boConnection_DownloadedPercent(object sender, PercentEventArgs pe)
+        {
+            InvokeHelper.SetProgressBarValue(progressBarDownload, (int)pe.Percent);
+        }
+
+        private void menuItemErase_Click(object sender, EventArgs e)
+        {
+            using (EraseForm form = new EraseForm())
+            {
+                if (form.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+                bool events = form.EraseEvents;
+                bool recordedData = form.EraseRecordedData;
+                RunCommand(delegate ()
+                {
+                    BoCommands.EraseData(events, recordedData);
+                    Trace.WriteLine(AppTexts_PQSmart.ERASED + ": " + (recordedData ? AppTextsCalrevel.ALL_DATA : AppTextsCalrevel.EVENTS_ONLY), "I");
+                });
+            }
+        }
+
+        private void menuItemSynchronizeTime_Click(object sender, EventArgs e)
+        {
+            RunCommand(delegate () { BoCommands.SetUnitTime(DateTime.Now); });
+        }
+
+        private void boCommands_CommandCompleted(CommandCompletedEventArgs ccea)
+        {
+            switch (ccea.CompletedCommand)
+            {
+                case CommandCompletedEventArgs.Command.SYNCHRONIZE_TIME:
+                    if (ccea.Succeeded)
+                    {
+                        Trace.WriteLine(AppTexts_PQSmart.TIME_SYNCHRONIZED, "I");
+                    }
+                    break;
+            }
+        }
+
+        private void menuItemUpdateFirmware_Click(object sender, EventArgs e)
+        {
+            using (OpenFileDialog dialog = new OpenFileDialog())
+            {
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+                string file = dialog.FileName;
+                RunCommand(delegate ()
+                {
+                    BoCommands.UpdateFirmware(File.ReadAllBytes(file));
+                    Trace.WriteLine(AppTexts_PQSmart.FIRMWARE_UPDATED + ": " + file, "I");
+                });
+            }
+        }
+
+        private void menuItemSetSystemInfo_Click(object sender, EventArgs e)
+        {
+            PQSmartUnit unit = State.ConnectedUnit;
+            string serial = Interaction.InputBox(AppTextsCalrevel.SERIAL_NUMBER, AppTexts_PQSmart.SERVICE, unit.Serial);
+            string model = serial.Length == 0 ? "" : Interaction.InputBox(AppTextsCalrevel.MODEL, AppTexts_PQSmart.SERVICE, unit.ModelName);
+            string memory = model.Length == 0 ? "" : Interaction.InputBox(AppTexts_PQSmart.MEMORY, AppTexts_PQSmart.SERVICE, unit.MemoryMax.ToString(CultureInfo.CurrentCulture));
+            if (memory.Length == 0)
+            {
+                return;
+            }
+            RunCommand(delegate ()
+            {
+                BoCommands.SetSystemInfo(serial, model, float.Parse(memory, CultureInfo.CurrentCulture));
+                // The unit's new identity, as the next identity query reads it.
+                State.ConnectedUnit = BoCommands.GetSystemInfo();
+                InvokeHelper.SetText(labelModelName, State.ConnectedUnit.ModelName);
+                InvokeHelper.SetText(labelSerialNumber, State.ConnectedUnit.Serial);
+                Trace.WriteLine(AppTexts_PQSmart.SET_SYSTEM_INFO + ": " + State.ConnectedUnit.Serial + " " + State.ConnectedUnit.ModelName + " " + State.ConnectedUnit.MemoryMax, "I");
+            });
+        }
+
+        private void menuItemCalibrate_Click(object sender, EventArgs e)
+        {
+            RunCommand(delegate ()
+            {
+                BoCommands.Calibrate();
+                Trace.WriteLine(AppTexts_PQSmart.CALIBRATED + ": " + State.ConnectedUnit.Serial, "I");
+            });
+        }
+
+        #endregion
     }
 }
