@@ -330,9 +330,15 @@ namespace PQSmart
             }
         }
 
+        /// <summary>
+        /// Shows the progress of a download; other replies are read in parts too.
+        /// </summary>
         private void boConnection_DownloadedPercent(object sender, PercentEventArgs pe)
         {
-            InvokeHelper.SetProgressBarValue(progressBarDownload, (int)pe.Percent);
+            if (BoCommands.Downloading)
+            {
+                InvokeHelper.SetProgressBarValue(progressBarDownload, (int)pe.Percent);
+            }
         }
 
         private void menuItemErase_Click(object sender, EventArgs e)

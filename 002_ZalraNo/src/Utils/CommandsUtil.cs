@@ -585,6 +585,12 @@ namespace ZalraNo.Utils
                 info.WindowStyle = ProcessWindowStyle.Normal;
                 info.UseShellExecute = true;
                 info.Verb = "open";
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    // Mono tries to run a file that is not a program and never reaches the desktop's opener.
+                    info.FileName = "xdg-open";
+                    info.Arguments = "\"" + filename + "\"";
+                }
                 System.Diagnostics.Process p = new System.Diagnostics.Process();
                 p.StartInfo = info;
                 p.Start();
