@@ -30,6 +30,7 @@ namespace MeterServer
         private string avrVersion = "3.3.2.0";
         private byte[] avrImage;
         private byte[] dspImage;
+        private byte[] systemInfo = new byte[177];
 
         /// <summary>
         /// Licence options by id (as in ZalraNo.Model.LicenseInfo), each "0000" (not active).
@@ -68,11 +69,12 @@ namespace MeterServer
         }
 
         /// <summary>
-        /// The password the login dialogue takes.
+        /// The password the login dialogue takes (each meter has its own).
         /// </summary>
         public string Password
         {
             get { return password; }
+            set { password = value; }
         }
 
         /// <summary>
@@ -105,6 +107,59 @@ namespace MeterServer
         public string[] Versions
         {
             get { lock (this) { return new string[] { dspVersion, avrVersion }; } }
+        }
+
+        /// <summary>
+        /// The 177-byte system information block of the top board (addresses, ports, UART
+        /// settings, names), as last written; all zero until then.
+        /// </summary>
+        public byte[] SystemInfo
+        {
+            get { lock (this) { return (byte[])systemInfo.Clone(); } }
+        }
+
+        /// <summary>
+        /// Takes a new system information block; false (and nothing kept) unless it is 177 bytes.
+        /// </summary>
+        public bool SetSystemInfo(byte[] block)
+        {
+            if (block.Length != 177)
+            {
+                return false;
+            }
+            lock (this)
+            {
+                systemInfo = block;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Reads a time as written in commands.
+        /// </summary>
+        public static bool ParseTime(string text, out DateTime time)
+        {
+            return DateTime.TryParseExact(text, TimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out time);
+        }
+
+        /// <summary>
+        /// The data a download request asks for: the recorded data between the two times that
+        /// end it ("from" then "to", 46 characters), or all of it when allData is set; null
+        /// when the times do not read.
+        /// </summary>
+        public byte[] Recorded(string request, bool allData)
+        {
+            DateTime from;
+            DateTime to;
+            if (allData)
+            {
+                return Recorded();
+            }
+            if (request.Length < 46 || !ParseTime(request.Substring(request.Length - 46, 23), out from) || !ParseTime(request.Substring(request.Length - 23), out to))
+            {
+                return null;
+            }
+            return Recorded(from, to);
         }
 
         /// <summary>

@@ -9,7 +9,8 @@ using System.Threading;
 namespace MeterServer
 {
     /// <summary>
-    /// One way the meter frames what it receives and answers (PQ100 ASCII, later SC packets).
+    /// One way the meter frames what it receives and answers (PQ100 ASCII, SC packets, the
+    /// safe-mode downloads, a modem's commands).
     /// </summary>
     public interface IFraming
     {

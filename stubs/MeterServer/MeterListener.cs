@@ -1,5 +1,6 @@
 // Stand-in for a power-quality meter reached over TCP: accepts links on 127.0.0.1 and serves
-// each with the framings the meter speaks.
+// each with the framings the meter speaks (and the modem's answers, for a serial line bridged
+// to it by socat).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,7 +48,12 @@ namespace MeterServer
         {
             using (MeterLink link = new MeterLink(stream))
             {
-                IFraming[] framings = new IFraming[] { new Pq100Framing(meter, link) };
+                Pq100Framing pq100 = new Pq100Framing(meter, link);
+                IFraming[] framings = new IFraming[]
+                {
+                    new ModemFraming(link, pq100), new SafeModeFraming(meter, link, pq100),
+                    new SafeModeDspFraming(meter, link, pq100), new ScFraming(meter, link, pq100), pq100,
+                };
                 byte[] burst;
                 while ((burst = link.ReadBurst()) != null)
                 {

@@ -2,7 +2,6 @@
 // serial number followed by ASCII text; the meter answers '1' and the reply, or '0' when it
 // refuses. Login ("Login", "Password:", "Logged in") comes first, "a0" logs out.
 using System;
-using System.Globalization;
 using System.Text;
 
 namespace MeterServer
@@ -27,6 +26,16 @@ namespace MeterServer
         {
             this.meter = meter;
             this.link = link;
+        }
+
+        /// <summary>
+        /// True once the login dialogue has succeeded on this link; the other framings on the
+        /// link answer only then, and a hang-up or reboot clears it.
+        /// </summary>
+        public bool LoggedIn
+        {
+            get { return login == LoginState.LoggedIn; }
+            set { login = value ? LoginState.LoggedIn : LoginState.None; }
         }
 
         /// <summary>
@@ -86,7 +95,7 @@ namespace MeterServer
                     link.Write(meter.SetConfiguration(args) ? "1" : "0");
                     break;
                 case "LG":
-                    bool clock = ParseTime(args, out time);
+                    bool clock = Meter.ParseTime(args, out time);
                     if (clock)
                     {
                         meter.SetClock(time);
@@ -98,7 +107,7 @@ namespace MeterServer
                     link.Write("1");
                     break;
                 case "KG":
-                    bool erase = ParseTime(args, out time);
+                    bool erase = Meter.ParseTime(args, out time);
                     if (erase)
                     {
                         meter.EraseEvents(time);
@@ -148,18 +157,8 @@ namespace MeterServer
         /// </summary>
         private void Download(string code, string args)
         {
-            DateTime from;
-            DateTime to;
-            byte[] data;
-            if (code == "F1")
-            {
-                data = meter.Recorded();
-            }
-            else if (args.Length == 47 && ParseTime(args.Substring(1, 23), out from) && ParseTime(args.Substring(24), out to))
-            {
-                data = meter.Recorded(from, to);
-            }
-            else
+            byte[] data = args.Length == (code == "F1" ? 1 : 47) ? meter.Recorded(args, code == "F1") : null;
+            if (data == null)
             {
                 link.Write("0");
                 return;
@@ -174,11 +173,6 @@ namespace MeterServer
             b[0] = (byte)'1';
             Array.Copy(data, 0, b, 1, data.Length);
             link.Write(b);
-        }
-
-        private static bool ParseTime(string text, out DateTime time)
-        {
-            return DateTime.TryParseExact(text, Meter.TimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out time);
         }
     }
 }

@@ -10,7 +10,8 @@ namespace ZalraNo.Connection
     public abstract class MCOM_Default_Class
     {
         /// <summary>
-        /// The open link (the TcpClient of a TCP link); null until connected.
+        /// The open link (the TcpClient of a TCP link, the SerialPort of a serial one); null until
+        /// connected.
         /// </summary>
         protected object connection;
 

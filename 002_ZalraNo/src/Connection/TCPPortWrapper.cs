@@ -192,8 +192,8 @@ namespace ZalraNo.Connection
     {
       try
       {
-        //always read everything before writing
-        readData(100000, 5);
+        //read everything waiting before writing
+        if (stream.DataAvailable) readData(100000, 5);
 
         //convert to byte
         Byte[] usedData = Encoding.ASCII.GetBytes(inData);
