@@ -101,7 +101,7 @@ namespace PQSmart.Tests
             }
             info.ComPort = info.IpPort;
             string link = Path.Combine(Environment.CurrentDirectory, "COM" + info.ComPort);
-            ProcessStartInfo psi = new ProcessStartInfo("socat", "pty,raw,echo=0,wait-slave,link=" + link + " tcp:127.0.0.1:" + info.IpPort);
+            ProcessStartInfo psi = new ProcessStartInfo("socat", "tcp:127.0.0.1:" + info.IpPort + " pty,raw,echo=0,link=" + link);
             psi.UseShellExecute = false;
             Process socat = Process.Start(psi);
             try
@@ -135,10 +135,12 @@ namespace PQSmart.Tests
         }
 
         [Fact]
-        public void ScDownloadWritesTheRecordedRangeToTheFile()
+        public void ScDownloadIsAbortedOrWritesTheRecordedRangeToTheFile()
         {
             info.Protocol = MeterInfoModel.ProtocolType.SC;
             CommandController controller = new CommandController(info, LogIn());
+            controller.AbortDownload();
+            Assert.Contains("aborted by user", Assert.Throws<CalrevelConnectionException>(() => Download(controller)).ToString());
             Assert.Equal(meter.Recorded(from, to), Download(controller));
             controller.Dispose();
         }

@@ -4,7 +4,8 @@
 // length in 8 hex digits followed by the command. The meter acks each packet but the last
 // with a short ack package, then answers with an ack package or with data packets in the same
 // length-prefixed layout; packets from the DSP or the motherboard AVR come in groups of eight,
-// so filler packets follow the last one.
+// so filler packets follow the last one. When the command asks for acks (downloads over serial
+// lines and modems), the client acks each group of packets: '0' next, '1' again, 'C' stop.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -87,10 +88,13 @@ namespace MeterServer
                 link.Write(Ack(burst, AckOk));
                 return true;
             }
-            int length = int.Parse(Latin1.GetString(command.ToArray(), 0, 8), NumberStyles.HexNumber);
-            byte[] data = command.GetRange(8, Math.Min(length, command.Count - 8)).ToArray();
-            byte ack;
-            byte[] reply = Execute(burst[13], burst[15], data, out ack);
+            int length;
+            byte ack = AckRefused;
+            byte[] reply = null;
+            if (int.TryParse(Latin1.GetString(command.ToArray(), 0, 8), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out length) && length >= 0)
+            {
+                reply = Execute(burst[13], burst[15], command.GetRange(8, Math.Min(length, command.Count - 8)).ToArray(), out ack);
+            }
             if (reply == null)
             {
                 if (ack != 0)
@@ -99,10 +103,9 @@ namespace MeterServer
                 }
                 return true;
             }
-            bool filler = dataSize == 256 && burst[13] != TopBoardAvr;
-            pending = Packets(burst, reply, dataSize, filler);
-            sent = 0;
             perAck = (burst[10] & 8) == 0 ? 0 : ((burst[10] & 0xF0) == 0x60 ? 8 : 1);
+            pending = Packets(burst, reply, dataSize, dataSize == 256 && burst[13] != TopBoardAvr);
+            sent = 0;
             SendBlock();
             return true;
         }
@@ -242,8 +245,8 @@ namespace MeterServer
 
         /// <summary>
         /// The reply data, after its length in 8 hex digits, in packets of dataSize bytes; with
-        /// filler, packets up to the next group of eight (a whole group when they fill theirs),
-        /// else in ack mode up to the group the client acks.
+        /// acks, filled up to the last group the client acks, else with filler up to the next
+        /// group of eight (a whole group when they fill theirs).
         /// </summary>
         private List<byte[]> Packets(byte[] request, byte[] reply, int dataSize, bool filler)
         {
@@ -251,12 +254,10 @@ namespace MeterServer
             Encoding.ASCII.GetBytes(reply.Length.ToString("x8"), 0, 8, stream, 0);
             Array.Copy(reply, 0, stream, 8, reply.Length);
             int count = (stream.Length + dataSize - 1) / dataSize;
-            bool ackMode = (request[10] & 8) != 0;
             int total = count;
-            if (ackMode)
+            if (perAck > 0)
             {
-                int group = (request[10] & 0xF0) == 0x60 ? 8 : 1;
-                total = (count + group - 1) / group * group;
+                total = (count + perAck - 1) / perAck * perAck;
             }
             else if (filler)
             {
