@@ -585,6 +585,13 @@ namespace ZalraNo.Utils
                 info.WindowStyle = ProcessWindowStyle.Normal;
                 info.UseShellExecute = true;
                 info.Verb = "open";
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    // Mono's shell execute starts no viewer for a document; xdg-open opens it in
+                    // the desktop's default app.
+                    info.FileName = "xdg-open";
+                    info.Arguments = "\"" + filename + "\"";
+                }
                 System.Diagnostics.Process p = new System.Diagnostics.Process();
                 p.StartInfo = info;
                 p.Start();
