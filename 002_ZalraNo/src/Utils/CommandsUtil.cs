@@ -587,7 +587,8 @@ namespace ZalraNo.Utils
                 info.Verb = "open";
                 if (Environment.OSVersion.Platform == PlatformID.Unix)
                 {
-                    // Mono tries to run a file that is not a program and never reaches the desktop's opener.
+                    // Mono's shell execute starts no viewer for a document; xdg-open opens it in
+                    // the desktop's default app.
                     info.FileName = "xdg-open";
                     info.Arguments = "\"" + filename + "\"";
                 }
