@@ -309,9 +309,7 @@ namespace PQSmart
                 if (BoConnection.Connect())
                 {
                     PQSmartUnit unit = State.ConnectedUnit;
-                    InvokeHelper.SetText(labelModelName, unit.ModelName);
-                    InvokeHelper.SetText(labelSerialNumber, unit.Serial);
-                    InvokeHelper.SetText(labelDspVersion, unit.DSPVersion);
+                    ShowUnit(unit);
                     Trace.WriteLine(AppTextsCalrevel.CONNECTED + ": " + unit.ModelName + " " + unit.Serial, "I");
                     Thread pollThread = new Thread(PollValues);
                     pollThread.IsBackground = true;
@@ -327,6 +325,16 @@ namespace PQSmart
             {
                 Utilities.Utilities.HandleException(exc);
             }
+        }
+
+        /// <summary>
+        /// Shows the unit's model, serial and DSP version; called from worker threads.
+        /// </summary>
+        private void ShowUnit(PQSmartUnit unit)
+        {
+            InvokeHelper.SetText(labelModelName, unit.ModelName);
+            InvokeHelper.SetText(labelSerialNumber, unit.Serial);
+            InvokeHelper.SetText(labelDspVersion, unit.DSPVersion);
         }
 
         /// <summary>
@@ -598,8 +606,7 @@ namespace PQSmart
                 BoCommands.SetSystemInfo(serial, model, float.Parse(memory, CultureInfo.CurrentCulture));
                 // The unit's new identity, as the next identity query reads it.
                 State.ConnectedUnit = BoCommands.GetSystemInfo();
-                InvokeHelper.SetText(labelModelName, State.ConnectedUnit.ModelName);
-                InvokeHelper.SetText(labelSerialNumber, State.ConnectedUnit.Serial);
+                ShowUnit(State.ConnectedUnit);
                 Trace.WriteLine(AppTexts_PQSmart.SET_SYSTEM_INFO + ": " + State.ConnectedUnit.Serial + " " + State.ConnectedUnit.ModelName + " " + State.ConnectedUnit.MemoryMax, "I");
             });
         }

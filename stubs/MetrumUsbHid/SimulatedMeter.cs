@@ -67,7 +67,7 @@ namespace MetrumUsbHid
         /// <summary>
         /// The latest event in the text layout Parser.ParseEvent reads, empty when none.
         /// </summary>
-        private string latestEvent = "020;" + DateTime.Now.AddHours(-2).ToString("yyyy-MM-dd;HH:mm:ss;fff", CultureInfo.InvariantCulture);
+        private string latestEvent = "020;" + DateTime.Now.AddHours(-2).ToString(TimeFormat, CultureInfo.InvariantCulture);
 
         /// <summary>
         /// The unit's configuration: parameter tag to value text ("B3" is the nominal voltage).
@@ -243,9 +243,9 @@ namespace MetrumUsbHid
             double memoryUsed = Math.Min(memory, Math.Max(0, (now - dataStart).TotalDays) * memory / 60);
 
             byte[] b = new byte[3049];
-            PutString(b, 0, now.ToString("yyyy-MM-dd;HH:mm:ss;fff", CultureInfo.InvariantCulture), 23);
-            PutString(b, 23, dataStart.ToString("yyyy-MM-dd;HH:mm:ss;fff", CultureInfo.InvariantCulture), 23);
-            PutString(b, 46, now.ToString("yyyy-MM-dd;HH:mm:ss;fff", CultureInfo.InvariantCulture), 23);
+            PutString(b, 0, now.ToString(TimeFormat, CultureInfo.InvariantCulture), 23);
+            PutString(b, 23, dataStart.ToString(TimeFormat, CultureInfo.InvariantCulture), 23);
+            PutString(b, 46, now.ToString(TimeFormat, CultureInfo.InvariantCulture), 23);
             PutString(b, 69, latestEvent, 256);
             int i = 325;
             foreach (int count in eventCounts)
@@ -391,15 +391,13 @@ namespace MetrumUsbHid
 
         /// <summary>
         /// Recorded data between the two times of the request (23 ASCII chars each): the unit's
-        /// identity and event counts, then one line per storage interval (tag B6, in minutes; one
-        /// minute when not configured) after dataStart up to the unit's now, with the voltages L-N
-        /// and N-Earth the unit measured then.
+        /// identity and event counts, then one line per storage interval (tag B6, in minutes)
+        /// after dataStart up to the unit's now, with the voltages L-N and N-Earth the unit
+        /// measured then.
         /// </summary>
         private byte[] Download(byte[] data)
         {
-            string value;
-            double minutes = configuration.TryGetValue("B6", out value) ? double.Parse(value, CultureInfo.InvariantCulture) : 1;
-            TimeSpan interval = TimeSpan.FromMinutes(minutes);
+            TimeSpan interval = TimeSpan.FromMinutes(double.Parse(configuration["B6"], CultureInfo.InvariantCulture));
             DateTime from = ParseTime(data, 0);
             DateTime to = ParseTime(data, 23);
             if (from < dataStart)
@@ -417,9 +415,8 @@ namespace MetrumUsbHid
             long first = Math.Max(1, (long)Math.Ceiling((from - dataStart).Ticks / (double)interval.Ticks));
             for (DateTime t = dataStart.AddTicks(first * interval.Ticks); t <= to; t += interval)
             {
-                double phase = t.TimeOfDay.TotalDays * 8 * Math.PI;
                 sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd HH:mm:ss};{1:F2};{2:F2}",
-                    t, NominalVoltage * (1 + 0.02 * Math.Sin(phase)), 0.5 + 0.3 * Math.Abs(Math.Cos(phase))));
+                    t, LineVoltage(t), NeutralVoltage(t)));
             }
             return Encoding.ASCII.GetBytes(sb.ToString());
         }
