@@ -11,6 +11,7 @@ namespace PQSmart.Tests
     /// <summary>
     /// Long-time data series (L5) and hour values (L6).
     /// </summary>
+    [Collection("Logger")]
     public class LongTimeDataTests
     {
         private static readonly DateTime T0 = new DateTime(2024, 3, 1, 10, 0, 0);

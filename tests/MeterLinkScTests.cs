@@ -33,6 +33,7 @@ namespace PQSmart.Tests
     /// The SC framing, the safe-mode downloads, serial and modem lines and the IMeterConnection
     /// wrappers of ZalraNo against the stand-in meter on a free loopback port.
     /// </summary>
+    [Collection("Logger")]
     public class MeterLinkScTests : IDisposable
     {
         private static bool ptyAccepted = false;

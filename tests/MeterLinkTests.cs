@@ -15,6 +15,7 @@ namespace PQSmart.Tests
     /// The ZalraNo TCP meter link (MCOM_TCP_Socket, CommandController) against the stand-in meter
     /// on a free loopback port.
     /// </summary>
+    [Collection("Logger")]
     public class MeterLinkTests : IDisposable
     {
         private Meter meter = new Meter("0708150042");

@@ -15,6 +15,7 @@ namespace PQSmart.Tests
     /// <summary>
     /// The ZalraNo utilities (job L8), called the way other programs call them.
     /// </summary>
+    [Collection("Logger")]
     public class UtilitiesTests
     {
         [Fact]
