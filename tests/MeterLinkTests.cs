@@ -92,6 +92,25 @@ namespace PQSmart.Tests
         }
 
         [Fact]
+        public void PollingWithWaveformAndHarmonicsRaisesTheirCommandsWithTheData()
+        {
+            controller.UpdateWaveform = true;
+            controller.UpdateWaveformChannels = new string[] { "U1", "I1" };
+            controller.UpdateFlickerHarmonics = true;
+            controller.UpdateFlickerHarmonicsChannels = new string[] { "U1" };
+            controller.StartUpdate();
+            CommandCompletedEventArgs waveform = WaitFor(CommandController.COMMAND_REALTIME_WAVEFORM);
+            CommandCompletedEventArgs harmonics = WaitFor(CommandController.COMMAND_REALTIME_FLICKER_HARMONICS);
+            CommandCompletedEventArgs realTime = WaitFor(CommandController.COMMAND_REALTIME);
+            controller.StopUpdate();
+            Assert.True(waveform.Success && harmonics.Success, waveform.Message + waveform.Exception + harmonics.Message + harmonics.Exception);
+            Assert.Equal(new string[] { "U1", "I1" }, (string[])waveform.Info);
+            Assert.NotEmpty((byte[])waveform.Attachment);
+            // The harmonics reply starts with the THD of U1 that the real-time reply reports.
+            Assert.Equal(BitConverter.ToSingle((byte[])realTime.Attachment, 176), BitConverter.ToSingle((byte[])harmonics.Attachment, 0));
+        }
+
+        [Fact]
         public void ConfigurationIsReadAndWritten()
         {
             Assert.Equal(meter.Configuration, Encoding.ASCII.GetString(controller.RunCommandNoThread(CommandController.COMMAND_READ_CONFIG)));

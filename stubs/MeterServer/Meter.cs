@@ -18,6 +18,13 @@ namespace MeterServer
         /// </summary>
         public const string TimeFormat = "yyyy-MM-dd;HH:mm:ss;fff";
 
+        private const float NeutralVoltage = 0.4f;
+        private const float NeutralCurrent = 0.1f;
+        private const double PowerFactor = 0.95;
+        private const int SamplesPerPeriod = 128;
+        private const int TestSamplesPerSecond = 512;
+        private const int HighestHarmonic = 40;
+
         private string serial;
         private string user = "Admin";
         private string password = "<password>";
@@ -277,26 +284,103 @@ namespace MeterServer
                 }
                 float[] v = Values(now);
                 List<float> f = new List<float>();
-                f.AddRange(new float[] { v[0], v[1], v[2], 0.4f, v[3], v[4], v[5], 0.1f, v[6] });
+                f.AddRange(new float[] { v[0], v[1], v[2], NeutralVoltage, v[3], v[4], v[5], NeutralCurrent, v[6] });
                 for (int i = 0; i < 3; i++)
                 {
-                    f.Add(v[i] * v[3 + i] * 0.95f);
+                    f.Add(v[i] * v[3 + i] * (float)PowerFactor);
                 }
                 for (int i = 0; i < 3; i++)
                 {
-                    f.Add(v[i] * v[3 + i] * 0.31f);
+                    f.Add(v[i] * v[3 + i] * (float)Math.Sin(Math.Acos(PowerFactor)));
                 }
                 for (int i = 0; i < 3; i++)
                 {
                     f.Add(v[i] * v[3 + i]);
                 }
-                f.AddRange(new float[] { 0.95f, 0.95f, 0.95f, 2.1f, 2.3f, 2.2f, 8.5f, 9.1f, 7.7f, events.Count, records, StorageInterval });
-                for (int i = 0; i < 30; i++)
+                f.AddRange(new float[] { (float)PowerFactor, (float)PowerFactor, (float)PowerFactor });
+                for (int i = 0; i < 6; i++)
                 {
-                    Array.Copy(BitConverter.GetBytes(f[i]), 0, b, 92 + i * 4, 4);
+                    f.Add(Thd(i % 3, i >= 3));
                 }
+                f.AddRange(new float[] { events.Count, records, StorageInterval });
+                Floats(f).CopyTo(b, 92);
             }
             return b;
+        }
+
+        /// <summary>
+        /// The reply to a real-time measurement command that both framings take, null when the
+        /// command is none of them or its arguments do not read:
+        /// "&lt;5" + channel string: the waveforms; nothing in the library reads this reply, so
+        /// it is the plainest: for each chosen signal one period at the measured frequency, 128
+        /// samples of its sine from the clock's last whole second, as 32-bit floats (what follows
+        /// the channel string, as the PQ100 framing's last digit, is not read).
+        /// "=4" + channel string: the harmonics; nothing reads this reply either: for each chosen
+        /// signal its THD, then its levels of orders 2 to 40 in percent of the fundamental, as
+        /// 32-bit floats. The stand-in measures no flicker.
+        /// "?2D" + seconds: the test waveform, in the 26 + 14336 a second + 26 bytes the library
+        /// expects, framed as the licence blocks are: a block header, then 512 samples a second,
+        /// each the sines of U1-U3 and I1-I4 as seven 32-bit floats, then the header that ends
+        /// the blocks.
+        /// The channel string is a digit for each of the four channels: 1 voltage, 2 current,
+        /// 3 both (CommandsUtil.GetChannelArgumentString).
+        /// </summary>
+        public byte[] Measurement(string command)
+        {
+            string code = command.Length < 2 ? command : command.Substring(0, 2);
+            int seconds;
+            if (command.StartsWith("?2D") && int.TryParse(command.Substring(3), out seconds) && seconds > 0)
+            {
+                return TestWaveform(seconds);
+            }
+            if ((code != "<5" && code != "=4") || command.Length < 6)
+            {
+                return null;
+            }
+            List<float> f = new List<float>();
+            lock (this)
+            {
+                DateTime now = Now;
+                float[] v = Values(now);
+                for (int c = 0; c < 4; c++)
+                {
+                    int digit = command[2 + c] - '0';
+                    if (digit < 0 || digit > 3)
+                    {
+                        return null;
+                    }
+                    for (int current = 0; current < 2; current++)
+                    {
+                        if ((digit & (1 << current)) == 0)
+                        {
+                            continue;
+                        }
+                        if (code == "<5")
+                        {
+                            for (int i = 0; i < SamplesPerPeriod; i++)
+                            {
+                                f.Add(Sample(v, c, current == 1, now, i / (v[6] * SamplesPerPeriod)));
+                            }
+                            continue;
+                        }
+                        f.Add(Thd(c, current == 1));
+                        for (int order = 2; order <= HighestHarmonic; order++)
+                        {
+                            f.Add((float)HarmonicLevel(c, current == 1, order));
+                        }
+                    }
+                }
+            }
+            return Floats(f);
+        }
+
+        /// <summary>
+        /// Resets the energy counters: the 19-character time of the reset ("yyyy-MM-dd;HH:mm:ss").
+        /// The stand-in counts no energy.
+        /// </summary>
+        public byte[] ResetEnergy()
+        {
+            return Encoding.ASCII.GetBytes(Now.ToString("yyyy-MM-dd;HH:mm:ss", CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -324,12 +408,12 @@ namespace MeterServer
                 int left = licences.Count;
                 foreach (KeyValuePair<string, string> licence in licences)
                 {
-                    sb.AppendFormat("{0:X4}{1:X8}{2:X4}{3:X8}\r\n", left, licences.Count - left + 1, 0, 6);
+                    sb.Append(BlockHeader(left, licences.Count - left + 1, 6));
                     sb.Append(licence.Key).Append(licence.Value);
                     left--;
                 }
             }
-            sb.AppendFormat("{0:X4}{1:X8}{2:X4}{3:X8}\r\n", 0, 0, 0, 0);
+            sb.Append(BlockHeader(0, 0, 0));
             return Encoding.ASCII.GetBytes(sb.ToString());
         }
 
@@ -376,6 +460,91 @@ namespace MeterServer
                 }
                 return true;
             }
+        }
+
+        /// <summary>
+        /// The test waveform of the given seconds (see <see cref="Measurement"/>).
+        /// </summary>
+        private byte[] TestWaveform(int seconds)
+        {
+            List<float> f = new List<float>();
+            lock (this)
+            {
+                DateTime now = Now;
+                float[] v = Values(now);
+                for (int i = 0; i < TestSamplesPerSecond * seconds; i++)
+                {
+                    for (int signal = 0; signal < 7; signal++)
+                    {
+                        f.Add(Sample(v, signal < 3 ? signal : signal - 3, signal >= 3, now, (double)i / TestSamplesPerSecond));
+                    }
+                }
+            }
+            List<byte> b = new List<byte>(Encoding.ASCII.GetBytes(BlockHeader(1, 1, f.Count * 4)));
+            b.AddRange(Floats(f));
+            b.AddRange(Encoding.ASCII.GetBytes(BlockHeader(0, 0, 0)));
+            return b.ToArray();
+        }
+
+        /// <summary>
+        /// The instantaneous value of a channel's (0-3) voltage or current, the given seconds
+        /// after the last whole second before the time: a sine of its RMS value (channel 3: UN-E
+        /// and I4) at the measured frequency, the phases 120 degrees apart and the currents
+        /// lagging their voltages by the power factor's angle.
+        /// </summary>
+        private static float Sample(float[] v, int channel, bool current, DateTime time, double seconds)
+        {
+            float rms = channel == 3 ? (current ? NeutralCurrent : NeutralVoltage) : v[channel + (current ? 3 : 0)];
+            double t = time.TimeOfDay.TotalSeconds - Math.Floor(time.TimeOfDay.TotalSeconds) + seconds;
+            return (float)(rms * Math.Sqrt(2) * Math.Sin(2 * Math.PI * v[6] * t - channel * 2 * Math.PI / 3 - (current ? Math.Acos(PowerFactor) : 0)));
+        }
+
+        /// <summary>
+        /// The level of a harmonic order (2 to 40) of a channel's (0-3) voltage or current, in
+        /// percent of the fundamental: the odd orders fall with the order and the even ones are a
+        /// tenth of that, the currents' four times the voltages', each channel's 5 % above the
+        /// one before.
+        /// </summary>
+        private static double HarmonicLevel(int channel, bool current, int order)
+        {
+            double level = (current ? 24.0 : 6.0) / order * (1 + 0.05 * channel);
+            return order % 2 == 0 ? level / 10 : level;
+        }
+
+        /// <summary>
+        /// The total harmonic distortion of a channel's (0-3) voltage or current, in percent of
+        /// the fundamental, from its harmonic levels.
+        /// </summary>
+        private static float Thd(int channel, bool current)
+        {
+            double sum = 0;
+            for (int order = 2; order <= HighestHarmonic; order++)
+            {
+                sum += Math.Pow(HarmonicLevel(channel, current, order), 2);
+            }
+            return (float)Math.Sqrt(sum);
+        }
+
+        /// <summary>
+        /// The floats as 4-byte values one after the other.
+        /// </summary>
+        private static byte[] Floats(List<float> f)
+        {
+            byte[] b = new byte[f.Count * 4];
+            for (int i = 0; i < f.Count; i++)
+            {
+                Array.Copy(BitConverter.GetBytes(f[i]), 0, b, i * 4, 4);
+            }
+            return b;
+        }
+
+        /// <summary>
+        /// A 26-byte block header: blocks left (4 hex digits), block id (8), info 0 (4), data
+        /// length (8), CR LF.
+        /// </summary>
+        private static string BlockHeader(int left, int id, int length)
+        {
+            return string.Format("{0:X4}{1:X8}{2:X4}{3:X8}\r\n", left, id, 0, length);
         }
 
         /// <summary>

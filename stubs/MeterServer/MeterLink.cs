@@ -74,6 +74,18 @@ namespace MeterServer
         }
 
         /// <summary>
+        /// Hands back the bytes of a burst from the given index on, to be read as the next burst:
+        /// a request that followed the one before without a pause.
+        /// </summary>
+        public void Unread(byte[] burst, int from)
+        {
+            lock (received)
+            {
+                received.InsertRange(0, new ArraySegment<byte>(burst, from, burst.Length - from));
+            }
+        }
+
+        /// <summary>
         /// Sends bytes to the client.
         /// </summary>
         public void Write(byte[] data)

@@ -142,10 +142,15 @@ namespace MeterServer
                     {
                         Reply(meter.LicenceBlocks());
                     }
+                    else if (command == "?1C")
+                    {
+                        Reply(meter.ResetEnergy());
+                    }
                     else
                     {
-                        // Licence writes ("?9G") are refused, as is any command not known here.
-                        link.Write("0");
+                        // Waveforms, harmonics and the test waveform; licence writes ("?9G") are
+                        // refused, as is any command not known here.
+                        Reply(meter.Measurement(command));
                     }
                     break;
             }
@@ -167,8 +172,16 @@ namespace MeterServer
             link.Write(data);
         }
 
+        /// <summary>
+        /// '1' and the data, or '0' when there is none.
+        /// </summary>
         private void Reply(byte[] data)
         {
+            if (data == null)
+            {
+                link.Write("0");
+                return;
+            }
             byte[] b = new byte[data.Length + 1];
             b[0] = (byte)'1';
             Array.Copy(data, 0, b, 1, data.Length);

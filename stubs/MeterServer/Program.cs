@@ -7,7 +7,7 @@ using System.Threading;
 namespace MeterServer
 {
     /// <summary>
-    /// Starts the stand-in meter: MeterServer.exe PORT [SERIAL].
+    /// Starts the stand-in meter: MeterServer.exe PORT [SERIAL [PASSWORD]].
     /// </summary>
     public static class Program
     {
@@ -19,10 +19,14 @@ namespace MeterServer
             int port;
             if (args.Length < 1 || !int.TryParse(args[0], out port))
             {
-                Console.Error.WriteLine("usage: MeterServer.exe PORT [SERIAL]");
+                Console.Error.WriteLine("usage: MeterServer.exe PORT [SERIAL [PASSWORD]]");
                 return 2;
             }
             Meter meter = new Meter(args.Length > 1 ? args[1] : "0708150042");
+            if (args.Length > 2)
+            {
+                meter.Password = args[2];
+            }
             MeterListener listener = new MeterListener(meter);
             port = listener.Start(port);
             Console.WriteLine("Meter {0} listening on 127.0.0.1:{1}", meter.Serial, port);

@@ -40,8 +40,11 @@ namespace MeterServer
         {
             string text = Encoding.ASCII.GetString(burst);
             string command = text.StartsWith(meter.Serial) ? text.Substring(meter.Serial.Length) : "";
-            if (stream != null && (command == "C200" || command == "C210" || command == "C220"))
+            string ack = command.Substring(0, Math.Min(4, command.Length));
+            if (stream != null && (ack == "C200" || ack == "C210" || ack == "C220"))
             {
+                link.Unread(burst, meter.Serial.Length + 4);
+                command = ack;
                 if (command == "C220")
                 {
                     stream = null;

@@ -125,6 +125,11 @@ namespace MeterServer
             {
                 return meter.SystemInfo;
             }
+            byte[] measured = meter.Measurement(text);
+            if (measured != null)
+            {
+                return measured;
+            }
             if (dest == TopBoardAvr && format == FormatSetSystemInfo)
             {
                 ok = meter.SetSystemInfo(data);
@@ -142,6 +147,16 @@ namespace MeterServer
                 byte[] dsp = new byte[40];
                 Array.Copy(meter.VersionBytes(), dsp, 40);
                 return dsp;
+            }
+            else if (text == "l11")
+            {
+                // Nothing in the library reads the SC versions: the DSP and AVR versions, as the
+                // PQ100 framing's "l0" has them.
+                return meter.VersionBytes();
+            }
+            else if (text == "V210")
+            {
+                return meter.ResetEnergy();
             }
             else if ((code == "I_" && args.Length == 47) || (code == "F1" && args.Length == 1))
             {
