@@ -342,6 +342,7 @@ namespace MeterServer
             {
                 DateTime now = Now;
                 float[] v = Values(now);
+                double start = now.TimeOfDay.TotalSeconds % 1;
                 for (int c = 0; c < 4; c++)
                 {
                     int digit = command[2 + c] - '0';
@@ -359,7 +360,7 @@ namespace MeterServer
                         {
                             for (int i = 0; i < SamplesPerPeriod; i++)
                             {
-                                f.Add(Sample(v, c, current == 1, now, i / (v[6] * SamplesPerPeriod)));
+                                f.Add(Sample(v, c, current == 1, start + i / (v[6] * SamplesPerPeriod)));
                             }
                             continue;
                         }
@@ -472,11 +473,12 @@ namespace MeterServer
             {
                 DateTime now = Now;
                 float[] v = Values(now);
+                double start = now.TimeOfDay.TotalSeconds % 1;
                 for (int i = 0; i < TestSamplesPerSecond * seconds; i++)
                 {
                     for (int signal = 0; signal < 7; signal++)
                     {
-                        f.Add(Sample(v, signal < 3 ? signal : signal - 3, signal >= 3, now, (double)i / TestSamplesPerSecond));
+                        f.Add(Sample(v, signal < 3 ? signal : signal - 3, signal >= 3, start + (double)i / TestSamplesPerSecond));
                     }
                 }
             }
@@ -487,15 +489,14 @@ namespace MeterServer
         }
 
         /// <summary>
-        /// The instantaneous value of a channel's (0-3) voltage or current, the given seconds
-        /// after the last whole second before the time: a sine of its RMS value (channel 3: UN-E
-        /// and I4) at the measured frequency, the phases 120 degrees apart and the currents
-        /// lagging their voltages by the power factor's angle.
+        /// The instantaneous value of a channel's (0-3) voltage or current at t seconds after a
+        /// whole second of the clock: a sine of its RMS value (channel 3: UN-E and I4) at the
+        /// measured frequency, the phases 120 degrees apart and the currents lagging their
+        /// voltages by the power factor's angle.
         /// </summary>
-        private static float Sample(float[] v, int channel, bool current, DateTime time, double seconds)
+        private static float Sample(float[] v, int channel, bool current, double t)
         {
             float rms = channel == 3 ? (current ? NeutralCurrent : NeutralVoltage) : v[channel + (current ? 3 : 0)];
-            double t = time.TimeOfDay.TotalSeconds - Math.Floor(time.TimeOfDay.TotalSeconds) + seconds;
             return (float)(rms * Math.Sqrt(2) * Math.Sin(2 * Math.PI * v[6] * t - channel * 2 * Math.PI / 3 - (current ? Math.Acos(PowerFactor) : 0)));
         }
 
