@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -26,6 +27,44 @@ namespace PQSmart.Tests
             {
                 Skip = "socat is not installed";
             }
+        }
+    }
+
+    /// <summary>
+    /// A TCP link on which a line fault comes with the next reads: noise in front of what the
+    /// meter sends, or one byte of the next package altered.
+    /// </summary>
+    public class NoisyLink : MCOM_TCP_Socket
+    {
+        /// <summary>
+        /// Bytes the next reads give before the meter's own.
+        /// </summary>
+        public byte[] Noise = new byte[0];
+
+        /// <summary>
+        /// When set, the next read of a package has one data byte altered.
+        /// </summary>
+        public bool AlterNextPackage;
+
+        /// <summary>
+        /// Reads from the meter, with the fault put in.
+        /// </summary>
+        public override byte[] ReadDataBytes(int nrOfBytes, int waitTime, out int bytesRead)
+        {
+            if (Noise.Length > 0)
+            {
+                byte[] noise = Noise.Take(nrOfBytes).ToArray();
+                Noise = Noise.Skip(noise.Length).ToArray();
+                bytesRead = noise.Length;
+                return noise;
+            }
+            byte[] data = base.ReadDataBytes(nrOfBytes, waitTime, out bytesRead);
+            if (AlterNextPackage && data.Length > 100)
+            {
+                data[20] ^= 1;
+                AlterNextPackage = false;
+            }
+            return data;
         }
     }
 
@@ -66,9 +105,9 @@ namespace PQSmart.Tests
         [DllImport("__Internal")]
         private static extern void mono_dllmap_insert(IntPtr assembly, string dll, string func, string tdll, string tfunc);
 
-        private MCOM_TCP_Socket LogIn()
+        private MCOM_TCP_Socket LogIn(MCOM_TCP_Socket socket = null)
         {
-            MCOM_TCP_Socket socket = new MCOM_TCP_Socket();
+            socket = socket ?? new MCOM_TCP_Socket();
             Assert.True(socket.Connect(info).Success);
             socket.SetSleepTimeLogin(200);
             Assert.True(socket.PQ100Login(info).Success);
@@ -136,6 +175,21 @@ namespace PQSmart.Tests
         }
 
         [Fact]
+        public void ScBinaryUserCommandIsSentInScPacketsAndAnAlteredPackageRefused()
+        {
+            info.Protocol = MeterInfoModel.ProtocolType.SC;
+            NoisyLink link = new NoisyLink();
+            CommandController controller = new CommandController(info, LogIn(link));
+            CommandData cd = new CommandData();
+            cd.Command = CommandController.COMMAND_USER_COMMAND_BINARY;
+            cd.CommandBytes = Encoding.ASCII.GetBytes("E0");
+            Assert.Equal(meter.Configuration, Encoding.ASCII.GetString(controller.RunCommandNoThread(cd)));
+            link.AlterNextPackage = true;
+            Assert.Throws<CalrevelConnectionException>(() => controller.RunCommandNoThread(CommandController.COMMAND_READ_CONFIG));
+            controller.Dispose();
+        }
+
+        [Fact]
         public void ScDownloadIsAbortedOrWritesTheRecordedRangeToTheFile()
         {
             info.Protocol = MeterInfoModel.ProtocolType.SC;
@@ -151,7 +205,17 @@ namespace PQSmart.Tests
         {
             SafeModeDataHandler.ConnectedMeter = info;
             SafeModeDataHandler.Connection = LogIn();
-            SafeModeDataHandler.Download(file, false, false, false, false, from, to);
+            // The range goes to the meter in the Gregorian calendar whatever the culture.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                SafeModeDataHandler.Download(file, false, false, false, false, from, to);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
             byte[] expected = Encoding.ASCII.GetBytes(meter.Configuration + SafeModeFraming.EmptyRegister).Concat(meter.Recorded(from, to)).ToArray();
             Assert.Equal(expected, File.ReadAllBytes(file));
             SafeModeDataHandler.Connection.Dispose();
@@ -165,6 +229,19 @@ namespace PQSmart.Tests
             Assert.Equal(meter.Recorded(from, to), Download(controller));
             Assert.True(controller.SafeModeAvailable.Value);
             controller.Dispose();
+        }
+
+        [Fact]
+        public void SafeModeDspDownloadAfterALostCarrierStartsAfresh()
+        {
+            NoisyLink link = new NoisyLink();
+            SafeModeDownloadDsp dsp = new SafeModeDownloadDsp(info, LogIn(link));
+            link.Noise = Encoding.ASCII.GetBytes("\r\nNO CARRIER\r\n");
+            CalrevelConnectionException failed = Assert.Throws<CalrevelConnectionException>(() => dsp.Download(file, false, false, false, false, false, from, to));
+            Assert.Equal(SafeModeDownloadDsp.ErrorCause.NO_CARRIER, failed.Data["ErrorCause"]);
+            dsp.Download(file, false, false, false, false, false, from, to);
+            Assert.Equal(meter.Recorded(from, to), File.ReadAllBytes(file));
+            link.Dispose();
         }
 
         [SocatFact]
@@ -196,6 +273,7 @@ namespace PQSmart.Tests
             link.writeData(info.SerialNumber + "l0");
             Assert.StartsWith("1" + meter.Versions[0], link.readData(2000));
             Assert.True(link.close(info));
+            Assert.Throws<CalrevelConnectionException>(() => link.writeData(info.SerialNumber + "l0"));
             link.ForceClose();
         }
 

@@ -111,6 +111,25 @@ namespace PQSmart.Tests
         }
 
         [Fact]
+        public void ACommandCompletedHandlerCanQueueACommandFromAnotherThread()
+        {
+            bool queued = false;
+            controller.CommandCompleted += (sender, cea) =>
+            {
+                if (cea.Method == CommandController.COMMAND_GETVERSION)
+                {
+                    Thread other = new Thread(() => controller.RunCommand(CommandController.COMMAND_READ_CONFIG));
+                    other.Start();
+                    queued = other.Join(5000);
+                }
+            };
+            controller.StartUpdate(false);
+            controller.RunCommand(CommandController.COMMAND_GETVERSION);
+            Assert.True(WaitFor(CommandController.COMMAND_READ_CONFIG).Success);
+            Assert.True(queued);
+        }
+
+        [Fact]
         public void ConfigurationIsReadAndWritten()
         {
             Assert.Equal(meter.Configuration, Encoding.ASCII.GetString(controller.RunCommandNoThread(CommandController.COMMAND_READ_CONFIG)));

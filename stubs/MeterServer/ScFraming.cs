@@ -260,8 +260,8 @@ namespace MeterServer
 
         /// <summary>
         /// The reply data, after its length in 8 hex digits, in packets of dataSize bytes; with
-        /// acks, filled up to the last group the client acks, else with filler up to the next
-        /// group of eight (a whole group when they fill theirs).
+        /// acks, filled up to the last group the client acks, else with filler up to the end of
+        /// the group of eight.
         /// </summary>
         private List<byte[]> Packets(byte[] request, byte[] reply, int dataSize, bool filler)
         {
@@ -276,7 +276,7 @@ namespace MeterServer
             }
             else if (filler)
             {
-                total = count + 8 - count % 8;
+                total = count + (8 - count % 8) % 8;
             }
             List<byte[]> packets = new List<byte[]>();
             for (int i = 0; i < total; i++)

@@ -338,6 +338,7 @@ namespace ZalraNo.Connection
 
 		public void StartUpdate(bool withRealTime)
 		{
+			shutDown = false;
 			if(commandsThread != null)
 			{
 				commandsThread = null;
@@ -380,20 +381,25 @@ namespace ZalraNo.Connection
 		{
 			while(!shutDown)
 			{
+				CommandData cd = null;
 				try
 				{
 					Monitor.Enter(commandQueue);
 					if(commandQueue.Count > 0)
 					{
-						CommandData cd = commandQueue.Dequeue();
-						ExecuteCommand(cd);
+						cd = commandQueue.Dequeue();
 					}
 				}catch(Exception){}
 				finally
 				{
 					try{Monitor.Exit(commandQueue);}catch{}
-					Thread.Sleep(50);
 				}
+				// Run outside the queue lock, so callers can queue commands meanwhile.
+				if(cd != null)
+				{
+					ExecuteCommand(cd);
+				}
+				Thread.Sleep(50);
 			}
 		}
 
@@ -696,7 +702,7 @@ namespace ZalraNo.Connection
 					}
 					if(!oldFormat)
 					{
-						req+= cd.From.ToString("yyyy-MM-dd;HH:mm:ss;fff")+cd.To.ToString("yyyy-MM-dd;HH:mm:ss;fff");
+						req+= cd.From.ToString("yyyy-MM-dd;HH:mm:ss;fff", CultureInfo.InvariantCulture)+cd.To.ToString("yyyy-MM-dd;HH:mm:ss;fff", CultureInfo.InvariantCulture);
 					}
 				}
 
@@ -785,6 +791,7 @@ namespace ZalraNo.Connection
 								}
 								finally
 								{
+									SafeModeDataHandler.DownloadedPercent -= new SafeModeDataHandler.PercentEventHandler(SafeModeDataHandler_DownloadedPercent);
 									try{Monitor.Exit(this.monitorSafeModeOld);}catch{}
 								}
 							}
@@ -831,6 +838,7 @@ namespace ZalraNo.Connection
 									MCOM_SerialPort msp = (MCOM_SerialPort)Connection;
 									msp.DownloadedPercent += new ZalraNo.Connection.PercentEventHandler(p_DownloadedPercent);
 									byte[] data = msp.Download(totalNoOfBytes, 6000, 5000);
+									msp.DownloadedPercent -= new ZalraNo.Connection.PercentEventHandler(p_DownloadedPercent);
 									bw.Write(data);
 									if(data.Length < totalNoOfBytes)
 									{
@@ -1006,7 +1014,7 @@ namespace ZalraNo.Connection
 						break;
 					case COMMAND_SYNCHRONIZE:
 						noOfExpectedBytes = 0;
-						ExecutePQ100Internal("LG"+DateTime.Now.ToString("yyyy-MM-dd;HH:mm:ss;fff"), noOfExpectedBytes);
+						ExecutePQ100Internal("LG"+DateTime.Now.ToString("yyyy-MM-dd;HH:mm:ss;fff", CultureInfo.InvariantCulture), noOfExpectedBytes);
 						break;
 					case COMMAND_WRITE_CONFIG:
 						noOfExpectedBytes = 0;
@@ -1225,7 +1233,7 @@ namespace ZalraNo.Connection
 					Logger.LogBytesPackage("READ PQ100 OKBYTE", ok);
 					if(ok.Length == 0)
 					{
-						throw new Exception("No reply on command "+command);
+						throw new Exception("No reply on command "+beginOfCommand);
 					}
 					else if(ok[0] != '1')
 					{
@@ -1439,7 +1447,7 @@ namespace ZalraNo.Connection
 						break;
 					case COMMAND_SYNCHRONIZE:
 						noOfExpectedBytes = 0;
-						ExecuteCommandExplicit("LG"+DateTime.Now.ToString("yyyy-MM-dd;HH:mm:ss;fff"), noOfExpectedBytes, (byte)0x33, (byte)0x37, ACK_OK, ACK_OK);
+						ExecuteCommandExplicit("LG"+DateTime.Now.ToString("yyyy-MM-dd;HH:mm:ss;fff", CultureInfo.InvariantCulture), noOfExpectedBytes, (byte)0x33, (byte)0x37, ACK_OK, ACK_OK);
 						break;
 					case COMMAND_WRITE_CONFIG:
 						noOfExpectedBytes = 0;
@@ -1580,7 +1588,7 @@ namespace ZalraNo.Connection
 
 					case COMMAND_USER_COMMAND_BINARY:
 						noOfExpectedBytes = -1;
-						data = this.ExecutePQ100Internal(cd.CommandBytes, noOfExpectedBytes);
+						data = ExecuteCommandExplicit(cd.CommandBytes, noOfExpectedBytes, (byte)0x33, SOURCE_DEST__DSP, ACK_OK, ACK_OK);
 						break;
 
 					default:
@@ -1927,6 +1935,7 @@ namespace ZalraNo.Connection
 
 			int count = 1;
 			byte[] bytes = new byte[0];
+			long noOfTotalBytes = 0;
 			int origTimeout = READ_TIMEOUT;
 			try
 			{
@@ -1949,7 +1958,7 @@ namespace ZalraNo.Connection
 				}
 
 				bytes = new byte[noTotal];
-				long noOfTotalBytes = Math.Min(DATASIZE_READ-8, noTotal);
+				noOfTotalBytes = Math.Min(DATASIZE_READ-8, noTotal);
 				Array.Copy(buffer, 8, bytes, 0, noOfTotalBytes);
 				#endregion
 
@@ -2003,7 +2012,7 @@ namespace ZalraNo.Connection
 						}
 					}
 				}
-				if(multipleOfEight && !ConnectedMeter.IsSSR)
+				if(multipleOfEight && !ConnectedMeter.IsSSR && count % 8 != 0)
 				{
 					Logger.DebugLogPackage("ZALRANO => ReadSC MultipleOfEight = true");
 					// if not multiple of eigth, we will end up with junk in the buffer. Reading it here.
@@ -2021,7 +2030,7 @@ namespace ZalraNo.Connection
 				{
 					if(downloading)
 					{
-						binWriter_SCdownload.Write(bytes);
+						binWriter_SCdownload.Write(bytes, 0, (int)noOfTotalBytes);
 					}
 				}
 				catch
@@ -2353,6 +2362,10 @@ namespace ZalraNo.Connection
 				for(int i = 0 ; i < bytesToRead-2 ; i++)
 				{
 					calculatedCRC += dataBytes[i];
+				}
+				if(receivedCRC != calculatedCRC)
+				{
+					throw new Exception("Checksum " + receivedCRC + " received, " + calculatedCRC + " calculated");
 				}
 
 				if(isCodePackage != expectingAckCode)

@@ -72,6 +72,7 @@ namespace ZalraNo.Connection {
             int blockSize = 0;
             indexCounter = -1;
             garbageStripFix = 1;
+            latestBlockString = new string('x', 128);
 
             System.Globalization.NumberFormatInfo percentFormatProvider = new System.Globalization.NumberFormatInfo();
             percentFormatProvider.PercentDecimalDigits = 0;
@@ -130,7 +131,7 @@ namespace ZalraNo.Connection {
                         conn.WriteData(connectedMeter.SerialNumber + "Q12");
                     }
                 } else {
-                    string fromToStr = from.ToString("yyyy-MM-dd;HH:mm:ss;fff") + to.ToString("yyyy-MM-dd;HH:mm:ss;fff");
+                    string fromToStr = from.ToString("yyyy-MM-dd;HH:mm:ss;fff", System.Globalization.CultureInfo.InvariantCulture) + to.ToString("yyyy-MM-dd;HH:mm:ss;fff", System.Globalization.CultureInfo.InvariantCulture);
                     if (shortFlicker) {
                         conn.WriteData(connectedMeter.SerialNumber + "R_8" + fromToStr);
                     } else if (interHarm) {

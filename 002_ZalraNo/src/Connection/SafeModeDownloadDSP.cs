@@ -97,6 +97,8 @@ namespace ZalraNo.Connection
     {
       Flush();
       this.aborted = false;
+      this.noCarrierDetected = false;
+      this.dataTransferStopped = false;
       this.firstPackage = true;
       long fileLength = 0;
       int bytesReceived = 0;
@@ -119,7 +121,7 @@ namespace ZalraNo.Connection
         else { cmd += "2"; }
         string argPackLen = ARG_PACKET_LENGTH_NA;
         cmd += argPackLen;
-        string arguments = from.ToString("yyyy-MM-dd;HH:mm:ss;fff") + to.ToString("yyyy-MM-dd;HH:mm:ss;fff");
+        string arguments = from.ToString("yyyy-MM-dd;HH:mm:ss;fff", System.Globalization.CultureInfo.InvariantCulture) + to.ToString("yyyy-MM-dd;HH:mm:ss;fff", System.Globalization.CultureInfo.InvariantCulture);
         cmd += arguments;
         this.Connection.WriteData(this.connectedMeter.SerialNumber + cmd);
         Logger.LogBytes(Encoding.ASCII.GetBytes(connectedMeter.SerialNumber + cmd));

@@ -56,6 +56,11 @@ namespace ZalraNo.Connection
 
             try
             {
+                // The port of an earlier connect is closed before a new one is made.
+                if (serialPort != null)
+                {
+                    ForceClose();
+                }
                 serialPort = new SerialPort();
                 serialPort.BaudRate = baudRate;
                 serialPort.DataBits = dataBits;
@@ -68,10 +73,6 @@ namespace ZalraNo.Connection
 
                 serialPort.RtsEnable = true;
                 serialPort.DtrEnable = true;
-
-                // On the first connect, serialPort is the new, unopened port, so nothing is
-                // closed.
-                ForceClose();
 
                 serialPort.Open();
 

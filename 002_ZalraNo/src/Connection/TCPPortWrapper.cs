@@ -69,7 +69,8 @@ namespace ZalraNo.Connection
 
         //Create an IPEndPoint , IP address + port
         IPEndPoint remoteEndPoint = new IPEndPoint(remoteAddr, port);
-        //Create a TCP socket
+        //Create a TCP socket, closing the one of an earlier connect
+        if (client != null) client.Close();
         client = new TcpClient(meterInfoModel.IpAddress, port);
 
         cm_SocketOpened = true;
@@ -114,6 +115,8 @@ namespace ZalraNo.Connection
           byte[] message = Encoding.ASCII.GetBytes(meterInfoModel.SerialNumber + "a0");
           stream.Write(message, 0, message.Length);
           System.Threading.Thread.Sleep(3000);
+          stream.Close();
+          client.Close();
           retVal = true;
         }
         catch (Exception ex)
