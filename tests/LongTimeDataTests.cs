@@ -83,6 +83,16 @@ namespace PQSmart.Tests
             Assert.Equal(pst ? "Pst" : "Plt", LongTimeData.GetChannelNames(id)[1][0]);
         }
 
+        [Fact]
+        public void GetChannelFindsHarmonicsByTheRecordingsHarmonicCount()
+        {
+            LongTimeData ltd = new LongTimeData(LongTimeData.ID_INDIVIDUAL_VOLT_HARM, 40, "00", "00", "", 600, T0, 0);
+            for (int i = 0; i < ltd.GetNoOfChannels(); i++)
+                ltd.ChannelData[i] = new ChannelDataModel();
+            Assert.Same(ltd.ChannelData[45], ltd.GetChannel("U2 H6"));
+            Assert.Same(ltd.ChannelData[119], ltd.GetChannel("U3 H40"));
+        }
+
         [Theory]
         [InlineData("0001", 0, 1000, "kV")]
         [InlineData("001A", 0, 1, "kWh")]

@@ -1483,7 +1483,7 @@ namespace ZalraNo.Model.Event
             string[] sa = channelNameString.Split(new char[]{' '});
             string chName1 = sa.Length > 0 ? sa[0] : "";
             string chName2 = sa.Length > 1 ? sa[1] : "";
-            int index = LongTimeData.GetChannelIndex(this.id, chName1, chName2);
+            int index = LongTimeData.GetChannelIndex(this.id, chName1, chName2, this.DescriptionByte);
             if (index > -1)
                 channel = this.ChannelData[index];
             return channel;
