@@ -93,6 +93,14 @@ namespace PQSmart.Tests
             Assert.Same(ltd.ChannelData[119], ltd.GetChannel("U3 H40"));
         }
 
+        [Fact]
+        public void ValueAfterTheStartOfASingleValueRunIsNaN()
+        {
+            List<ChannelDataModel> runs = ChannelDataModel.GetChannelData(new List<TimeStampDouble> { new TimeStampDouble { Time = T0, Value = 7 } });
+            Assert.Equal(7, runs[0].GetValue(T0));
+            Assert.Equal(double.NaN, runs[0].GetValue(T0.AddMinutes(10)));
+        }
+
         [Theory]
         [InlineData("0001", 0, 1000, "kV")]
         [InlineData("001A", 0, 1, "kWh")]

@@ -319,14 +319,15 @@ namespace ZalraNo.Model.Event
         /// <returns>Value at given date</returns>
         public double GetValue(DateTime t)
         {
-            // Times before StartTime, or past the last sample, return NaN.
+            // Times before StartTime, or past the last sample, return NaN. So do times after the
+            // start of a single-value run, whose rate -1 gives a negative index.
             TimeSpan ts = t - startTime;
             if (ts.TotalSeconds >= 0)
             {
                 // The index is rounded to the nearest sample. For a rate of 3600 and 5400 seconds
                 // after the start, 1.5 rounds to 2, because Math.Round rounds halves to even.
                 int index = (int)(Math.Round(ts.TotalSeconds / this.sampleRate));
-                if (values.Count > index)
+                if (index >= 0 && values.Count > index)
                 {
                     return values[index];
                 }
