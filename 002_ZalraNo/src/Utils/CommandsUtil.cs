@@ -592,12 +592,17 @@ namespace ZalraNo.Utils
                     info.FileName = "xdg-open";
                     info.Arguments = "\"" + filename + "\"";
                 }
-                System.Diagnostics.Process p = new System.Diagnostics.Process();
-                p.StartInfo = info;
-                p.Start();
-                // Waits at most 10 seconds. A viewer that stays open does not block longer, and no
-                // error is raised when the wait times out.
-                p.WaitForExit(10000);
+                using (System.Diagnostics.Process p = new System.Diagnostics.Process())
+                {
+                    p.StartInfo = info;
+                    // Start returns false when a running viewer takes the file, leaving no process
+                    // to wait for. Otherwise waits at most 10 seconds. A viewer that stays open does
+                    // not block longer, and no error is raised when the wait times out.
+                    if (p.Start())
+                    {
+                        p.WaitForExit(10000);
+                    }
+                }
             }
             catch (Exception ex)
             {
