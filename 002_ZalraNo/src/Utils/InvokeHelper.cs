@@ -172,13 +172,29 @@ namespace ZalraNo.Utils
         public static extern int GetScrollPos(System.IntPtr hWnd, int nBar);
 
         /// <summary>
-        /// Gets the scroll size for the textBox control.
+        /// Gets the scroll range for the textBox control.
+        /// </summary>
+        /// <param name="hWnd">Control handle.</param>
+        /// <param name="nBar">'0' for horizontal scroll, '1' for vertical bar.</param>
+        /// <param name="lpMinPos">Minimum scroll position.</param>
+        /// <param name="lpMaxPos">Maximum scroll position.</param>
+        /// <returns></returns>
+        [DllImport("user32.dll")]
+        public static extern bool GetScrollRange(System.IntPtr hWnd, int nBar, out int lpMinPos, out int lpMaxPos);
+
+        /// <summary>
+        /// Gets the scroll size for the textBox control: the width of its scroll range. user32
+        /// exports no GetScrollSize.
         /// </summary>
         /// <param name="hWnd">Control handle.</param>
         /// <param name="nBar">'0' for horizontal scroll, '1' for vertical bar.</param>
         /// <returns></returns>
-        [DllImport("user32.dll")]
-        public static extern int GetScrollSize(System.IntPtr hWnd, int nBar);
+        public static int GetScrollSize(System.IntPtr hWnd, int nBar)
+        {
+            int min, max;
+            GetScrollRange(hWnd, nBar, out min, out max);
+            return max - min;
+        }
         #endregion
 
         #region ----- ComboBox -----
@@ -757,7 +773,7 @@ namespace ZalraNo.Utils
             }
             else
             {
-                // This call matches the IntPtr extern overload, not this method, because the first
+                // This call matches the IntPtr overload, not this method, because the first
                 // argument is an IntPtr.
                 return GetScrollSize(textBox.Handle, nBar);
             }
