@@ -14,15 +14,16 @@ namespace ZalraNo.Utils
          /// </summary>
          public static bool ScrolledToBottom(TextBox textBox, int offset) 
         {
-            // Marshalled so this can be called from a background thread, but textBox.Lines below
-            // is read on the calling thread.
+            // Marshalled so this can be called from a background thread. textBox.Lines is read
+            // on the UI thread too.
             int scrollPos = ZalraNo.Utils.InvokeHelper.GetScrollPosition(textBox, 1);
+            int lineCount = (int)textBox.Invoke(new System.Func<int>(delegate { return textBox.Lines.Length; }));
             int offsetPos = offset;            
             int val = scrollPos + offsetPos;
             
             //textBox.Lines is zero-based, but
             //scrollble lines are 1-based, so subtract 1.
-            if (val >= textBox.Lines.Length - 1)
+            if (val >= lineCount - 1)
             {
                 return true;
             }
