@@ -239,9 +239,7 @@ namespace ZalraNo.Utils
             }
             else
             {
-                // Only the upper bound is checked. A negative index passes this test and reaches
-                // the indexer, which throws instead of returning false.
-                if (cb.Items.Count > index)
+                if (index >= 0 && cb.Items.Count > index)
                 {
                     // This replaces an existing slot and never grows the list, so an index equal
                     // to Count returns false.
