@@ -20,7 +20,7 @@ namespace ZalraNo.Utils
                     (
                         (e.KeyChar == '.' || e.KeyChar == ',') || // decimal delimiter      
                         e.KeyChar == 8 || // backspace
-                        e.KeyChar == '-'
+                        (e.KeyChar == '-' && (this.SelectionStart == 0 || AllZeroes(Text)) && this.Text.IndexOf('-') == -1) // one leading minus
                     )
                )
             {
@@ -41,8 +41,8 @@ namespace ZalraNo.Utils
                 }
                 
                 // A leading zero is replaced by the first nonzero key, so "0" then "5" gives "5".
-                // Empty text also counts as all zeroes.
-                if ((AllZeroes(Text) && e.KeyChar != '0') && (e.KeyChar != '.' && e.KeyChar != ','))
+                // Empty text also counts as all zeroes. Backspace deletes one zero.
+                if ((AllZeroes(Text) && e.KeyChar != '0' && e.KeyChar != 8) && (e.KeyChar != '.' && e.KeyChar != ','))
                 {
                     this.Text = "";                   
                 }
