@@ -4,8 +4,8 @@ using System.Windows.Forms;
 namespace PQSmart.Utilities
 {
     /// <summary>
-    /// Filters keystrokes only: digits, '.', ',', '-' and backspace pass. Pasted text is not
-    /// checked.
+    /// Filters keystrokes only: digits, '.', ',', one leading '-' and backspace pass. Pasted
+    /// text is not checked.
     /// </summary>
     public class NumericTextBox : System.Windows.Forms.TextBox
     {
@@ -18,7 +18,7 @@ namespace PQSmart.Utilities
 
         private void OnKeyPressed(object sender, KeyPressEventArgs e)
         {
-            if ((e.KeyChar >= '0' && e.KeyChar <= '9') || e.KeyChar == '.' || e.KeyChar == ',' || e.KeyChar == '\b' || e.KeyChar == '-')
+            if ((e.KeyChar >= '0' && e.KeyChar <= '9') || e.KeyChar == '.' || e.KeyChar == ',' || e.KeyChar == '\b' || (e.KeyChar == '-' && (this.SelectionStart == 0 || AllZeroes(this.Text)) && this.Text.IndexOf('-') == -1))
             {
                 string sep = System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
 
@@ -43,8 +43,8 @@ namespace PQSmart.Utilities
                 }
 
                 // Empty text also counts as all zeroes, so clearing it is then a no-op. Backspace
-                // on "0" clears the text first.
-                if (AllZeroes(this.Text) && e.KeyChar != '0' && e.KeyChar != '.' && e.KeyChar != ',')
+                // deletes one zero.
+                if (AllZeroes(this.Text) && e.KeyChar != '0' && e.KeyChar != '\b' && e.KeyChar != '.' && e.KeyChar != ',')
                 {
                     // if we're all-on-zeroes, and then the user types another 
                     // number - it should just replace the zero:
