@@ -64,6 +64,29 @@ namespace PQSmart.Tests
         }
 
         [Fact]
+        public void TrendGraphsRedrawOnTheWindowsThread()
+        {
+            State.AllValuesSinceConnection.Add(new ValuesAtTime(DateTime.Now, 230, 1, 229, 0.5, 231, 1.5));
+            using (TrendGraphs graphs = new TrendGraphs())
+            {
+                System.Collections.Generic.List<int> drawingThreads = new System.Collections.Generic.List<int>();
+                Find<ZedGraphControl>(graphs, "zedGraphControlLN").GraphPane.AxisChangeEvent +=
+                    pane => { lock (drawingThreads) { drawingThreads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId); } };
+                graphs.Show();
+                for (int i = 0; i < 15; i++)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(100);
+                }
+                lock (drawingThreads)
+                {
+                    Assert.NotEmpty(drawingThreads);
+                    Assert.All(drawingThreads, id => Assert.Equal(System.Threading.Thread.CurrentThread.ManagedThreadId, id));
+                }
+            }
+        }
+
+        [Fact]
         public void AboutShowsTheConnectedUnitAndTheModesName()
         {
             PQSmartUnit unit = new PQSmartUnit();

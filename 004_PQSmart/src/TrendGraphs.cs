@@ -196,13 +196,21 @@ namespace PQSmart
 
                     Monitor.Exit(State.AllValuesSinceConnection);
 
-                    if (zgCThatIsPanned == null || zedGraphControlLN != zgCThatIsPanned)
+                    // Drawn on the UI thread, which also paints, zooms and pans the same panes;
+                    // until the window exists there is nothing to draw on.
+                    if (IsHandleCreated)
                     {
-                        DrawGraph(allValues_LN, allValues_LN_min, allValues_LN_max, lastIndex, zedGraphControlLN, bufferLN, Color.Black);
-                    }
-                    if (zgCThatIsPanned == null || zedGraphControlNEarth != zgCThatIsPanned)
-                    {
-                        DrawGraph(allValues_NEarth, allValues_NEarth_min, allValues_NEarth_max, lastIndex, zedGraphControlNEarth, bufferNEarth, Color.Green);
+                        Invoke(new MethodInvoker(delegate
+                        {
+                            if (zgCThatIsPanned == null || zedGraphControlLN != zgCThatIsPanned)
+                            {
+                                DrawGraph(allValues_LN, allValues_LN_min, allValues_LN_max, lastIndex, zedGraphControlLN, bufferLN, Color.Black);
+                            }
+                            if (zgCThatIsPanned == null || zedGraphControlNEarth != zgCThatIsPanned)
+                            {
+                                DrawGraph(allValues_NEarth, allValues_NEarth_min, allValues_NEarth_max, lastIndex, zedGraphControlNEarth, bufferNEarth, Color.Green);
+                            }
+                        }));
                     }
                 }
                 catch (System.Threading.ThreadAbortException) { } // Thrown when the thread is aborted while the program closes; can be ignored.
@@ -277,10 +285,12 @@ namespace PQSmart
             gp.YAxis.ResetAutoScale(gp, graphicsObj);
 
             gp.Draw(graphicsObj);
-            // Draws straight onto the control's surface from the worker thread, copying the buffer
-            // at 0,0 without scaling.
+            graphicsObj.Dispose();
+            // Draws straight onto the control's surface, copying the buffer at 0,0 without
+            // scaling.
             Graphics zgcGraphics = InvokeHelper.GetGraphics(zgc);
             zgcGraphics.DrawImageUnscaled(buffer, 0, 0);
+            zgcGraphics.Dispose();
         }
 
         /// <summary>
