@@ -126,6 +126,23 @@ namespace PQSmart.Tests
             Assert.False(State.CurrentConfiguration.ContainsKey("ZZ"));
         }
 
+        [Fact]
+        public void ComboBoxOfPlainTextSelectsTheStoredValue()
+        {
+            State.CurrentConfiguration = new ParameterCollection();
+            State.CurrentConfiguration["AH"] = "Lab";
+            ComboBox comboBox = new ComboBox();
+            comboBox.Items.Add("Office");
+            comboBox.Items.Add("Lab");
+            comboBox.Tag = "AH";
+            List<string> failedTags = new List<string>();
+
+            Utilities.Utilities.UpdateControlAndChildren(failedTags, comboBox);
+
+            Assert.Empty(failedTags);
+            Assert.Equal("Lab", comboBox.SelectedItem);
+        }
+
         private static Control Tagged(Control parent, string tag)
         {
             foreach (Control child in parent.Controls)

@@ -54,13 +54,15 @@ namespace PQSmart.Utilities {
                         // Every item is compared, so if several norms share an internal name the
                         // last match ends up selected.
                         foreach (object o in cBox.Items) {
-                            ViewObjects.ViewReportNorm rn = (ViewObjects.ViewReportNorm)o;
-                            if (rn.NormNameInternal.Equals(State.CurrentConfiguration[name])) {
-                                cBox.SelectedItem = rn;
+                            // Norms match by internal name, plain items by their text, as
+                            // GetValuesControlAndChildren stores them.
+                            ViewObjects.ViewReportNorm rn = o as ViewObjects.ViewReportNorm;
+                            if ((rn != null ? rn.NormNameInternal : o.ToString()).Equals(State.CurrentConfiguration[name])) {
+                                cBox.SelectedItem = o;
                                 setItem = true;
                             }
                         }
-                        // No match means the stored norm is not offered in the list, which is
+                        // No match means the stored value is not offered in the list, which is
                         // reported instead of leaving a stale selection.
                         if (!setItem) {
                             throw new Exception("Report norm " + State.CurrentConfiguration[name] + " not supported");
