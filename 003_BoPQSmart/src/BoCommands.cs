@@ -42,8 +42,8 @@ namespace BoPQSmart
             try
             {
                 //Converting the time arguments to string arguments:
-                string startS = start.ToString("yyyy-MM-dd;HH:mm:ss;fff");
-                string stopS = stop.ToString("yyyy-MM-dd;HH:mm:ss;fff");
+                string startS = start.ToString("yyyy-MM-dd;HH:mm:ss;fff", System.Globalization.CultureInfo.InvariantCulture);
+                string stopS = stop.ToString("yyyy-MM-dd;HH:mm:ss;fff", System.Globalization.CultureInfo.InvariantCulture);
 
                 byte[] b = new byte[46];
                 //Copying time strings into the byte array.
@@ -219,7 +219,7 @@ namespace BoPQSmart
         {
 
             // Sent as 23 ASCII chars, the same format used for times in replies.
-            string s_time = time.ToString("yyyy-MM-dd;HH:mm:ss;fff");
+            string s_time = time.ToString("yyyy-MM-dd;HH:mm:ss;fff", System.Globalization.CultureInfo.InvariantCulture);
             byte[] data = Encoding.ASCII.GetBytes(s_time);
             try
             {
