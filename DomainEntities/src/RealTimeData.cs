@@ -20,12 +20,12 @@ namespace DomainEntities
         /// </summary>
         private PQSmartUnit _pqSmartUnit;
 
-        private double _voltageLN;
-        private double _voltageNEarth;
-        private double _voltageLN_10per;
-        private double _voltageNEarth_10per;
-        private double _voltageLN_avg;
-        private double _voltageNEarth_avg;
+        private double _voltageLN_halfperiod;
+        private double _voltageNEarth_halfperiod;
+        private double _voltageLN_10periods;
+        private double _voltageNEarth_10periods;
+        private double _voltageLN_avgSinceLastCommand;
+        private double _voltageNEarth_avgSinceLastCommand;
         private double _voltageLN_10min;
         private double _voltageNEarth_10min;
         private double _voltageLN_latestMin;
@@ -91,61 +91,58 @@ namespace DomainEntities
             _pqSmartUnit = pqSmartUnit;
         }
 
-        /// <summary>
-        /// Stored in the field _voltageLN, so the property and field names differ.
-        /// </summary>
         public double VoltageLN_halfperiod
         {
-            get { return _voltageLN; }
+            get { return _voltageLN_halfperiod; }
             set
             {
-                _voltageLN = value;
+                _voltageLN_halfperiod = value;
             }
         }
 
 
         public double VoltageNEarth_halfperiod
         {
-            get { return _voltageNEarth; }
+            get { return _voltageNEarth_halfperiod; }
             set
             {
-                _voltageNEarth = value;
+                _voltageNEarth_halfperiod = value;
             }
         }
 
         public double VoltageLN_10periods
         {
-            get { return _voltageLN_10per; }
+            get { return _voltageLN_10periods; }
             set
             {
-                _voltageLN_10per = value;
+                _voltageLN_10periods = value;
             }
         }
 
         public double VoltageNEarth_10periods
         {
-            get { return _voltageNEarth_10per; }
+            get { return _voltageNEarth_10periods; }
             set
             {
-                _voltageNEarth_10per = value;
+                _voltageNEarth_10periods = value;
             }
         }
 
         public double VoltageLN_avgSinceLastCommand
         {
-            get { return _voltageLN_avg; }
+            get { return _voltageLN_avgSinceLastCommand; }
             set
             {
-                _voltageLN_avg = value;
+                _voltageLN_avgSinceLastCommand = value;
             }
         }
 
         public double VoltageNEarth_avgSinceLastCommand
         {
-            get { return _voltageNEarth_avg; }
+            get { return _voltageNEarth_avgSinceLastCommand; }
             set
             {
-                _voltageNEarth_avg = value;
+                _voltageNEarth_avgSinceLastCommand = value;
             }
         }
 
