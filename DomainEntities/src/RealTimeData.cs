@@ -452,20 +452,13 @@ namespace DomainEntities
         /// <summary>
         /// Fraction of memory used, e.g. 250 used of a MemoryMax of 1000 gives 0.25. Being double
         /// division, a zero MemoryMax yields infinity or NaN rather than an exception; a null unit
-        /// throws NullReferenceException, which the catch rethrows unchanged.
+        /// throws NullReferenceException.
         /// </summary>
         public double MemoryRatio
         {
             get
             {
-                try
-                {
-                    return _memoryUsed / _pqSmartUnit.MemoryMax;
-                }
-                catch
-                {
-                    throw;
-                }
+                return _memoryUsed / _pqSmartUnit.MemoryMax;
             }
         }
 
