@@ -42,45 +42,33 @@ namespace BoPQSmart
 
         public static bool Connect()
         {
-
-            try
+            // Opens the device by the vendor and product IDs given here.
+            if (usbWrapper.Connect(1003, 8211))
             {
-                // Opens the device by the vendor and product IDs given here.
-                if (usbWrapper.Connect((short)1003, (short)8211))
+                // Clears the wrapper and the known unit before the identity query, so a failed
+                // query leaves no stale unit.
+                usbWrapper.Clear();
+                State.ConnectedUnit = null;
+                // A fixed five-second wait before the first command is sent.
+                Thread.Sleep(5000);
+                try
                 {
-                    // Clears the wrapper and the known unit before the identity query, so a failed
-                    // query leaves no stale unit.
-                    usbWrapper.Clear();
-                    State.ConnectedUnit = null;
-                    // A fixed five-second wait before the first command is sent.
-                    Thread.Sleep(5000);
-                    try
-                    {
-                        // Any failure to read the identity counts as not connected instead of an
-                        // error.
-                        State.ConnectedUnit = BoCommands.GetSystemInfo();
-                        return true;
-                    }
-                    catch
-                    {
-                    }
-                    State.ConnectedUnit = null;
-                    return false;
+                    // Any failure to read the identity counts as not connected instead of an
+                    // error.
+                    State.ConnectedUnit = BoCommands.GetSystemInfo();
+                    return true;
                 }
-                else
+                catch
                 {
-                    State.ConnectedUnit = null;
-                    return false;
                 }
-
-
-
+                State.ConnectedUnit = null;
+                return false;
             }
-            catch
+            else
             {
-                throw;
+                State.ConnectedUnit = null;
+                return false;
             }
-
         }
 
 
@@ -101,60 +89,28 @@ namespace BoPQSmart
         /// </summary>
         private static void TestForCorruptFirstPackage()
         {
-            try
-            {
-                //Check if serial parses correctly hex
-                long temp = Int64.Parse(State.ConnectedUnit.Serial,
-                    System.Globalization.NumberStyles.HexNumber);
+            //Check if serial parses correctly hex
+            Int64.Parse(State.ConnectedUnit.Serial,
+                System.Globalization.NumberStyles.HexNumber);
 
-                if (!State.ConnectedUnit.ModelName.StartsWith("PQSmart")
-                    && !State.ConnectedUnit.ModelName.StartsWith("MAP607"))
-                    throw new Exception();
-            }
-            catch
-            {
-                throw;
-            }
-
+            if (!State.ConnectedUnit.ModelName.StartsWith("PQSmart")
+                && !State.ConnectedUnit.ModelName.StartsWith("MAP607"))
+                throw new Exception();
         }
 
         public static void WriteCommand(byte b)
         {
-            try
-            {
-                usbWrapper.WriteCommand(b);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            usbWrapper.WriteCommand(b);
         }
 
         public static void WriteCommand(byte b, byte[] data)
         {
-            try
-            {
-                usbWrapper.WriteCommand(b, data);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            usbWrapper.WriteCommand(b, data);
         }
 
         public static byte[] Read()
         {
-            try
-            {
-                byte[] result = usbWrapper.Read();
-                return result;
-            }
-            catch 
-            {
-                throw;
-            }
-
-
+            return usbWrapper.Read();
         }
 
 
