@@ -147,15 +147,7 @@ namespace BoPQSmart
         /// </summary>
         public static byte[] ParseConfiguration()
         {
-            try
-            {
-                byte[] data = Parser.ParseParameters(State.CurrentConfiguration);
-                return data;
-            }
-            catch
-            {
-                throw;
-            }
+            return Parser.ParseParameters(State.CurrentConfiguration);
         }
 
         /// <summary>
@@ -243,22 +235,15 @@ namespace BoPQSmart
         internal static PQSmartUnit ParseSystemInfo(byte[] data)
         {
             PQSmartUnit retval = new PQSmartUnit();
-            try
-            {
-                int index = 0;
-                retval.Serial = MakeString(data, ref index, 100);
-                index = 100;
-                retval.ModelName = MakeString(data, ref index, 100);
-                // Jumps over bytes 200 to 299, which are not read.
-                index = 300;
-                retval.MemoryMax = ParseSingle(data, ref index);
-                index = 304;
-                retval.DSPVersion = MakeString(data, ref index, 40);
-            }
-            catch
-            {
-                throw;
-            }
+            int index = 0;
+            retval.Serial = MakeString(data, ref index, 100);
+            index = 100;
+            retval.ModelName = MakeString(data, ref index, 100);
+            // Jumps over bytes 200 to 299, which are not read.
+            index = 300;
+            retval.MemoryMax = ParseSingle(data, ref index);
+            index = 304;
+            retval.DSPVersion = MakeString(data, ref index, 40);
             return retval;
         }
 
