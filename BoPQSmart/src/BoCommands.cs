@@ -110,14 +110,9 @@ namespace BoPQSmart
                 Monitor.Enter(readWrite);
                 BoConnection.WriteCommand(0x13);
                 result = BoConnection.Read();
-                int min = Math.Min(20, result.Length);
                 // Parsing happens under the lock, so it also changes
                 // State.ConnectedUnit.MemoryMax.
-                RealTimeData ret = BoParsing.ParseRealTimeData(result);
-
-
-
-                return ret;
+                return BoParsing.ParseRealTimeData(result);
             }
             catch (Exception exc)
             {
@@ -312,7 +307,7 @@ namespace BoPQSmart
                 Array.Copy(mod, 0, buf, 100, mod.Length);
                 Array.Copy(mem, 0, buf, 200, mem.Length);
                 BoConnection.WriteCommand(0x52, buf);
-                byte[] res = BoConnection.Read();
+                BoConnection.Read();
             }
             catch (Exception exc)
             {
@@ -336,7 +331,7 @@ namespace BoPQSmart
                 byte[] buf = new byte[100];
                 Array.Copy(serial, 0, buf, 0, serial.Length);
                 BoConnection.WriteCommand(0x53, buf);
-                byte[] res = BoConnection.Read();
+                BoConnection.Read();
             }
             catch (Exception exc)
             {
