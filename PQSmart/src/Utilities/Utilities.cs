@@ -183,26 +183,21 @@ namespace PQSmart.Utilities {
         /// keys. Keys failing ImplementedInDsp are skipped; an unknown norm throws to the caller.
         /// </summary>
         internal static void GetValuesReport(string norm) {
-            try {
-                ZalraNo.Model.Event.ParameterCollection pc = State.ReportNorms[norm];
+            ZalraNo.Model.Event.ParameterCollection pc = State.ReportNorms[norm];
 
-                foreach (string pcKey in pc.Keys) {
-                    // Only take the Keys that are implemented in the dsp
-                    if (ImplementedInDsp(pcKey)) {
-                        // If this key also exists in the Current Configuration (we e.g. load from events
-                        // in the v 1.4 software and only a subset of the keys need to be available. Instad of
-                        // checking the keys one by one, we just flag the report norm as V1.4 in the Tag property
-                        // and just replace existing keys. The PqChecker part in PadTool 1.5 will just chose to use
-                        // the sag voltqage parameters B4 and B5 but not the "MainsVariationLimit: B2 and "Minimum MTRT"
-                        if (State.CurrentConfiguration.ContainsKey(pcKey))
-                            State.CurrentConfiguration[pcKey] = pc[pcKey];
-                        else
-                            State.CurrentConfiguration.Add(pcKey, pc[pcKey]);
-                    }
+            foreach (string pcKey in pc.Keys) {
+                // Only take the Keys that are implemented in the dsp
+                if (ImplementedInDsp(pcKey)) {
+                    // If this key also exists in the Current Configuration (we e.g. load from events
+                    // in the v 1.4 software and only a subset of the keys need to be available. Instad of
+                    // checking the keys one by one, we just flag the report norm as V1.4 in the Tag property
+                    // and just replace existing keys. The PqChecker part in PadTool 1.5 will just chose to use
+                    // the sag voltqage parameters B4 and B5 but not the "MainsVariationLimit: B2 and "Minimum MTRT"
+                    if (State.CurrentConfiguration.ContainsKey(pcKey))
+                        State.CurrentConfiguration[pcKey] = pc[pcKey];
+                    else
+                        State.CurrentConfiguration.Add(pcKey, pc[pcKey]);
                 }
-            }
-            catch {
-                throw;
             }
 
         }
