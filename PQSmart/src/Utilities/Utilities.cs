@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Runtime;
-using System.Globalization;
 using BoPQSmart;
 
 namespace PQSmart.Utilities {
@@ -18,9 +17,6 @@ namespace PQSmart.Utilities {
         /// control's Tag; untagged controls are skipped but their children are still visited.
         /// </summary>
         public static void UpdateControlAndChildren(List<string> failedTags, Control c) {
-            NumberFormatInfo nfi = new NumberFormatInfo();
-            nfi.NumberDecimalDigits = 2;
-
             if (c.Tag != null) {
                 string name = (string)c.Tag;
                 try {
@@ -29,8 +25,7 @@ namespace PQSmart.Utilities {
                     // the plain Text branch.
                     if (type.Equals(typeof(NumericTextBox))) {
                         // we want to round to 2 decimals for display
-                        double num = Math.Round((double)State.CurrentConfiguration[name], 2);
-                        ((NumericTextBox)c).Text = num.ToString();
+                        ((NumericTextBox)c).Text = Math.Round((double)State.CurrentConfiguration[name], 2).ToString();
                     }
 
                     else if (type.Equals(typeof(NumericUpDown))) {
