@@ -26,10 +26,8 @@ namespace PQSmart.Utilities
                 // appended at the end, never at the caret. A second separator is swallowed.
                 if (e.KeyChar == '.' || e.KeyChar == ',' )
                 {
-                    string text =this.Text;
-
                     // Only add a decimal separator when there is none yet
-                    if (text.IndexOfAny(new char[] { '.', ','}) == -1)
+                    if (this.Text.IndexOfAny(new char[] { '.', ','}) == -1)
                     {
                         this.Text += sep;
                         // Moves the caret to the end, because assigning Text resets it.
