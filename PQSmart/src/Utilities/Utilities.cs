@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Runtime;
-using System.Globalization;
 using BoPQSmart;
 
 namespace PQSmart.Utilities {
@@ -18,9 +17,6 @@ namespace PQSmart.Utilities {
         /// control's Tag; untagged controls are skipped but their children are still visited.
         /// </summary>
         public static void UpdateControlAndChildren(List<string> failedTags, Control c) {
-            NumberFormatInfo nfi = new NumberFormatInfo();
-            nfi.NumberDecimalDigits = 2;
-
             if (c.Tag != null) {
                 string name = (string)c.Tag;
                 try {
@@ -29,8 +25,7 @@ namespace PQSmart.Utilities {
                     // the plain Text branch.
                     if (type.Equals(typeof(NumericTextBox))) {
                         // we want to round to 2 decimals for display
-                        double num = Math.Round((double)State.CurrentConfiguration[name], 2);
-                        ((NumericTextBox)c).Text = num.ToString();
+                        ((NumericTextBox)c).Text = Math.Round((double)State.CurrentConfiguration[name], 2).ToString();
                     }
 
                     else if (type.Equals(typeof(NumericUpDown))) {
@@ -183,26 +178,21 @@ namespace PQSmart.Utilities {
         /// keys. Keys failing ImplementedInDsp are skipped; an unknown norm throws to the caller.
         /// </summary>
         internal static void GetValuesReport(string norm) {
-            try {
-                ZalraNo.Model.Event.ParameterCollection pc = State.ReportNorms[norm];
+            ZalraNo.Model.Event.ParameterCollection pc = State.ReportNorms[norm];
 
-                foreach (string pcKey in pc.Keys) {
-                    // Only take the Keys that are implemented in the dsp
-                    if (ImplementedInDsp(pcKey)) {
-                        // If this key also exists in the Current Configuration (we e.g. load from events
-                        // in the v 1.4 software and only a subset of the keys need to be available. Instad of
-                        // checking the keys one by one, we just flag the report norm as V1.4 in the Tag property
-                        // and just replace existing keys. The PqChecker part in PadTool 1.5 will just chose to use
-                        // the sag voltqage parameters B4 and B5 but not the "MainsVariationLimit: B2 and "Minimum MTRT"
-                        if (State.CurrentConfiguration.ContainsKey(pcKey))
-                            State.CurrentConfiguration[pcKey] = pc[pcKey];
-                        else
-                            State.CurrentConfiguration.Add(pcKey, pc[pcKey]);
-                    }
+            foreach (string pcKey in pc.Keys) {
+                // Only take the Keys that are implemented in the dsp
+                if (ImplementedInDsp(pcKey)) {
+                    // If this key also exists in the Current Configuration (we e.g. load from events
+                    // in the v 1.4 software and only a subset of the keys need to be available. Instad of
+                    // checking the keys one by one, we just flag the report norm as V1.4 in the Tag property
+                    // and just replace existing keys. The PqChecker part in PadTool 1.5 will just chose to use
+                    // the sag voltqage parameters B4 and B5 but not the "MainsVariationLimit: B2 and "Minimum MTRT"
+                    if (State.CurrentConfiguration.ContainsKey(pcKey))
+                        State.CurrentConfiguration[pcKey] = pc[pcKey];
+                    else
+                        State.CurrentConfiguration.Add(pcKey, pc[pcKey]);
                 }
-            }
-            catch {
-                throw;
             }
 
         }
