@@ -6,7 +6,7 @@ using ZalraNo.Model.Event;
 namespace PQSmart.Tests
 {
     /// <summary>
-    /// Dip classification of a recorded event (L7).
+    /// Dip classification of a recorded event.
     /// </summary>
     public class EventAnalysisTests
     {

@@ -9,7 +9,7 @@ using ZalraNo.Model.Event;
 namespace PQSmart.Tests
 {
     /// <summary>
-    /// Long-time data series (L5) and hour values (L6).
+    /// Long-time data series and hour values.
     /// </summary>
     [Collection("Logger")]
     public class LongTimeDataTests

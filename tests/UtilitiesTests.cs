@@ -13,7 +13,7 @@ using ZalraNo.Utils;
 namespace PQSmart.Tests
 {
     /// <summary>
-    /// The ZalraNo utilities (job L8), called the way other programs call them.
+    /// The ZalraNo utilities, called the way other programs call them.
     /// </summary>
     [Collection("Logger")]
     public class UtilitiesTests
