@@ -81,66 +81,62 @@ namespace ZalraNo.Utils
         public static string GetChannelArgumentString(string[] includedChannels)
         {
             string result = "0000";
-            try
+            bool[] voltage = new bool[4];
+            bool[] current = new bool[4];
+            foreach (string s in includedChannels)
             {
-                bool[] voltage = new bool[4];
-                bool[] current = new bool[4];
-                foreach (string s in includedChannels)
+                switch (s)
                 {
-                    switch (s)
-                    {
-                        case "U1":
-                            voltage[0] = true;
-                            break;
+                    case "U1":
+                        voltage[0] = true;
+                        break;
 
-                        case "U2":
-                            voltage[1] = true;
-                            break;
+                    case "U2":
+                        voltage[1] = true;
+                        break;
 
-                        case "U3":
-                            voltage[2] = true;
-                            break;
+                    case "U3":
+                        voltage[2] = true;
+                        break;
 
-                        case "U4":
-                            voltage[3] = true;
-                            break;
+                    case "U4":
+                        voltage[3] = true;
+                        break;
 
-                        case "I1":
-                            current[0] = true;
-                            break;
+                    case "I1":
+                        current[0] = true;
+                        break;
 
-                        case "I2":
-                            current[1] = true;
-                            break;
+                    case "I2":
+                        current[1] = true;
+                        break;
 
-                        case "I3":
-                            current[2] = true;
-                            break;
+                    case "I3":
+                        current[2] = true;
+                        break;
 
-                        case "I4":
-                            current[3] = true;
-                            break;
-                    }
+                    case "I4":
+                        current[3] = true;
+                        break;
                 }
-                char[] dummies = new char[]{'0','0','0','0'};
-                for (int i = 0; i < 4; i++)
-                {
-                    if (voltage[i] && current[i])
-                    {
-                        dummies[i] = '3';
-                    }
-                    else if (voltage[i])
-                    {
-                        dummies[i] = '1';
-                    }
-                    else if (current[i])
-                    {
-                        dummies[i] = '2';
-                    }
-                }
-                result = new string(dummies);
             }
-            catch { throw; }
+            char[] dummies = new char[]{'0','0','0','0'};
+            for (int i = 0; i < 4; i++)
+            {
+                if (voltage[i] && current[i])
+                {
+                    dummies[i] = '3';
+                }
+                else if (voltage[i])
+                {
+                    dummies[i] = '1';
+                }
+                else if (current[i])
+                {
+                    dummies[i] = '2';
+                }
+            }
+            result = new string(dummies);
             return result;
         }
 
@@ -163,77 +159,73 @@ namespace ZalraNo.Utils
         public static byte[] BaudRateToUart(int baudRate)
         {
             byte[] result = new byte[ 4 ];
-            try
+            switch (baudRate)
             {
-                switch (baudRate)
-                {
-                    case 300:
-                        SetUart(result, 4, 416);
-                        break;
+                case 300:
+                    SetUart(result, 4, 416);
+                    break;
 
-                    case 600:
-                        SetUart(result, 2, 832);
-                        break;
+                case 600:
+                    SetUart(result, 2, 832);
+                    break;
 
-                    case 1200:
-                        SetUart(result, 1, 832);
-                        break;
+                case 1200:
+                    SetUart(result, 1, 832);
+                    break;
 
-                    case 2400:
-                        SetUart(result, 0, 832);
-                        break;
+                case 2400:
+                    SetUart(result, 0, 832);
+                    break;
 
-                    case 4800:
-                        SetUart(result, 3, 51);
-                        break;
+                case 4800:
+                    SetUart(result, 3, 51);
+                    break;
 
-                    case 9600:
-                        SetUart(result, 4, 12);
-                        break;
+                case 9600:
+                    SetUart(result, 4, 12);
+                    break;
 
-                    case 14400:
-                        SetUart(result, 0, 138);
-                        break;
+                case 14400:
+                    SetUart(result, 0, 138);
+                    break;
 
-                    case 19200:
-                        // A negative first value is stored as its two's complement byte, e.g. -2
-                        // becomes 0xFE.
-                        SetUart(result, -2, 413);
-                        break;
+                case 19200:
+                    // A negative first value is stored as its two's complement byte, e.g. -2
+                    // becomes 0xFE.
+                    SetUart(result, -2, 413);
+                    break;
 
-                    case 28800:
-                        SetUart(result, -1, 137);
-                        break;
+                case 28800:
+                    SetUart(result, -1, 137);
+                    break;
 
-                    case 38400:
-                        SetUart(result, -3, 409);
-                        break;
+                case 38400:
+                    SetUart(result, -3, 409);
+                    break;
 
-                    case 57600:
-                        SetUart(result, -3, 270);
-                        break;
+                case 57600:
+                    SetUart(result, -3, 270);
+                    break;
 
-                    case 115200:
-                        SetUart(result, -3, 131);
-                        break;
+                case 115200:
+                    SetUart(result, -3, 131);
+                    break;
 
-                    case 230400:
-                        SetUart(result, -3, 61);
-                        break;
+                case 230400:
+                    SetUart(result, -3, 61);
+                    break;
 
-                    case 460800:
-                        SetUart(result, -3, 27);
-                        break;
+                case 460800:
+                    SetUart(result, -3, 27);
+                    break;
 
-                    case 921600:
-                        SetUart(result, -4, 19);
-                        break;
+                case 921600:
+                    SetUart(result, -4, 19);
+                    break;
 
-                    default:
-                        throw new Exception("Baud rate " + baudRate.ToString() + " is not supported");
-                }
+                default:
+                    throw new Exception("Baud rate " + baudRate.ToString() + " is not supported");
             }
-            catch { throw; }
             return result;
         }
 
@@ -247,28 +239,23 @@ namespace ZalraNo.Utils
 
         public static int UartToBaudRate(byte[] uart)
         {
-            try
+            // All four bytes zero means no rate is set. It returns -1, the same as an
+            // unmatched code.
+            if (uart[0] == 0 && uart[1] == 0 && uart[2] == 0 && uart[3] == 0)
             {
-                // All four bytes zero means no rate is set. It returns -1, the same as an
-                // unmatched code.
-                if (uart[0] == 0 && uart[1] == 0 && uart[2] == 0 && uart[3] == 0)
-                {
-                    //Set post uart to none
-                    return -1;
-                }
-                // The reverse lookup encodes each supported rate and compares, so this always
-                // agrees with BaudRateToUart.
-                foreach (int baudRate in supportedBaudRates)
-                {
-                    if (AreTheyEqual(BaudRateToUart(baudRate), uart))
-                    {
-                        return baudRate;
-                    }
-                }
-                return -1;  //Not supported MPQ will adjust to proper communication baud rate automatically
+                //Set post uart to none
+                return -1;
             }
-            catch
-            { throw; }
+            // The reverse lookup encodes each supported rate and compares, so this always
+            // agrees with BaudRateToUart.
+            foreach (int baudRate in supportedBaudRates)
+            {
+                if (AreTheyEqual(BaudRateToUart(baudRate), uart))
+                {
+                    return baudRate;
+                }
+            }
+            return -1;  //Not supported MPQ will adjust to proper communication baud rate automatically
         }
 
         public static bool AreTheyEqual(byte[] b1, byte[] b2)
@@ -295,153 +282,117 @@ namespace ZalraNo.Utils
         public static byte[] GetSystemInfoBytes(string[] sysInfoStrings, bool admin)
         {
             byte[] result = new byte[177];
-            try
+            //First convert all input system information to byte format
+            if (sysInfoStrings.Length != 16)
             {
-                //First convert all input system information to byte format
-                if (sysInfoStrings.Length != 16)
-                {
-                    throw new Exception("Number of input strings must be 12");
-                }
-                AddIP(sysInfoStrings[0], result, 0);
-                AddIP(sysInfoStrings[1], result, 4);
-                AddIP(sysInfoStrings[2], result, 8);
-                if (sysInfoStrings[3] != null)
-                {
-                    // The port number is stored as 16 bits, high byte first, e.g. "502" gives 0x01
-                    // 0xF6. Values above 65535 lose their upper bits.
-                    int j = int.Parse(sysInfoStrings[3]);
-                    result[12] = (byte)((j >> 8) & 0xff);
-                    result[13] = (byte)(j & 0xff);
-                }
-                AddIP(sysInfoStrings[4], result, 14);
-                if (sysInfoStrings[5] != null)
-                {
-                    int k = int.Parse(sysInfoStrings[5]);
-                    result[18] = (byte)((k >> 8) & 0xff);
-                    result[19] = (byte)(k & 0xff);
-                }
-                if (admin && sysInfoStrings[6] != null)
-                {
-                    // The MAC is read as 12 hex digits and stored as six bytes, most significant
-                    // first, e.g. "0011223344AA" gives 00 11 22 33 44 AA.
-                    long mac = long.Parse(sysInfoStrings[6], System.Globalization.NumberStyles.HexNumber);
-                    result[20] = (byte)((mac >> 40) & 0xff);
-                    result[21] = (byte)((mac >> 32) & 0xff);
-                    result[22] = (byte)((mac >> 24) & 0xff);
-                    result[23] = (byte)((mac >> 16) & 0xff);
-                    result[24] = (byte)((mac >> 8) & 0xff);
-                    result[25] = (byte)(mac & 0xff);
-                }
-                AddUart(sysInfoStrings[7], result, 26);
-                AddUart(sysInfoStrings[8], result, 30);
-                AddUart(sysInfoStrings[9], result, 34);
-                AddUart(sysInfoStrings[10], result, 38);
-                if (admin)
-                {
-                    // The string at 42 can take at most 123 bytes before it reaches offset 165.
-                    // The one at 165 can take at most 11 bytes, because byte 176 comes next. A
-                    // longer string overwrites the next field or throws.
-                    AddString(sysInfoStrings[11], result, 42);
-                }
-                if (admin)
-                {
-                    AddString(sysInfoStrings[13], result, 165);
-                }
-                if (admin)
-                {
-                    AddByte(sysInfoStrings[15], result, 176);
-                }
+                throw new Exception("Number of input strings must be 12");
             }
-            catch { throw; }
+            AddIP(sysInfoStrings[0], result, 0);
+            AddIP(sysInfoStrings[1], result, 4);
+            AddIP(sysInfoStrings[2], result, 8);
+            if (sysInfoStrings[3] != null)
+            {
+                // The port number is stored as 16 bits, high byte first, e.g. "502" gives 0x01
+                // 0xF6. Values above 65535 lose their upper bits.
+                int j = int.Parse(sysInfoStrings[3]);
+                result[12] = (byte)((j >> 8) & 0xff);
+                result[13] = (byte)(j & 0xff);
+            }
+            AddIP(sysInfoStrings[4], result, 14);
+            if (sysInfoStrings[5] != null)
+            {
+                int k = int.Parse(sysInfoStrings[5]);
+                result[18] = (byte)((k >> 8) & 0xff);
+                result[19] = (byte)(k & 0xff);
+            }
+            if (admin && sysInfoStrings[6] != null)
+            {
+                // The MAC is read as 12 hex digits and stored as six bytes, most significant
+                // first, e.g. "0011223344AA" gives 00 11 22 33 44 AA.
+                long mac = long.Parse(sysInfoStrings[6], System.Globalization.NumberStyles.HexNumber);
+                result[20] = (byte)((mac >> 40) & 0xff);
+                result[21] = (byte)((mac >> 32) & 0xff);
+                result[22] = (byte)((mac >> 24) & 0xff);
+                result[23] = (byte)((mac >> 16) & 0xff);
+                result[24] = (byte)((mac >> 8) & 0xff);
+                result[25] = (byte)(mac & 0xff);
+            }
+            AddUart(sysInfoStrings[7], result, 26);
+            AddUart(sysInfoStrings[8], result, 30);
+            AddUart(sysInfoStrings[9], result, 34);
+            AddUart(sysInfoStrings[10], result, 38);
+            if (admin)
+            {
+                // The string at 42 can take at most 123 bytes before it reaches offset 165.
+                // The one at 165 can take at most 11 bytes, because byte 176 comes next. A
+                // longer string overwrites the next field or throws.
+                AddString(sysInfoStrings[11], result, 42);
+            }
+            if (admin)
+            {
+                AddString(sysInfoStrings[13], result, 165);
+            }
+            if (admin)
+            {
+                AddByte(sysInfoStrings[15], result, 176);
+            }
             return result;
         }
 
         private static void AddByte(string bS, byte[] result, int index)
         {
-            try
+            if (bS != null)
             {
-                if (bS != null)
-                {
-                    byte b = byte.Parse(bS, System.Globalization.NumberStyles.HexNumber);
-                    result[index] = b; 
-                }
+                byte b = byte.Parse(bS, System.Globalization.NumberStyles.HexNumber);
+                result[index] = b; 
             }
-            catch
-            { throw; }
         }
 
         private static void AddString(string s, byte[] result, int index)
         {
-            try
+            if (s != null)
             {
-                if (s != null)
-                {
-                    // The length copied is the character count, which equals the ASCII byte count.
-                    Array.Copy(Encoding.ASCII.GetBytes(s), 0, result, index, s.Length);
-                }
+                // The length copied is the character count, which equals the ASCII byte count.
+                Array.Copy(Encoding.ASCII.GetBytes(s), 0, result, index, s.Length);
             }
-            catch
-            { throw; }
         }
 
         private static void AddUart(string baudRateString, byte[] buffer, int index)
         {
-            try
+            if (baudRateString != null)
             {
-                if (baudRateString != null)
-                {
-                    int baudRate = int.Parse(baudRateString);
-                    byte[] uart = BaudRateToUart(baudRate);
-                    Array.Copy(uart, 0, buffer, index, 4);
-                }
+                int baudRate = int.Parse(baudRateString);
+                byte[] uart = BaudRateToUart(baudRate);
+                Array.Copy(uart, 0, buffer, index, 4);
             }
-            catch
-            { throw; }
         }
 
         private static void AddInt(string intString, byte[] result, int index)
         {
-            try
+            if (intString != null)
             {
-                if (intString != null)
-                {
-                    int n = int.Parse(intString);
-                    result[index] = (byte)((n >> 24) & 0xff);
-                    result[index + 1] = (byte)((n >> 16) & 0xff);
-                    result[index + 2] = (byte)((n >> 8) & 0xff);
-                    result[index + 3] = (byte)(n & 0xff);
-                }
+                int n = int.Parse(intString);
+                result[index] = (byte)((n >> 24) & 0xff);
+                result[index + 1] = (byte)((n >> 16) & 0xff);
+                result[index + 2] = (byte)((n >> 8) & 0xff);
+                result[index + 3] = (byte)(n & 0xff);
             }
-            catch
-            { throw; }
         }
 
         private static void AddIP(string ipString, byte[] buffer, int index)
         {
-            try
+            if (ipString != null)
             {
-                if (ipString != null)
+                // Parsing first rejects malformed text. The four parts are then taken from
+                // the dotted string itself, so a form that parses but has fewer than four
+                // parts throws at the split.
+                IPAddress.Parse(ipString);
+                for (int i = 0; i < 4; i++)
                 {
-                    try
-                    {
-                        // Parsing first rejects malformed text. The four parts are then taken from
-                        // the dotted string itself, so a form that parses but has fewer than four
-                        // parts throws at the split.
-                        IPAddress.Parse(ipString);
-                    }
-                    catch
-                    {
-                        throw;
-                    }
-                    for (int i = 0; i < 4; i++)
-                    {
-                        string dummyS = ipString.Split('.')[i];
-                        buffer[index + i] = (byte)int.Parse(dummyS);
-                    }
+                    string dummyS = ipString.Split('.')[i];
+                    buffer[index + i] = (byte)int.Parse(dummyS);
                 }
             }
-            catch
-            { throw; }
         }
 
         /// <summary>
