@@ -91,11 +91,7 @@ namespace ZalraNo.Utils
 
         public static string GetCAIxralinName(string calrevelName)
         {
-            try
-            {
-                return GetCAIxralinName(calrevelName, false);
-            }
-            catch { throw; }
+            return GetCAIxralinName(calrevelName, false);
         }
 
         /// <summary>
@@ -150,11 +146,7 @@ namespace ZalraNo.Utils
 
         public static string GetInstalledPathFromRegistry(string exeName)
         {
-            try
-            {
-                return GetInstalledPathFromRegistry(exeName, false);
-            }
-            catch { throw; }
+            return GetInstalledPathFromRegistry(exeName, false);
         }
 
         /// <summary>
