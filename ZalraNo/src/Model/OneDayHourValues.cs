@@ -143,74 +143,67 @@ namespace ZalraNo.Model
         {
             LongTimeData ltd = null;
 
-            try
+            DateTime ltdStart = DateTime.MinValue;
+            ChannelDataModel cdmActiveEnergy = new ChannelDataModel();
+            ChannelDataModel cdmReactiveEnergy = new ChannelDataModel();
+            // Stays true until the first hour that starts the series. While it is true, hours
+            // are skipped.
+            bool initialZeroesTrimmed = true;
+
+            foreach (OneDayHourValues odhv in odhvs)
             {
-                DateTime ltdStart = DateTime.MinValue;
-                ChannelDataModel cdmActiveEnergy = new ChannelDataModel();
-                ChannelDataModel cdmReactiveEnergy = new ChannelDataModel();
-                // Stays true until the first hour that starts the series. While it is true, hours
-                // are skipped.
-                bool initialZeroesTrimmed = true;
-
-                foreach (OneDayHourValues odhv in odhvs)
+                int cnt = 0;
+                foreach (HourValue hv in odhv.HourValues)
                 {
-                    int cnt = 0;
-                    foreach (HourValue hv in odhv.HourValues)
+                    // The first hour that is not missing starts the series. With
+                    // trimInitialZeros set, it must also have a non-zero active value.
+                    if (initialZeroesTrimmed &&
+                        hv.Status != HourValue.StatusCode.MISSING &&
+                        (!trimInitialZeros || !(hv.ValuesByChannel[HourValue.ENERGY_ACTIVE] == 0)))
                     {
-                        // The first hour that is not missing starts the series. With
-                        // trimInitialZeros set, it must also have a non-zero active value.
-                        if (initialZeroesTrimmed &&
-                            hv.Status != HourValue.StatusCode.MISSING &&
-                            (!trimInitialZeros || !(hv.ValuesByChannel[HourValue.ENERGY_ACTIVE] == 0)))
-                        {
-                            // The start is the end of the first included hour. For example, if the
-                            // first used hour is at index 0 of 3 March, the start is 3 March
-                            // 01:00.
-                            ltdStart = new DateTime(odhv.Day.Year, odhv.Day.Month, odhv.Day.Day).AddHours(cnt + 1);
-                            initialZeroesTrimmed = false;
-                        }
-
-                        // Once the series has started, every later hour is appended, including
-                        // missing ones. This keeps the samples exactly one hour apart.
-                        if (!initialZeroesTrimmed)
-                        {
-                            cdmActiveEnergy.addValue(hv.ValuesByChannel[HourValue.ENERGY_ACTIVE], false);
-                            // Only the exact, case-sensitive ID "001A" carries reactive energy.
-                            if (ltdId == "001A")
-                            {
-                                cdmReactiveEnergy.addValue(hv.ValuesByChannel[HourValue.ENERGY_REACTIVE], false);
-                            }
-                        }
-
-                        cnt++;
+                        // The start is the end of the first included hour. For example, if the
+                        // first used hour is at index 0 of 3 March, the start is 3 March
+                        // 01:00.
+                        ltdStart = new DateTime(odhv.Day.Year, odhv.Day.Month, odhv.Day.Day).AddHours(cnt + 1);
+                        initialZeroesTrimmed = false;
                     }
-                }
 
-                // If no hour ever qualified, no LTD is built and the method returns null.
-                if (!initialZeroesTrimmed)
-                {
-                    // 3600 seconds means one sample per hour, which matches the source data.
-                    cdmActiveEnergy.SampleRate = cdmReactiveEnergy.SampleRate = 3600;
-                    cdmActiveEnergy.StartTime = cdmReactiveEnergy.StartTime = ltdStart;
-                    cdmActiveEnergy.ChannelIndex = 0;
-                    // Active energy goes in channel 0 and reactive energy in channel 2. The LTD's
-                    // ChannelData slots must use the same indexes.
-                    cdmReactiveEnergy.ChannelIndex = 2;
-
-                    // The sample count comes from the active channel, which always holds at least
-                    // as many values as the reactive one.
-                    ltd = new LongTimeData(ltdId, 3600, ltdStart,
-                        LongTimeData.LtdValueType.DOUBLE, cdmActiveEnergy.Values.Count);
-                    ltd.ChannelData[0] = cdmActiveEnergy;
-                    if (ltdId == "001A")
+                    // Once the series has started, every later hour is appended, including
+                    // missing ones. This keeps the samples exactly one hour apart.
+                    if (!initialZeroesTrimmed)
                     {
-                        ltd.ChannelData[2] = cdmReactiveEnergy;
+                        cdmActiveEnergy.addValue(hv.ValuesByChannel[HourValue.ENERGY_ACTIVE], false);
+                        // Only the exact, case-sensitive ID "001A" carries reactive energy.
+                        if (ltdId == "001A")
+                        {
+                            cdmReactiveEnergy.addValue(hv.ValuesByChannel[HourValue.ENERGY_REACTIVE], false);
+                        }
                     }
+
+                    cnt++;
                 }
             }
-            catch
+
+            // If no hour ever qualified, no LTD is built and the method returns null.
+            if (!initialZeroesTrimmed)
             {
-                throw;
+                // 3600 seconds means one sample per hour, which matches the source data.
+                cdmActiveEnergy.SampleRate = cdmReactiveEnergy.SampleRate = 3600;
+                cdmActiveEnergy.StartTime = cdmReactiveEnergy.StartTime = ltdStart;
+                cdmActiveEnergy.ChannelIndex = 0;
+                // Active energy goes in channel 0 and reactive energy in channel 2. The LTD's
+                // ChannelData slots must use the same indexes.
+                cdmReactiveEnergy.ChannelIndex = 2;
+
+                // The sample count comes from the active channel, which always holds at least
+                // as many values as the reactive one.
+                ltd = new LongTimeData(ltdId, 3600, ltdStart,
+                    LongTimeData.LtdValueType.DOUBLE, cdmActiveEnergy.Values.Count);
+                ltd.ChannelData[0] = cdmActiveEnergy;
+                if (ltdId == "001A")
+                {
+                    ltd.ChannelData[2] = cdmReactiveEnergy;
+                }
             }
 
             return ltd;

@@ -593,30 +593,23 @@ namespace ZalraNo.Model.Event
         {
             ChannelDataModel harmonicData = null;
             ChannelDataModel fundamentalData = null;
-            try
+            if (ltd.IsIndHarmonic_I)
             {
-                if (ltd.IsIndHarmonic_I)
-                {
-                    fundamentalData = ltd.GetChannelData_IndHarm_I(channel, 1);
-                    harmonicData = ltd.GetChannelData_IndHarm_I(channel, harmNo);
-                }
-                else if (ltd.IsIndHarmonic_U)
-                {
-                    fundamentalData = ltd.GetChannelData_IndHarm_U(channel, 1);
-                    harmonicData = ltd.GetChannelData_IndHarm_U(channel, harmNo);
-                }
-                if (harmonicData == null)
-                    throw new Exception("Wrong long time data type");
-                List<double> ltdValuesHarm = harmonicData.Values;
-                List<double> ltdValuesFundam = fundamentalData.Values;
-                double harmValue = ltdValuesHarm[dataPosition];
-                double fundamValue = ltdValuesFundam[dataPosition];
-                return harmValue / fundamValue * 100;
+                fundamentalData = ltd.GetChannelData_IndHarm_I(channel, 1);
+                harmonicData = ltd.GetChannelData_IndHarm_I(channel, harmNo);
             }
-            catch
+            else if (ltd.IsIndHarmonic_U)
             {
-                throw;
+                fundamentalData = ltd.GetChannelData_IndHarm_U(channel, 1);
+                harmonicData = ltd.GetChannelData_IndHarm_U(channel, harmNo);
             }
+            if (harmonicData == null)
+                throw new Exception("Wrong long time data type");
+            List<double> ltdValuesHarm = harmonicData.Values;
+            List<double> ltdValuesFundam = fundamentalData.Values;
+            double harmValue = ltdValuesHarm[dataPosition];
+            double fundamValue = ltdValuesFundam[dataPosition];
+            return harmValue / fundamValue * 100;
         }
 
         /// <summary>
@@ -900,73 +893,59 @@ namespace ZalraNo.Model.Event
         /// </summary>
         public static List<List<string>> GetChannelNames(LtdType ltdType)
         {
-            try
+            switch (ltdType)
             {
-                switch (ltdType)
-                {
-                    case LtdType.VOLTAGE:
-                        return GetChannelNames(ID_SUPPLY_VOLTAGE_L4);
-                    case LtdType.CURRENT:
-                        return GetChannelNames(ID_SUPPLY_CURRENT_L4);
-                    case LtdType.THD_U:
-                        return GetChannelNames(ID_TOTAL_HARMONIC_DIST_U);
-                    case LtdType.THD_I:
-                        return GetChannelNames(ID_TOTAL_HARMONIC_DIST_I);
-                    case LtdType.IND_HARM_U:
-                        return GetChannelNames(ID_INDIVIDUAL_VOLT_HARM_L4, 50);
-                    case LtdType.IND_HARM_I:
-                        return GetChannelNames(ID_INDIVIDUAL_CURR_HARM_L4, 50);
-                    case LtdType.FREQUENCY:
-                        return GetChannelNames(ID_POWER_FREQ);
-                    case LtdType.UNBALANCE:
-                        return GetChannelNames(ID_UNBALANCE_FACTOR_UB);
-                    case LtdType.POWER_PF_COS_PHI:
-                        return GetChannelNames(ID_POWER_ENERGY);
-                    case LtdType.POWER_P_Q_S:
-                        return GetChannelNames(ID_POWER_PARAMETERS);
-                    case LtdType.FLICKER:
-                        // Adds to a freshly built list, so the extra "Plt" subtype does not leak
-                        // into other calls.
-                        List<List<string>> chNames = GetChannelNames(ID_FLICKER_PST);
-                        chNames[1].Add("Plt");
-                        return chNames;
-                    case LtdType.GENERAL_INPUTS:
-                        return GetChannelNames(ID_GENERAL_INPUTS);
-                    case LtdType.ENERGY:
-                        return GetChannelNames(ID_ENERGY);
-                    case LtdType.INTERHARMONICS:
-                        return GetChannelNames(ID_INTERHARMONICS, 50);
-                    case LtdType.POWER_HARMONICS:
-                        return GetChannelNames(ID_POWER_HARM_COMPLEX, 25);
-                    case LtdType.PHASE:
-                        return GetChannelNames(ID_PHASE);
-                    case LtdType.GENERAL_INPUT_1:
-                        return GetChannelNames(ID_GENERAL_INPUT_1);
-                    case LtdType.GENERAL_INPUT_2:
-                        return GetChannelNames(ID_GENERAL_INPUT_2);
-                    case LtdType.GENERAL_INPUT_3:
-                        return GetChannelNames(ID_GENERAL_INPUT_3);
-                    case LtdType.GENERAL_INPUT_4:
-                        return GetChannelNames(ID_GENERAL_INPUT_4);
-                    default:
-                        throw new Exception("Unknown Ltd type");
-                }
-            }
-            catch
-            {
-                throw;
+                case LtdType.VOLTAGE:
+                    return GetChannelNames(ID_SUPPLY_VOLTAGE_L4);
+                case LtdType.CURRENT:
+                    return GetChannelNames(ID_SUPPLY_CURRENT_L4);
+                case LtdType.THD_U:
+                    return GetChannelNames(ID_TOTAL_HARMONIC_DIST_U);
+                case LtdType.THD_I:
+                    return GetChannelNames(ID_TOTAL_HARMONIC_DIST_I);
+                case LtdType.IND_HARM_U:
+                    return GetChannelNames(ID_INDIVIDUAL_VOLT_HARM_L4, 50);
+                case LtdType.IND_HARM_I:
+                    return GetChannelNames(ID_INDIVIDUAL_CURR_HARM_L4, 50);
+                case LtdType.FREQUENCY:
+                    return GetChannelNames(ID_POWER_FREQ);
+                case LtdType.UNBALANCE:
+                    return GetChannelNames(ID_UNBALANCE_FACTOR_UB);
+                case LtdType.POWER_PF_COS_PHI:
+                    return GetChannelNames(ID_POWER_ENERGY);
+                case LtdType.POWER_P_Q_S:
+                    return GetChannelNames(ID_POWER_PARAMETERS);
+                case LtdType.FLICKER:
+                    // Adds to a freshly built list, so the extra "Plt" subtype does not leak
+                    // into other calls.
+                    List<List<string>> chNames = GetChannelNames(ID_FLICKER_PST);
+                    chNames[1].Add("Plt");
+                    return chNames;
+                case LtdType.GENERAL_INPUTS:
+                    return GetChannelNames(ID_GENERAL_INPUTS);
+                case LtdType.ENERGY:
+                    return GetChannelNames(ID_ENERGY);
+                case LtdType.INTERHARMONICS:
+                    return GetChannelNames(ID_INTERHARMONICS, 50);
+                case LtdType.POWER_HARMONICS:
+                    return GetChannelNames(ID_POWER_HARM_COMPLEX, 25);
+                case LtdType.PHASE:
+                    return GetChannelNames(ID_PHASE);
+                case LtdType.GENERAL_INPUT_1:
+                    return GetChannelNames(ID_GENERAL_INPUT_1);
+                case LtdType.GENERAL_INPUT_2:
+                    return GetChannelNames(ID_GENERAL_INPUT_2);
+                case LtdType.GENERAL_INPUT_3:
+                    return GetChannelNames(ID_GENERAL_INPUT_3);
+                case LtdType.GENERAL_INPUT_4:
+                    return GetChannelNames(ID_GENERAL_INPUT_4);
+                default:
+                    throw new Exception("Unknown Ltd type");
             }
         }
         public static List<List<string>> GetChannelNames(string ltdId)
         {
-            try
-            {
-                return GetChannelNames(ltdId, 1);
-            }
-            catch
-            {
-                throw;
-            }
+            return GetChannelNames(ltdId, 1);
         }
         /// <summary>
         /// Returns ascending indexes. Subtype lookups that throw or fall outside the channel count
@@ -1490,14 +1469,7 @@ namespace ZalraNo.Model.Event
         }
         public List<List<string>> GetChannelNames()
         {
-            try
-            {
-                return GetChannelNames(this.Id, DescriptionByte);
-            }
-            catch
-            {
-                throw;
-            }
+            return GetChannelNames(this.Id, DescriptionByte);
         }
         public override string ToString()
         {
@@ -1613,42 +1585,35 @@ namespace ZalraNo.Model.Event
             List<OneDayHourValues> result = new List<OneDayHourValues>();
             if (energy.DataLength > 0)
             {
-                try
+                if (!energy.Id.Equals(LongTimeData.ID_ENERGY))
                 {
-                    if (!energy.Id.Equals(LongTimeData.ID_ENERGY))
-                    {
-                          throw new Exception("Wrong id " + energy.Id);
-                    }
-                    if ((energy.SampleRate != 3600) || (energy.StartTime.Minute != 0) || (energy.StartTime.Second != 0))
-                    {
-                        throw new Exception("Only supports sample rate 1h, on the hour, as for now");
-                    }
-                    //Get the first full day with 24 hours, i.e. starting at midnight
-                    //Note, the algorithm assumes that there is one hour missing before the first full day
-                    int indexMidnightStartDay = 0;
-                    // index becomes the sample offset of the first midnight. For example, a start
-                    // at 22:00 gives index 2.
-                    DateTime startDay = GetFirstFullDayWithOneLastHourBefore(energy, ref indexMidnightStartDay);
-                    if (startDay == DateTime.MaxValue)
-                    {
-                        return result;
-                    }
-                    //get the last midnight of the recording if you would add 24 more hours
-                    //This function assumes that the recording ends right about midnight so that we can simply add 24 hours
-                    //to get the last midnight.
-                    DateTime lastDay = GetLastFullDay(energy, startDay, indexMidnightStartDay);
-
-                    // Each day reads 25 consecutive counter values, because hour h is value[h+1]
-                    // minus value[h].
-                    for (DateTime day = startDay; day <= lastDay; day = day.AddDays(1))
-                    {
-                        OneDayHourValues oneDay = GetOneDayEnergy(energy, day, ref indexMidnightStartDay);
-                        result.Add(oneDay);
-                    }
+                      throw new Exception("Wrong id " + energy.Id);
                 }
-                catch
+                if ((energy.SampleRate != 3600) || (energy.StartTime.Minute != 0) || (energy.StartTime.Second != 0))
                 {
-                    throw;
+                    throw new Exception("Only supports sample rate 1h, on the hour, as for now");
+                }
+                //Get the first full day with 24 hours, i.e. starting at midnight
+                //Note, the algorithm assumes that there is one hour missing before the first full day
+                int indexMidnightStartDay = 0;
+                // index becomes the sample offset of the first midnight. For example, a start
+                // at 22:00 gives index 2.
+                DateTime startDay = GetFirstFullDayWithOneLastHourBefore(energy, ref indexMidnightStartDay);
+                if (startDay == DateTime.MaxValue)
+                {
+                    return result;
+                }
+                //get the last midnight of the recording if you would add 24 more hours
+                //This function assumes that the recording ends right about midnight so that we can simply add 24 hours
+                //to get the last midnight.
+                DateTime lastDay = GetLastFullDay(energy, startDay, indexMidnightStartDay);
+
+                // Each day reads 25 consecutive counter values, because hour h is value[h+1]
+                // minus value[h].
+                for (DateTime day = startDay; day <= lastDay; day = day.AddDays(1))
+                {
+                    OneDayHourValues oneDay = GetOneDayEnergy(energy, day, ref indexMidnightStartDay);
+                    result.Add(oneDay);
                 }
             }
             return result;
@@ -1695,25 +1660,18 @@ namespace ZalraNo.Model.Event
         private static OneDayHourValues GetOneDayEnergy(LongTimeData energy, DateTime day, ref int lastIndexDayBefore)
         {
             OneDayHourValues result = new OneDayHourValues(day);
-            try
+            for (int hourIndex = 0; hourIndex < 24; hourIndex++)
             {
-                for (int hourIndex = 0; hourIndex < 24; hourIndex++)
-                {
-                    int index = lastIndexDayBefore + hourIndex;
-                    HourValue hour = new HourValue();
-                    hour.ActiveImported = GetHourValueDiff(energy.ChannelData[0], index);
-                    hour.ActiveExported = GetHourValueDiff(energy.ChannelData[1], index);
-                    hour.ReactiveImported = GetHourValueDiff(energy.ChannelData[2], index);
-                    hour.ReactiveExported = GetHourValueDiff(energy.ChannelData[3], index);
-                    result.HourValues[hourIndex] = hour;
-                }
-                // Moves the shared index to the next midnight for the following call.
-                lastIndexDayBefore = lastIndexDayBefore + 24;
+                int index = lastIndexDayBefore + hourIndex;
+                HourValue hour = new HourValue();
+                hour.ActiveImported = GetHourValueDiff(energy.ChannelData[0], index);
+                hour.ActiveExported = GetHourValueDiff(energy.ChannelData[1], index);
+                hour.ReactiveImported = GetHourValueDiff(energy.ChannelData[2], index);
+                hour.ReactiveExported = GetHourValueDiff(energy.ChannelData[3], index);
+                result.HourValues[hourIndex] = hour;
             }
-            catch
-            {
-                throw;
-            }
+            // Moves the shared index to the next midnight for the following call.
+            lastIndexDayBefore = lastIndexDayBefore + 24;
             return result;
         }
 
@@ -1783,24 +1741,17 @@ namespace ZalraNo.Model.Event
             DateTime day, DateTime firstFullHour, int noOfValuesPerHour, ref int startIndex)
         {
             OneDayHourValues result = new OneDayHourValues(day);
-            try
+            for (int hour = 0; hour < 24; hour++)
             {
-                for (int hour = 0; hour < 24; hour++)
+                // Hours that end before the first full hour are marked missing and consume no
+                // samples.
+                if (day.AddHours(hour + 1) < firstFullHour)
                 {
-                    // Hours that end before the first full hour are marked missing and consume no
-                    // samples.
-                    if (day.AddHours(hour + 1) < firstFullHour)
-                    {
-                        Logger.Log("Day: " + day.ToString("g") + " First full hour: " + firstFullHour.ToString("g"));
-                        result.HourValues[hour].Status = HourValue.StatusCode.MISSING;
-                        continue;
-                    }
-                    result.HourValues[hour] = GetHourValue(chValues, ref startIndex, noOfValuesPerHour);
+                    Logger.Log("Day: " + day.ToString("g") + " First full hour: " + firstFullHour.ToString("g"));
+                    result.HourValues[hour].Status = HourValue.StatusCode.MISSING;
+                    continue;
                 }
-            }
-            catch
-            {
-                throw;
+                result.HourValues[hour] = GetHourValue(chValues, ref startIndex, noOfValuesPerHour);
             }
             return result;
         }
@@ -1808,49 +1759,42 @@ namespace ZalraNo.Model.Event
         private static HourValue GetHourValue(Dictionary<string, List<double>> chValues, ref int startIndex, int noOfValuesPerHour)
         {
             HourValue result = new HourValue();
-            try
+            int noOfPowerValues = 0;
+            foreach (List<double> dat in chValues.Values)
             {
-                int noOfPowerValues = 0;
-                foreach (List<double> dat in chValues.Values)
-                {
-                    // The sample count comes from the first channel only. All channels are assumed
-                    // to be equally long.
-                    noOfPowerValues = dat.Count;
-                    break;
-                }
+                // The sample count comes from the first channel only. All channels are assumed
+                // to be equally long.
+                noOfPowerValues = dat.Count;
+                break;
+            }
+            foreach (string chKey in chValues.Keys)
+                result.ValuesByChannel[chKey] = 0.0;
+            // Too few samples left makes the hour NaN and missing, and leaves startIndex where
+            // it is.
+            if (noOfPowerValues < startIndex + noOfValuesPerHour)
+            {
+                Logger.Log(string.Format("Channel values: {0}, Current index: {1}, No of values per hour: {2}", noOfPowerValues, 
+                                            startIndex, noOfValuesPerHour));
                 foreach (string chKey in chValues.Keys)
-                    result.ValuesByChannel[chKey] = 0.0;
-                // Too few samples left makes the hour NaN and missing, and leaves startIndex where
-                // it is.
-                if (noOfPowerValues < startIndex + noOfValuesPerHour)
+                    result.ValuesByChannel[chKey] = double.NaN;
+                result.Status = HourValue.StatusCode.MISSING;
+                return result;
+            }
+            for (int index = startIndex; index < startIndex + noOfValuesPerHour; index++)
+            {
+                foreach (string chKey in chValues.Keys)
                 {
-                    Logger.Log(string.Format("Channel values: {0}, Current index: {1}, No of values per hour: {2}", noOfPowerValues, 
-                                                startIndex, noOfValuesPerHour));
-                    foreach (string chKey in chValues.Keys)
-                        result.ValuesByChannel[chKey] = double.NaN;
+                    // Dividing each sample by the count gives the hourly mean, which equals
+                    // the energy for that hour in power times hours.
+                    result.ValuesByChannel[chKey] += chValues[chKey][index] / (1.0 * noOfValuesPerHour);
+                }
+            }
+            // A single NaN sample makes the whole hour missing.
+            foreach (string chKey in chValues.Keys)
+                if (double.IsNaN(result.ValuesByChannel[chKey]))
                     result.Status = HourValue.StatusCode.MISSING;
-                    return result;
-                }
-                for (int index = startIndex; index < startIndex + noOfValuesPerHour; index++)
-                {
-                    foreach (string chKey in chValues.Keys)
-                    {
-                        // Dividing each sample by the count gives the hourly mean, which equals
-                        // the energy for that hour in power times hours.
-                        result.ValuesByChannel[chKey] += chValues[chKey][index] / (1.0 * noOfValuesPerHour);
-                    }
-                }
-                // A single NaN sample makes the whole hour missing.
-                foreach (string chKey in chValues.Keys)
-                    if (double.IsNaN(result.ValuesByChannel[chKey]))
-                        result.Status = HourValue.StatusCode.MISSING;
 
-                startIndex = startIndex + noOfValuesPerHour;
-            }
-            catch
-            {
-                throw;
-            }
+            startIndex = startIndex + noOfValuesPerHour;
             return result;
         }
 
