@@ -174,7 +174,7 @@ namespace ZalraNo.Model
                     {
                         cdmActiveEnergy.addValue(hv.ValuesByChannel[HourValue.ENERGY_ACTIVE], false);
                         // Only the exact, case-sensitive ID "001A" carries reactive energy.
-                        if (ltdId == "001A")
+                        if (ltdId == LongTimeData.ID_ENERGY)
                         {
                             cdmReactiveEnergy.addValue(hv.ValuesByChannel[HourValue.ENERGY_REACTIVE], false);
                         }
@@ -200,7 +200,7 @@ namespace ZalraNo.Model
                 ltd = new LongTimeData(ltdId, 3600, ltdStart,
                     LongTimeData.LtdValueType.DOUBLE, cdmActiveEnergy.Values.Count);
                 ltd.ChannelData[0] = cdmActiveEnergy;
-                if (ltdId == "001A")
+                if (ltdId == LongTimeData.ID_ENERGY)
                 {
                     ltd.ChannelData[2] = cdmReactiveEnergy;
                 }

@@ -1705,8 +1705,8 @@ namespace ZalraNo.Model.Event
                 }
                 Dictionary<string, List<double>> chValues = new Dictionary<string,List<double>>();
                 List<double> activeValues = power.ChannelData[9].Values;
-                chValues.Add("Active", activeValues);
-                chValues.Add("Reactive", power.ChannelData[10].Values);
+                chValues.Add(HourValue.ENERGY_ACTIVE, activeValues);
+                chValues.Add(HourValue.ENERGY_REACTIVE, power.ChannelData[10].Values);
 
                 int noOfValuesPerHour = GetNoOfSamplesPerHourWithCheck(power.SampleRate);
 
