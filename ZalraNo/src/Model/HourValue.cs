@@ -128,12 +128,8 @@ namespace ZalraNo.Model
         {
             string desc = "";
 
-            double val;
-
-            foreach (double ev in this.EnergyVals_4Channels)
+            foreach (double val in this.EnergyVals_4Channels)
             {
-                val = (double)ev;
-
                 if (double.IsNaN(val))
                 {
                     desc += "? ";

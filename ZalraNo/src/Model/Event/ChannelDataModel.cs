@@ -298,7 +298,7 @@ namespace ZalraNo.Model.Event
             ArrayList temp = new ArrayList();
             foreach (double d in values)
             {
-                temp.Add((Double)d);
+                temp.Add(d);
             }
             return temp;
         }

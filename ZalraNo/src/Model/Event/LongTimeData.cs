@@ -584,10 +584,8 @@ namespace ZalraNo.Model.Event
         /// </summary>
         public static int GetFundamentalChannelIndex(LongTimeData ltd, int channelIndex)
         {
-            int fundamChannelIndex = -1;
             int remainder = channelIndex % ltd.DescriptionByte;
-            fundamChannelIndex = channelIndex - remainder;
-            return fundamChannelIndex;
+            return channelIndex - remainder;
         }
         public static double PercentageOfFundamental(LongTimeData ltd, string channel, int harmNo, int dataPosition)
         {
@@ -1682,8 +1680,7 @@ namespace ZalraNo.Model.Event
         private static double GetHourValueDiff(ChannelDataModel channelDataModel, int i)
         {
             List<double> values = channelDataModel.Values;
-            double diff =  values[i + 1] - values[i];
-            return diff;
+            return values[i + 1] - values[i];
         }
 
         /// <summary>
@@ -1828,8 +1825,7 @@ namespace ZalraNo.Model.Event
 
         public static DateTime RoundDownHour(DateTime time)
         {
-            DateTime result = new DateTime(time.Year, time.Month, time.Day, time.Hour, 0, 0);
-            return result;
+            return new DateTime(time.Year, time.Month, time.Day, time.Hour, 0, 0);
         }
         /// <summary>
         /// A time already on the hour is returned as is. Otherwise the result is built without the
@@ -1852,8 +1848,7 @@ namespace ZalraNo.Model.Event
         {
             if (3600 % sampleRate != 0)
                 throw new Exception("Sample rate not compatible with hour value generation, sample rate: " + sampleRate.ToString());
-            int noOfSamples = 3600 / sampleRate;
-            return noOfSamples;
+            return 3600 / sampleRate;
         }
     }
 
