@@ -18,8 +18,7 @@ namespace ZalraNo.Utils
             // on the UI thread too.
             int scrollPos = ZalraNo.Utils.InvokeHelper.GetScrollPosition(textBox, 1);
             int lineCount = (int)textBox.Invoke(new System.Func<int>(delegate { return textBox.Lines.Length; }));
-            int offsetPos = offset;            
-            int val = scrollPos + offsetPos;
+            int val = scrollPos + offset;
             
             //textBox.Lines is zero-based, but
             //scrollble lines are 1-based, so subtract 1.

@@ -264,7 +264,7 @@ namespace ZalraNo.Utils
             {
                 // SelectedItem is read on the UI thread so the value matches the control's state
                 // at that moment. It is null when nothing is selected.
-                return (object)cb.EndInvoke(cb.BeginInvoke(new GetSelectedItemDelegate(GetSelectedItem), cb));
+                return cb.EndInvoke(cb.BeginInvoke(new GetSelectedItemDelegate(GetSelectedItem), cb));
             }
             else
             {
