@@ -120,23 +120,23 @@ namespace ZalraNo.Utils
                         break;
                 }
             }
-            char[] dummies = new char[]{'0','0','0','0'};
+            char[] codes = new char[]{'0','0','0','0'};
             for (int i = 0; i < 4; i++)
             {
                 if (voltage[i] && current[i])
                 {
-                    dummies[i] = '3';
+                    codes[i] = '3';
                 }
                 else if (voltage[i])
                 {
-                    dummies[i] = '1';
+                    codes[i] = '1';
                 }
                 else if (current[i])
                 {
-                    dummies[i] = '2';
+                    codes[i] = '2';
                 }
             }
-            result = new string(dummies);
+            result = new string(codes);
             return result;
         }
 
@@ -294,16 +294,16 @@ namespace ZalraNo.Utils
             {
                 // The port number is stored as 16 bits, high byte first, e.g. "502" gives 0x01
                 // 0xF6. Values above 65535 lose their upper bits.
-                int j = int.Parse(sysInfoStrings[3]);
-                result[12] = (byte)((j >> 8) & 0xff);
-                result[13] = (byte)(j & 0xff);
+                int port = int.Parse(sysInfoStrings[3]);
+                result[12] = (byte)((port >> 8) & 0xff);
+                result[13] = (byte)(port & 0xff);
             }
             AddIP(sysInfoStrings[4], result, 14);
             if (sysInfoStrings[5] != null)
             {
-                int k = int.Parse(sysInfoStrings[5]);
-                result[18] = (byte)((k >> 8) & 0xff);
-                result[19] = (byte)(k & 0xff);
+                int remotePort = int.Parse(sysInfoStrings[5]);
+                result[18] = (byte)((remotePort >> 8) & 0xff);
+                result[19] = (byte)(remotePort & 0xff);
             }
             if (admin && sysInfoStrings[6] != null)
             {
@@ -339,11 +339,11 @@ namespace ZalraNo.Utils
             return result;
         }
 
-        private static void AddByte(string bS, byte[] result, int index)
+        private static void AddByte(string byteString, byte[] result, int index)
         {
-            if (bS != null)
+            if (byteString != null)
             {
-                byte b = byte.Parse(bS, System.Globalization.NumberStyles.HexNumber);
+                byte b = byte.Parse(byteString, System.Globalization.NumberStyles.HexNumber);
                 result[index] = b; 
             }
         }
@@ -389,8 +389,8 @@ namespace ZalraNo.Utils
                 IPAddress.Parse(ipString);
                 for (int i = 0; i < 4; i++)
                 {
-                    string dummyS = ipString.Split('.')[i];
-                    buffer[index + i] = (byte)int.Parse(dummyS);
+                    string part = ipString.Split('.')[i];
+                    buffer[index + i] = (byte)int.Parse(part);
                 }
             }
         }
