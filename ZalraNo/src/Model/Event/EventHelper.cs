@@ -117,8 +117,8 @@ namespace ZalraNo.Model.Event
         /// </summary>
         private static int GetPointsPerPeriod(RecordDataModel rdm)
         {
-            int ppp = 50; // the system frequency is 50 Hz
-            return rdm.SampleRate / ppp;
+            int systemFrequency = 50; // the system frequency is 50 Hz
+            return rdm.SampleRate / systemFrequency;
         }
 
         /// <summary>
@@ -288,23 +288,23 @@ namespace ZalraNo.Model.Event
                 throw new Exception("Too few values to get average");
             }
 
-            List<double> rms = new List<double>();
+            List<double> avgs = new List<double>();
             double sum = 0;
 
             for (int i = 0; i < ppp; i++)
             {
-                rms.Add(Double.NaN);
+                avgs.Add(Double.NaN);
                 sum += values[i] / ppp;
             }
 
             for (int i = ppp; i < values.Count; i++)
             {
-                rms.Add(sum);
+                avgs.Add(sum);
                 sum -= values[i - ppp] / ppp;
                 sum += values[i] / ppp;
             }
 
-            return rms;
+            return avgs;
         }
 
 
