@@ -29,21 +29,21 @@ namespace ZalraNo.Model.Event
             set { useSubtypes = value; }
         }
 
-        private List<string> channelNames = new List<string>();
+        private List<string> mainChannels = new List<string>();
 
         public List<string> MainChannels
         {
-            get { return channelNames; }
+            get { return mainChannels; }
             // The setters replace the list reference. Assigning null makes Empty throw.
-            set { channelNames = value; }
+            set { mainChannels = value; }
         }
 
-        private List<string> typeNames = new List<string>();
+        private List<string> subTypes = new List<string>();
 
         public List<string> SubTypes
         {
-            get { return typeNames; }
-            set { typeNames = value; }
+            get { return subTypes; }
+            set { subTypes = value; }
         }
 
         private List<string> extraChannels = new List<string>();
