@@ -148,7 +148,7 @@ namespace ZalraNo.Model
             ChannelDataModel cdmReactiveEnergy = new ChannelDataModel();
             // Stays true until the first hour that starts the series. While it is true, hours
             // are skipped.
-            bool initialZeroesTrimmed = true;
+            bool skippingLeadingHours = true;
 
             foreach (OneDayHourValues odhv in odhvs)
             {
@@ -157,7 +157,7 @@ namespace ZalraNo.Model
                 {
                     // The first hour that is not missing starts the series. With
                     // trimInitialZeros set, it must also have a non-zero active value.
-                    if (initialZeroesTrimmed &&
+                    if (skippingLeadingHours &&
                         hv.Status != HourValue.StatusCode.MISSING &&
                         (!trimInitialZeros || !(hv.ValuesByChannel[HourValue.ENERGY_ACTIVE] == 0)))
                     {
@@ -165,12 +165,12 @@ namespace ZalraNo.Model
                         // first used hour is at index 0 of 3 March, the start is 3 March
                         // 01:00.
                         ltdStart = new DateTime(odhv.Day.Year, odhv.Day.Month, odhv.Day.Day).AddHours(cnt + 1);
-                        initialZeroesTrimmed = false;
+                        skippingLeadingHours = false;
                     }
 
                     // Once the series has started, every later hour is appended, including
                     // missing ones. This keeps the samples exactly one hour apart.
-                    if (!initialZeroesTrimmed)
+                    if (!skippingLeadingHours)
                     {
                         cdmActiveEnergy.addValue(hv.ValuesByChannel[HourValue.ENERGY_ACTIVE], false);
                         // Only the exact, case-sensitive ID "001A" carries reactive energy.
@@ -185,7 +185,7 @@ namespace ZalraNo.Model
             }
 
             // If no hour ever qualified, no LTD is built and the method returns null.
-            if (!initialZeroesTrimmed)
+            if (!skippingLeadingHours)
             {
                 // 3600 seconds means one sample per hour, which matches the source data.
                 cdmActiveEnergy.SampleRate = cdmReactiveEnergy.SampleRate = 3600;
