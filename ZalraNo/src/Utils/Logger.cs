@@ -23,7 +23,7 @@ namespace ZalraNo.Utils
         private static int ticker = System.Environment.TickCount;
 
         /// <summary>
-        /// Call to this function with package log off is made negligible by the screener,
+        /// Call to this function with package log off is made negligible by the compiler,
         /// that will leave this function call out eventually if there is no package log.
         /// </summary>
         [System.Diagnostics.Conditional("DEBUG")]
