@@ -407,14 +407,7 @@ namespace ZalraNo.Connection
 
 		public void RunDownloadCommand(string filePath, bool reqMedMinMax, bool reqHarmonics, bool reqFreq, bool interHarm, DateTime from, DateTime to)
 		{
-			try
-			{
-				RunDownloadCommand(filePath, reqMedMinMax, reqHarmonics, reqFreq, interHarm, false, from, to);
-			}
-			catch
-			{
-				throw;
-			}
+			RunDownloadCommand(filePath, reqMedMinMax, reqHarmonics, reqFreq, interHarm, false, from, to);
 		}
 
 		public void RunDownloadCommand(string filePath, bool reqMedMinMax, bool reqHarmonics, bool reqFreq, bool interHarm, bool reqEnergy, DateTime from, DateTime to)
@@ -440,10 +433,6 @@ namespace ZalraNo.Connection
 				Monitor.Enter(commandQueue);
 				commandQueue.Enqueue(cd);
 			}
-			catch
-			{
-				throw;
-			}
 			finally
 			{
 				try{Monitor.Exit(commandQueue);}catch{}
@@ -452,29 +441,15 @@ namespace ZalraNo.Connection
 
 		public void RunCommand(string command)
 		{
-			try
-			{
-				RunCommand(command, new string[0]);
-			}
-			catch
-			{
-				throw;
-			}
+			RunCommand(command, new string[0]);
 		}
 
 		public void RunCommand(string command, string[] arguments)
 		{
-			try
-			{
-				CommandData cd = new CommandData();
-				cd.Command = command;
-				cd.Arguments = arguments;
-				RunCommand(cd);
-			}
-			catch
-			{
-				throw;
-			}
+			CommandData cd = new CommandData();
+			cd.Command = command;
+			cd.Arguments = arguments;
+			RunCommand(cd);
 		}
 
 		public void RunCommand(CommandData commandData)
@@ -483,10 +458,6 @@ namespace ZalraNo.Connection
 			{
 				Monitor.Enter(commandQueue);
 				this.commandQueue.Enqueue(commandData);
-			}
-			catch
-			{
-				throw;
 			}
 			finally
 			{
@@ -529,29 +500,15 @@ namespace ZalraNo.Connection
 
 		public byte[] RunCommandNoThread(string command)
 		{
-			try
-			{
-				return RunCommandNoThread(command, new string[0]);
-			}
-			catch
-			{
-				throw;
-			}
+			return RunCommandNoThread(command, new string[0]);
 		}
 
 		public byte[] RunCommandNoThread(string command, string[] arguments)
 		{
-			try
-			{
-				CommandData cd = new CommandData();
-				cd.Command = command;
-				cd.Arguments = arguments;
-				return RunCommandNoThread(cd);
-			}
-			catch
-			{
-				throw;
-			}
+			CommandData cd = new CommandData();
+			cd.Command = command;
+			cd.Arguments = arguments;
+			return RunCommandNoThread(cd);
 		}
 
 		public byte[] RunCommandNoThread(CommandData cd)
@@ -723,10 +680,6 @@ namespace ZalraNo.Connection
 						bytes = ExecuteCommandExplicit(req, -1);
 						binWriter_SCdownload.Write(bytes);
 					}
-					catch
-					{
-						throw;
-					}
 					finally
 					{
 						try{if(binWriter_SCdownload != null)binWriter_SCdownload.Close();}catch{}
@@ -784,10 +737,6 @@ namespace ZalraNo.Connection
 									SafeModeDataHandler.Connection = this.Connection;
 									SafeModeDataHandler.DownloadedPercent += new SafeModeDataHandler.PercentEventHandler(SafeModeDataHandler_DownloadedPercent);
 									SafeModeDataHandler.Download(cd.FilePath, cd.ReqMedMinMax, cd.ReqHarmonics, cd.ReqFreq, cd.InterHarm, false, cd.From, cd.To);
-								}
-								catch
-								{
-									throw;
 								}
 								finally
 								{
@@ -1206,14 +1155,7 @@ namespace ZalraNo.Connection
 
 		private byte[] ExecutePQ100Internal(string command, int noOfExpectedDataBytes)
 		{
-			try
-			{
-				return ExecutePQ100Internal(Encoding.ASCII.GetBytes(command), noOfExpectedDataBytes);
-			}
-			catch
-			{
-				throw;
-			}
+			return ExecutePQ100Internal(Encoding.ASCII.GetBytes(command), noOfExpectedDataBytes);
 		}
 		private byte[] ExecutePQ100Internal(byte[] command, int noOfExpectedDataBytes)
 		{
@@ -1319,22 +1261,15 @@ namespace ZalraNo.Connection
 		#region PQ100 Write helper methods
 		private static string GetFirstTwentyPrintout(byte[] command)
 		{
-			try
-			{
-				byte[] trunc = new byte[Math.Min(command.Length, 20)];
-				Array.Copy(command, trunc, trunc.Length);
+			byte[] trunc = new byte[Math.Min(command.Length, 20)];
+			Array.Copy(command, trunc, trunc.Length);
 
-				string ret = Encoding.ASCII.GetString(trunc).Replace((char)0, (char)32);
-				if(command.Length > 20)
-				{
-					ret+="...";
-				}
-				return ret;
-			}
-			catch
+			string ret = Encoding.ASCII.GetString(trunc).Replace((char)0, (char)32);
+			if(command.Length > 20)
 			{
-				throw;
+				ret+="...";
 			}
+			return ret;
 		}
 
 		private bool WaitReadUntil(string findString, int timeOut, string logLabel)
@@ -1358,49 +1293,35 @@ namespace ZalraNo.Connection
 		}
 		private void WritePQ100(byte[] command)
 		{
-			try
-			{
-				//attach serial number
-				byte[] data = new byte[10+command.Length];
-				Array.Copy(Encoding.ASCII.GetBytes(ConnectedMeter.SerialNumber), data, 10);
-				Array.Copy(command, 0, data, 10, command.Length);
+			//attach serial number
+			byte[] data = new byte[10+command.Length];
+			Array.Copy(Encoding.ASCII.GetBytes(ConnectedMeter.SerialNumber), data, 10);
+			Array.Copy(command, 0, data, 10, command.Length);
 
-				//chunk up command including serial number in 1000 byte chunks
-				List<byte[]> list = ChunkUpData(data, 1000);
+			//chunk up command including serial number in 1000 byte chunks
+			List<byte[]> list = ChunkUpData(data, 1000);
 
-				//write chunks with 1 ms pause
-				for(int i = 0; i < list.Count; i++)
-				{
-					double pn = ((i*100)/list.Count);
-					OnUploadedPercent(new PercentEventArgs(pn,ConnectedMeter.SerialNumber));
-					Connection.WriteData(list[i]);
-					Logger.LogBytesPackage("WRITE PQ100", list[i]);
-					System.Threading.Thread.Sleep(1);
-				}
-				OnUploadedPercent(new PercentEventArgs(100,ConnectedMeter.SerialNumber));
-			}
-			catch
+			//write chunks with 1 ms pause
+			for(int i = 0; i < list.Count; i++)
 			{
-				throw;
+				double pn = ((i*100)/list.Count);
+				OnUploadedPercent(new PercentEventArgs(pn,ConnectedMeter.SerialNumber));
+				Connection.WriteData(list[i]);
+				Logger.LogBytesPackage("WRITE PQ100", list[i]);
+				System.Threading.Thread.Sleep(1);
 			}
+			OnUploadedPercent(new PercentEventArgs(100,ConnectedMeter.SerialNumber));
 		}
 
 		private List<byte[]> ChunkUpData(byte[] data, int blockSize)
 		{
 			List<byte[]> l = new List<byte[]>();
-			try
+			for(int i = 0; i < data.Length; i += blockSize)
 			{
-				for(int i = 0; i < data.Length; i += blockSize)
-				{
-					int bs = Math.Min(blockSize, data.Length-i);
-					byte[] b = new byte[bs];
-					Array.Copy(data, i, b, 0, bs);
-					l.Add(b);
-				}
-			}
-			catch
-			{
-				throw;
+				int bs = Math.Min(blockSize, data.Length-i);
+				byte[] b = new byte[bs];
+				Array.Copy(data, i, b, 0, bs);
+				l.Add(b);
 			}
 			return l;
 		}
@@ -1664,37 +1585,16 @@ namespace ZalraNo.Connection
 
 		private byte[] ExecuteCommandExplicit(string command, int noOfExpectedBytes)
 		{
-			try
-			{
-				return ExecuteCommandExplicit(command, noOfExpectedBytes, (byte)0x33, SOURCE_DEST__DSP, ACK_OK, ACK_OK);
-			}
-			catch
-			{
-				throw;
-			}
+			return ExecuteCommandExplicit(command, noOfExpectedBytes, (byte)0x33, SOURCE_DEST__DSP, ACK_OK, ACK_OK);
 		}
 		private byte[] ExecuteCommandExplicit(string command, int noOfExpectedBytes, byte source, byte dest, byte sourceFormat, byte destFormat)
 		{
 			byte[] bytes = Encoding.ASCII.GetBytes(command);
-			try
-			{
-				return ExecuteCommandExplicit(bytes, noOfExpectedBytes, source, dest, sourceFormat, destFormat);
-			}
-			catch
-			{
-				throw;
-			}
+			return ExecuteCommandExplicit(bytes, noOfExpectedBytes, source, dest, sourceFormat, destFormat);
 		}
 		private byte[] ExecuteCommandExplicit(byte[] command, int noOfExpectedBytes, byte source, byte dest, byte sourceFormat, byte destFormat)
 		{
-			try
-			{
-				return ExecuteCommandExplicit(command, noOfExpectedBytes, source, dest, sourceFormat, destFormat, false);
-			}
-			catch
-			{
-				throw;
-			}
+			return ExecuteCommandExplicit(command, noOfExpectedBytes, source, dest, sourceFormat, destFormat, false);
 		}
 
 		private byte[] ExecuteCommandExplicit(byte[] command, int noOfExpectedBytes, byte source, byte dest, byte sourceFormat, byte destFormat, bool skipReplyFirmwareUpdateHack)
@@ -1844,72 +1744,58 @@ namespace ZalraNo.Connection
 		}
 		private void WritePackage_SC(byte[] totalData, long index, int noOfDataBytes, byte[] restHeader)
 		{
-			try
-			{
-				this.Connection.Flush();
-				byte[] buffer = new byte[PACKAGESIZE_WRITE];
-				int j = 0;
+			this.Connection.Flush();
+			byte[] buffer = new byte[PACKAGESIZE_WRITE];
+			int j = 0;
 
-				//serial number
-				AddBytes(Encoding.ASCII.GetBytes(this.ConnectedMeter.SerialNumber), buffer, ref j);
-				AddBytes(restHeader, buffer, ref j);
+			//serial number
+			AddBytes(Encoding.ASCII.GetBytes(this.ConnectedMeter.SerialNumber), buffer, ref j);
+			AddBytes(restHeader, buffer, ref j);
 
-				//Get data bytes for this package from buffer containing all data
-				byte[] dataBytes = new byte[DATASIZE_WRITE];
-				Array.Copy(totalData, index, dataBytes, 0, noOfDataBytes);
+			//Get data bytes for this package from buffer containing all data
+			byte[] dataBytes = new byte[DATASIZE_WRITE];
+			Array.Copy(totalData, index, dataBytes, 0, noOfDataBytes);
 
-				AddBytes(dataBytes, buffer, ref j);
+			AddBytes(dataBytes, buffer, ref j);
 
-				
+			
    
-				Int16 sum_crc = 0;
+			Int16 sum_crc = 0;
    
-				for(int i = 0 ; i < PACKAGESIZE_WRITE-2 ; i++)
-				{
-					sum_crc += buffer[i];
-				}
-				
-				AddBytes(BitConverter.GetBytes(sum_crc), buffer, ref j);
-
-				//write it
-				Connection.WriteData(buffer);
-				Logger.LogPackage(Environment.NewLine+String.Format(" >WRITE at data index {0}", index));
-				Logger.LogBytesPackage(">> WRITE", buffer);
-			}
-			catch (Exception)
+			for(int i = 0 ; i < PACKAGESIZE_WRITE-2 ; i++)
 			{
-				throw;
+				sum_crc += buffer[i];
 			}
+			
+			AddBytes(BitConverter.GetBytes(sum_crc), buffer, ref j);
+
+			//write it
+			Connection.WriteData(buffer);
+			Logger.LogPackage(Environment.NewLine+String.Format(" >WRITE at data index {0}", index));
+			Logger.LogBytesPackage(">> WRITE", buffer);
 		}
 
 		private void WriteAck(byte code)
 		{
-			try
-			{
-				byte[] buffer = new byte[22];
-				int j = 0;
-				AddBytes(Encoding.ASCII.GetBytes(ConnectedMeter.SerialNumber), buffer, ref j);
-				byte[] header = new byte[]{
-										0x33, 0x37, //main ident
+			byte[] buffer = new byte[22];
+			int j = 0;
+			AddBytes(Encoding.ASCII.GetBytes(ConnectedMeter.SerialNumber), buffer, ref j);
+			byte[] header = new byte[]{
+									0x33, 0x37, //main ident
 
-										//sub  ident, '8' == Top AVR 
-										0x33, 0x38,
+									//sub  ident, '8' == Top AVR 
+									0x33, 0x38,
 
-										ACK_OK,
-										ACK_OK
-				};
-				byte[] ack = new byte[] {code, ACK_OK, ACK_OK, ACK_OK, ACK_OK, ACK_OK};
-				AddBytes(header, buffer, ref j);
-				AddBytes(ack, buffer, ref j);
-				Logger.LogPackage("Writing ack...");
-				this.Connection.WriteData(buffer);
-				Logger.LogPackage(Environment.NewLine+"WROTE ACK " + (char)code);
-				Logger.LogBytesPackage(">> WRITE ACK", buffer);
-			}
-			catch
-			{
-				throw;
-			}
+									ACK_OK,
+									ACK_OK
+			};
+			byte[] ack = new byte[] {code, ACK_OK, ACK_OK, ACK_OK, ACK_OK, ACK_OK};
+			AddBytes(header, buffer, ref j);
+			AddBytes(ack, buffer, ref j);
+			Logger.LogPackage("Writing ack...");
+			this.Connection.WriteData(buffer);
+			Logger.LogPackage(Environment.NewLine+"WROTE ACK " + (char)code);
+			Logger.LogBytesPackage(">> WRITE ACK", buffer);
 		}
 
 		private void WriteAbort()
@@ -1923,14 +1809,7 @@ namespace ZalraNo.Connection
 		{
 			if(this.ReadWithAckMode)
 			{
-				try
-				{
-					return ReadWithAck(noOfExpectedBytes);
-				}
-				catch
-				{
-					throw;
-				}
+				return ReadWithAck(noOfExpectedBytes);
 			}
 
 			int count = 1;
@@ -2244,47 +2123,26 @@ namespace ZalraNo.Connection
 
 		private void WriteResend()
 		{
-			try
-			{
-				WriteAck((byte)49);
-			}
-			catch
-			{
-				throw;
-			}
+			WriteAck((byte)49);
 		}
 
 		private void WriteOK()
 		{
-			try
-			{
-				WriteAck((byte)ACK_OK);
-			}
-			catch
-			{
-				throw;
-			}
+			WriteAck((byte)ACK_OK);
 		}
 
 		private int ReadAckCode()
 		{
-			try
-			{
-				byte[] header = new byte[6];
-				ReadPackage_SC(header, 0, 6, true);
+			byte[] header = new byte[6];
+			ReadPackage_SC(header, 0, 6, true);
 
-				if(this.readAckOldWay)
-				{
-					ReadWithAppropriateOperation(168, 50);
-				}
-				byte b = header[1];
-				Logger.LogPackage("Reading acknowledge code: "+header[0].ToString("X2"));
-				return b;
-			}
-			catch
+			if(this.readAckOldWay)
 			{
-				throw;
+				ReadWithAppropriateOperation(168, 50);
 			}
+			byte b = header[1];
+			Logger.LogPackage("Reading acknowledge code: "+header[0].ToString("X2"));
+			return b;
 		}
 
 		private bool ReadPackage_SC(byte[] buffer, long position, int noOfDataBytes, bool expectingAckCode)
@@ -2410,67 +2268,46 @@ namespace ZalraNo.Connection
 		private byte[] ReadHeader()
 		{
 			byte[] bytes = new byte[0];
-			try
+			//Because of vodafone 3G network 
+			if(ConnectedMeter.ConnType == "MODEM" && this.downloading && this.ReadWithAckMode)
 			{
-				//Because of vodafone 3G network 
-				if(ConnectedMeter.ConnType == "MODEM" && this.downloading && this.ReadWithAckMode)
-				{
-					((MCOM_SerialPort)this.Connection).SerialPort.ReadTimeout = this.READ_TIMEOUT;
-					((MCOM_SerialPort)this.Connection).SerialPort.ReadTo(this.ConnectedMeter.SerialNumber);
-					byte[] b = ReadWithAppropriateOperation(6, this.READ_TIMEOUT);
-					bytes = new byte[16];
-					Array.Copy(Encoding.ASCII.GetBytes(this.ConnectedMeter.SerialNumber), bytes, 10);
-					Array.Copy(b, 0, bytes, 10, 6);
-				}
-				else
-				{
-					bytes = ReadWithAppropriateOperation(16, READ_TIMEOUT);
-				}
+				((MCOM_SerialPort)this.Connection).SerialPort.ReadTimeout = this.READ_TIMEOUT;
+				((MCOM_SerialPort)this.Connection).SerialPort.ReadTo(this.ConnectedMeter.SerialNumber);
+				byte[] b = ReadWithAppropriateOperation(6, this.READ_TIMEOUT);
+				bytes = new byte[16];
+				Array.Copy(Encoding.ASCII.GetBytes(this.ConnectedMeter.SerialNumber), bytes, 10);
+				Array.Copy(b, 0, bytes, 10, 6);
 			}
-			catch
+			else
 			{
-				throw;
+				bytes = ReadWithAppropriateOperation(16, READ_TIMEOUT);
 			}
 			return bytes;
 		}
 
 		private byte[] ReadWithAppropriateOperation(int noOfBytes, int timeout)
 		{
-			try
+			if(this.readStream != null)
 			{
-				if(this.readStream != null)
+				byte[] bytes = new byte[noOfBytes];
+				this.readStream.Read(bytes, 0, noOfBytes);
+				return bytes;
+			}
+			if(this.downloading)
+			{
+				if(this.ConnectedMeter.ConnType == "SERIAL" || this.ConnectedMeter.ConnType == "MODEM")
 				{
-					byte[] bytes = new byte[noOfBytes];
-					this.readStream.Read(bytes, 0, noOfBytes);
-					return bytes;
+					return ((MCOM_SerialPort)this.Connection).ReadSimple(noOfBytes, timeout);
 				}
-				if(this.downloading)
-				{
-					if(this.ConnectedMeter.ConnType == "SERIAL" || this.ConnectedMeter.ConnType == "MODEM")
-					{
-						return ((MCOM_SerialPort)this.Connection).ReadSimple(noOfBytes, timeout);
-					}
-				}		
-				return this.Connection.ReadDataBytes(noOfBytes, timeout);
-			}
-			catch
-			{
-				throw;
-			}
+			}		
+			return this.Connection.ReadDataBytes(noOfBytes, timeout);
 		}
 		#region Support methods SC
 
 		private void AddBytes(byte[] source, byte[] dest, ref int index)
 		{
-			try
-			{
-				Array.Copy(source, 0, dest, index, source.Length);
-				index = index + source.Length;
-			}
-			catch
-			{
-				throw;
-			}
+			Array.Copy(source, 0, dest, index, source.Length);
+			index = index + source.Length;
 		}
 		#endregion
 
@@ -2478,21 +2315,14 @@ namespace ZalraNo.Connection
 
 		public void Dispose()
 		{
-			try
+			this.StopUpdate();
+			if(this.commandsThread != null && this.commandsThread.IsAlive)
 			{
-				this.StopUpdate();
-				if(this.commandsThread != null && this.commandsThread.IsAlive)
-				{
-					this.commandsThread.Join(5000);
-				}
-				if(this.Connection != null)
-				{
-					try{this.Connection.Close(this.ConnectedMeter);}catch{}
-				}
+				this.commandsThread.Join(5000);
 			}
-			catch(Exception)
+			if(this.Connection != null)
 			{
-				throw;
+				try{this.Connection.Close(this.ConnectedMeter);}catch{}
 			}
 		}
 
