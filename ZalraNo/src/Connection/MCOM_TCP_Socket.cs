@@ -85,17 +85,10 @@ namespace ZalraNo.Connection {
 
         public override string ReadDataString(int waitTime, int noOfCharacters)
         {
-            try
-            {
-                // Bytes outside ASCII decode as '?' through ASCIIEncoding, so binary replies
-                // should use ReadDataBytes instead.
-                Byte[] readBuffer = ReadDataBytes(noOfCharacters, waitTime);
-                return enc.GetString(readBuffer);
-            }
-            catch
-            {
-                throw;
-            }
+            // Bytes outside ASCII decode as '?' through ASCIIEncoding, so binary replies
+            // should use ReadDataBytes instead.
+            Byte[] readBuffer = ReadDataBytes(noOfCharacters, waitTime);
+            return enc.GetString(readBuffer);
         }
 
         /// <summary>
@@ -179,16 +172,8 @@ namespace ZalraNo.Connection {
 
         public override byte[] ReadDataBytes(int nrOfBytes, int waitTime)
         {
-            try
-            {
-                int dummy = 0;
-                Byte[] res = ReadDataBytes(nrOfBytes, waitTime, out dummy);
-                return res;
-            }
-            catch
-            {
-                throw;
-            }
+            int bytesRead;
+            return ReadDataBytes(nrOfBytes, waitTime, out bytesRead);
         }
         
         public override String ReadStringToStopCharacter(String endCharacter, int waitTime)
@@ -237,16 +222,9 @@ namespace ZalraNo.Connection {
 
         public void WriteData(Byte[] data) 
         {
-            try
-            {
-                // Unlike the string overload, failures propagate unwrapped and no send timeout is
-                // set here.
-                stream.Write(data, 0, data.Length);
-            }
-            catch
-            {
-                throw;
-            }
+            // Unlike the string overload, failures propagate unwrapped and no send timeout is
+            // set here.
+            stream.Write(data, 0, data.Length);
         }
 
         public void Flush()

@@ -219,15 +219,10 @@ namespace ZalraNo.Connection {
             } catch (Exception ex) {
                 throw new CalrevelConnectionException("Safe mode download failed", ex);
             } finally {
-                try {
-                    using (FileStream fs = new FileStream(filePath, FileMode.Create)) {
-                        Byte[] bytes = ms.ToArray();
-                        fs.Write(bytes, 0, bytes.Length);
+                using (FileStream fs = new FileStream(filePath, FileMode.Create)) {
+                    Byte[] bytes = ms.ToArray();
+                    fs.Write(bytes, 0, bytes.Length);
 
-                    }
-
-                } catch {
-                    throw;
                 }
 
                 try {
@@ -442,30 +437,18 @@ namespace ZalraNo.Connection {
         }
 
         private static void WriteOK() {
-            try {
-                conn.WriteData("0");
-                ZalraNo.Utils.Logger.LogPackage("---OK");
-            } catch {
-                throw;
-            }
+            conn.WriteData("0");
+            ZalraNo.Utils.Logger.LogPackage("---OK");
         }
 
         private static void WriteResend() {
-            try {
-                conn.WriteData("1");
-                ZalraNo.Utils.Logger.LogPackage("---Resend");
-            } catch {
-                throw;
-            }
+            conn.WriteData("1");
+            ZalraNo.Utils.Logger.LogPackage("---Resend");
         }
 
         private static void WriteAbort() {
-            try {
-                conn.WriteData("2");
-                ZalraNo.Utils.Logger.LogPackage("---Abort");
-            } catch {
-                throw;
-            }
+            conn.WriteData("2");
+            ZalraNo.Utils.Logger.LogPackage("---Abort");
         }
 
         /// <summary>

@@ -84,14 +84,7 @@ namespace ZalraNo.Connection
 
     public void Download(string filePath, bool reqMedMinMax, bool reqHarmonics, bool reqFreq, bool interHarm, bool shortFlicker, DateTime from, DateTime to)
     {
-      try
-      {
-        Download(filePath, reqMedMinMax, reqHarmonics, reqFreq, interHarm, shortFlicker, false, from, to);
-      }
-      catch
-      {
-        throw;
-      }
+      Download(filePath, reqMedMinMax, reqHarmonics, reqFreq, interHarm, shortFlicker, false, from, to);
     }
     public void Download(string filePath, bool reqMedMinMax, bool reqHarmonics, bool reqFreq, bool interHarm, bool shortFlickerEverything, bool hourValues, DateTime from, DateTime to)
     {
@@ -375,50 +368,29 @@ namespace ZalraNo.Connection
 
     private void WriteSendNext()
     {
-      try
-      {
-        System.Threading.Thread.Sleep(20);
+      System.Threading.Thread.Sleep(20);
 
-        Logger.LogPackage("-> SEND NEXT AT INDEX: " + indexCounter.ToString());
-        string ss = this.ConnectedMeter.SerialNumber + "C200";
-        this.Connection.WriteData(ss);
-        Logger.LogBytesPackage("WRITE SEND NEXT", Encoding.ASCII.GetBytes(ss));
-      }
-      catch
-      {
-        throw;
-      }
+      Logger.LogPackage("-> SEND NEXT AT INDEX: " + indexCounter.ToString());
+      string ss = this.ConnectedMeter.SerialNumber + "C200";
+      this.Connection.WriteData(ss);
+      Logger.LogBytesPackage("WRITE SEND NEXT", Encoding.ASCII.GetBytes(ss));
     }
     private void WriteResend()
     {
-      try
-      {
-        System.Threading.Thread.Sleep(this.WAIT_BEFORE_RESEND);
+      System.Threading.Thread.Sleep(this.WAIT_BEFORE_RESEND);
 
-        Logger.LogPackage("-> RESEND AT INDEX: " + indexCounter.ToString());
-        string ss = this.ConnectedMeter.SerialNumber + "C210";
-        this.Connection.WriteData(ss);
-        Logger.LogBytesPackage("WRITE RESEND", Encoding.ASCII.GetBytes(ss));
-      }
-      catch
-      {
-        throw;
-      }
+      Logger.LogPackage("-> RESEND AT INDEX: " + indexCounter.ToString());
+      string ss = this.ConnectedMeter.SerialNumber + "C210";
+      this.Connection.WriteData(ss);
+      Logger.LogBytesPackage("WRITE RESEND", Encoding.ASCII.GetBytes(ss));
     }
     private void DownloadComplete()
     {
-      try
-      {
-        Logger.LogPackage("-> COMPLETE AT INDEX: " + indexCounter.ToString());
+      Logger.LogPackage("-> COMPLETE AT INDEX: " + indexCounter.ToString());
 
-        string ss = this.ConnectedMeter.SerialNumber + "C220";
-        this.Connection.WriteData(ss);
-        Logger.LogBytesPackage("WRITE COMPLETE", Encoding.ASCII.GetBytes(ss));
-      }
-      catch
-      {
-        throw;
-      }
+      string ss = this.ConnectedMeter.SerialNumber + "C220";
+      this.Connection.WriteData(ss);
+      Logger.LogBytesPackage("WRITE COMPLETE", Encoding.ASCII.GetBytes(ss));
     }
 
     private bool ExcSaysSamePacket(Exception exc)

@@ -316,14 +316,7 @@ namespace ZalraNo.Connection
 
         public void writeData(String data)
         {
-            try
-            {
-                writeByteData(data);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            writeByteData(data);
         }
 
         private void writeByteData(string data)

@@ -212,14 +212,7 @@ namespace ZalraNo.Connection
     }
     private void writeByteData(String data)
     {
-      try
-      {
-        writeData(data);
-      }
-      catch (Exception ex)
-      {
-        throw;
-      }
+      writeData(data);
     }
     public bool login(MeterInfoModel meterInfoModel)
     {
