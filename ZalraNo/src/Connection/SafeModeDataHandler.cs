@@ -18,10 +18,10 @@ namespace ZalraNo.Connection {
         /// Last accepted packet index; -1 makes the first expected index 0.
         /// </summary>
         private static int indexCounter = -1;
-        private static int TIMEOUT_SERIAL = ((int)(3000));
-        private static int TIMEOUT_TCP = ((int)(5000));
-        private static int TIMEOUT_MODEM = ((int)(5000));
-        private static int MAX_ATTEMPTS = ((int)(20));
+        private static int TIMEOUT_SERIAL = 3000;
+        private static int TIMEOUT_TCP = 5000;
+        private static int TIMEOUT_MODEM = 5000;
+        private static int MAX_ATTEMPTS = 20;
         /// <summary>
         /// Stage of StripGarbage, from 1 to 5: 1 cuts at the first '$', 2 and 4 drop the start flag
         /// byte, 3 searches for the empty register block, and 5 passes data through unchanged.
