@@ -1368,7 +1368,7 @@ namespace ZalraNo.Connection
 						break;
 					case COMMAND_SYNCHRONIZE:
 						noOfExpectedBytes = 0;
-						ExecuteCommandExplicit("LG"+DateTime.Now.ToString("yyyy-MM-dd;HH:mm:ss;fff", CultureInfo.InvariantCulture), noOfExpectedBytes, (byte)0x33, (byte)0x37, ACK_OK, ACK_OK);
+						ExecuteCommandExplicit("LG"+DateTime.Now.ToString("yyyy-MM-dd;HH:mm:ss;fff", CultureInfo.InvariantCulture), noOfExpectedBytes, (byte)0x33, SOURCE_DEST__MOTHERBOARD_AVR, ACK_OK, ACK_OK);
 						break;
 					case COMMAND_WRITE_CONFIG:
 						noOfExpectedBytes = 0;

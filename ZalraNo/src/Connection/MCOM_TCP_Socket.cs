@@ -113,7 +113,7 @@ namespace ZalraNo.Connection {
                 // done in int arithmetic.
                 while (!stream.DataAvailable && (System.Environment.TickCount - startTime < waitTime))
                 {
-                    Thread.Sleep(10);
+                    Thread.Sleep(sleepTime);
                     loggedKeepAliveException = true;
                 }
                 if (loggedKeepAliveException) {
