@@ -1222,8 +1222,8 @@ namespace ZalraNo.Connection
 		private byte[] ReadEvBlocks()
 		{
 			byte[] ret = new byte[0];
-			bool firstRun = true;
-			while(firstRun)
+			bool moreBlocks = true;
+			while(moreBlocks)
 			{
 				BlockHeader bh = ReadEvBlockHeader();
 				if(bh.NoOfBlocksLeft > 0)
@@ -1240,7 +1240,7 @@ namespace ZalraNo.Connection
 				}
 				else
 				{
-					firstRun = false;
+					moreBlocks = false;
 				}
 			}
 			return ret;
@@ -1847,10 +1847,10 @@ namespace ZalraNo.Connection
 				int byteCount = packagesToRead*this.PACKAGESIZE_READ;
 				byte[] retBytes = new byte[byteCount];
 				int pr = 0;
-				int packagesRead = 10;
+				int packagesPerRead = 10;
 				while(pr < packagesToRead)
 				{
-					int j = Math.Min(packagesToRead-pr, packagesRead);
+					int j = Math.Min(packagesToRead-pr, packagesPerRead);
 					byte[] bs = this.Connection.ReadDataBytes(j*this.PACKAGESIZE_READ, this.READ_TIMEOUT);
 					Array.Copy(bs, 0, retBytes, pr*this.PACKAGESIZE_READ, bs.Length);
 					pr+=j;

@@ -108,15 +108,15 @@ namespace ZalraNo.Connection {
                 // Wait for data to start arriving
                 // ---
                 int startTime = System.Environment.TickCount;
-                Boolean loggedKeepAliveException = false;
+                Boolean waited = false;
                 // TickCount differences stay correct across wraparound because the subtraction is
                 // done in int arithmetic.
                 while (!stream.DataAvailable && (System.Environment.TickCount - startTime < waitTime))
                 {
                     Thread.Sleep(sleepTime);
-                    loggedKeepAliveException = true;
+                    waited = true;
                 }
-                if (loggedKeepAliveException) {
+                if (waited) {
                     Logger.LogPackage(String.Format("Waited {0} milliseconds on stream.DataAvailable", (System.Environment.TickCount - startTime)));
                 }
 
