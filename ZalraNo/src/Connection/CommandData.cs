@@ -24,7 +24,7 @@ namespace ZalraNo.Connection {
 		private bool reqHarmonics = false;
 		private bool reqFreq = false;
 		private bool interHarm = false;
-		private bool hourValues = false;
+		private bool reqEnergy = false;
 		private bool reqAllExceptEnergy = false;
 
 		/// <summary>
@@ -45,10 +45,7 @@ namespace ZalraNo.Connection {
 		public bool ReqHarmonics { get { return reqHarmonics; } set { reqHarmonics = value; } }
 		public bool ReqFreq { get { return reqFreq; } set { reqFreq = value; } }
 		public bool InterHarm { get { return interHarm; } set { interHarm = value; } }
-		/// <summary>
-		/// ReqEnergy reads and writes the hourValues field, so that field is the energy flag.
-		/// </summary>
-		public bool ReqEnergy { get { return hourValues; } set { hourValues = value; } }
+		public bool ReqEnergy { get { return reqEnergy; } set { reqEnergy = value; } }
 		public bool ReqAllExceptEnergy { get { return reqAllExceptEnergy; } set { reqAllExceptEnergy = value; } }
 		public DateTime From { get { return from; } set { from = value; } }
 		public DateTime To { get { return to; } set { to = value; } }
