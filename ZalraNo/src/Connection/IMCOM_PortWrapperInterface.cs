@@ -26,8 +26,8 @@ namespace ZalraNo.Connection
         /// <summary>
         /// Open com port for communication with given meter. 
         /// </summary>
-        /// <param name="meterInfoMode">Model of meter</param>
-        COMEventArgs Connect(MeterInfoModel meterInfoMode);
+        /// <param name="meterInfoModel">Model of meter</param>
+        COMEventArgs Connect(MeterInfoModel meterInfoModel);
 
         /// <summary>
         /// Close com port for communication with current meter

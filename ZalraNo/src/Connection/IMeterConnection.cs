@@ -22,9 +22,9 @@ namespace ZalraNo.Connection
         /// <summary>
         /// Open com port for communication with given meter. 
         /// </summary>
-        /// <param name="meterInfoMode">Model of meter</param>
+        /// <param name="meterInfoModel">Model of meter</param>
         /// <returns>true iff connection stablished and logged in. </returns>
-        bool connect(MeterInfoModel meterInfoMode);
+        bool connect(MeterInfoModel meterInfoModel);
 
         /// <summary>
         /// Close meter connection
@@ -57,9 +57,9 @@ namespace ZalraNo.Connection
         /// <summary>
         /// Login to meter 
         /// </summary>
-        /// <param name="meterInfoMode">Meter to login to</param>
+        /// <param name="meterInfoModel">Meter to login to</param>
         /// <returns>True iff successful</returns>
-        bool login(MeterInfoModel meterInfoMode);
+        bool login(MeterInfoModel meterInfoModel);
 
         /// <summary>
         /// Disconnect from meter. 
