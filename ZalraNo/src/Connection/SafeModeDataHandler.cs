@@ -352,7 +352,7 @@ namespace ZalraNo.Connection {
 
                 if (wholePacket.Length < 132) throw new Exception("Only " + wholePacket.Length.ToString() + " bytes read");
 
-                int indexCounter = ((int)wholePacket[0] << 8) + wholePacket[1];
+                int packetIndex = ((int)wholePacket[0] << 8) + wholePacket[1];
                 int receivedCheckSum = ((int)wholePacket[130] << 8) + wholePacket[131];
 
                 byte[] block = new byte[128];
@@ -361,21 +361,21 @@ namespace ZalraNo.Connection {
                 byte[] wholePacketWithoutCheck = new byte[130];
                 Array.Copy(wholePacket, 0, wholePacketWithoutCheck, 0, 130);
 
-                Utils.Logger.LogPackage("P index " + indexCounter.ToString());
+                Utils.Logger.LogPackage("P index " + packetIndex.ToString());
                 Utils.Logger.LogBytesPackage("SM_OLD_PACK>", wholePacket);
 
                 // The index wraps from 0xFFFF to 0; any other jump, or a repeated index, is
                 // rejected.
-                if (SafeModeDataHandler.indexCounter == 0xffff && indexCounter == 0) {
+                if (indexCounter == 0xffff && packetIndex == 0) {
                 } else {
-                    if (indexCounter != SafeModeDataHandler.indexCounter + 1) throw new Exception("Unexpected package index: " + indexCounter.ToString() + ", latest index: " + SafeModeDataHandler.indexCounter.ToString());
+                    if (packetIndex != indexCounter + 1) throw new Exception("Unexpected package index: " + packetIndex.ToString() + ", latest index: " + indexCounter.ToString());
                 }
 
                 if (!CheckSumOK(wholePacketWithoutCheck, receivedCheckSum)) throw new Exception("Check sum not OK");
 
                 // The index is stored only after the checksum passes, so a failed frame is
                 // expected again with the same index.
-                SafeModeDataHandler.indexCounter = indexCounter;
+                indexCounter = packetIndex;
 
                 return block;
 
