@@ -1253,8 +1253,7 @@ namespace ZalraNo.Connection
 		private BlockHeader ReadEvBlockHeader()
 		{
 			byte[] rb = Connection.ReadDataBytes(26, READ_TIMEOUT);
-			BlockHeader ret = Parser.ParseBlockHeader(rb);
-			return ret;
+			return Parser.ParseBlockHeader(rb);
 		}
 		#endregion
 
@@ -1589,8 +1588,7 @@ namespace ZalraNo.Connection
 		}
 		private byte[] ExecuteCommandExplicit(string command, int noOfExpectedBytes, byte source, byte dest, byte sourceFormat, byte destFormat)
 		{
-			byte[] bytes = Encoding.ASCII.GetBytes(command);
-			return ExecuteCommandExplicit(bytes, noOfExpectedBytes, source, dest, sourceFormat, destFormat);
+			return ExecuteCommandExplicit(Encoding.ASCII.GetBytes(command), noOfExpectedBytes, source, dest, sourceFormat, destFormat);
 		}
 		private byte[] ExecuteCommandExplicit(byte[] command, int noOfExpectedBytes, byte source, byte dest, byte sourceFormat, byte destFormat)
 		{
@@ -2164,8 +2162,7 @@ namespace ZalraNo.Connection
 				
 				if(header.Length != 16)
 				{
-					Exception ex2 = new Exception("Failed to read header");
-					throw ex2;
+					throw new Exception("Failed to read header");
 				}
 				
 				int j = 0;

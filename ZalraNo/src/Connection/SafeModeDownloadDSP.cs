@@ -112,8 +112,7 @@ namespace ZalraNo.Connection
           else if (reqFreq) { cmd += "0"; } else { cmd += "3"; }
         }
         else { cmd += "2"; }
-        string argPackLen = ARG_PACKET_LENGTH_NA;
-        cmd += argPackLen;
+        cmd += ARG_PACKET_LENGTH_NA;
         string arguments = from.ToString("yyyy-MM-dd;HH:mm:ss;fff", System.Globalization.CultureInfo.InvariantCulture) + to.ToString("yyyy-MM-dd;HH:mm:ss;fff", System.Globalization.CultureInfo.InvariantCulture);
         cmd += arguments;
         this.Connection.WriteData(this.connectedMeter.SerialNumber + cmd);
@@ -168,8 +167,7 @@ namespace ZalraNo.Connection
             if (bytesReceived < fileLength)
             {
             
-              string message = "Transfer interrupted";
-              throw (new CalrevelConnectionException(message));
+              throw new CalrevelConnectionException("Transfer interrupted");
             }
             else
             {
@@ -359,8 +357,7 @@ namespace ZalraNo.Connection
 
       try
       {
-        int readTimeout = this.READ_TIMEOUT;
-        return this.Connection.ReadDataBytes(noOfBytes, readTimeout);
+        return this.Connection.ReadDataBytes(noOfBytes, this.READ_TIMEOUT);
       }
       catch { }
       return new byte[0];

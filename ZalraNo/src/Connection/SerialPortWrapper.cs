@@ -208,7 +208,6 @@ namespace ZalraNo.Connection
 
                 writeData("+++");
 
-                bool isClosed;
                 string inString = readData(2500);
 
                 Thread.Sleep(2000);
@@ -216,9 +215,7 @@ namespace ZalraNo.Connection
                 inString = readData(2500);
 
                 // Returns true only when the modem answers "OK" to ATH.
-                isClosed = (inString.IndexOf("OK") != -1);
-
-                return isClosed;
+                return inString.IndexOf("OK") != -1;
             }
             catch (Exception exc)
             {
