@@ -776,9 +776,6 @@ namespace ZalraNo.Connection
 							int noFails = 0;
 							int noRead = 0;
 							int noOfDataBytesThisRead = 0;
-							NumberFormatInfo _nfi = new NumberFormatInfo();
-							_nfi.PercentDecimalDigits = 0;
-							_nfi.PercentSymbol = "";
 							//READ DATA BLOCKS
 							using(BinaryWriter bw = new BinaryWriter(new FileStream(dest, FileMode.Create, FileAccess.Write)))
 							{

@@ -74,10 +74,6 @@ namespace ZalraNo.Connection {
             garbageStripFix = 1;
             latestBlockString = new string('x', 128);
 
-            System.Globalization.NumberFormatInfo percentFormatProvider = new System.Globalization.NumberFormatInfo();
-            percentFormatProvider.PercentDecimalDigits = 0;
-            percentFormatProvider.PercentSymbol = "";
-
             // Sets the serial timeout to 5000 ms for modem links; a SafeModeTimeoutSerial setting
             // read below still wins.
             if (ConnectedMeter.ConnType == "MODEM") {

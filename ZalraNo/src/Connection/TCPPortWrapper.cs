@@ -171,7 +171,6 @@ namespace ZalraNo.Connection
       byte[] bytesIn = new Byte[nrOfBytes];
       Byte[] readData = new Byte[0];
       int bytesRead = 0;
-      string sData = String.Empty;
 
       try
       {
