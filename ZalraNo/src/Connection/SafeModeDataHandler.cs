@@ -18,10 +18,10 @@ namespace ZalraNo.Connection {
         /// Last accepted packet index; -1 makes the first expected index 0.
         /// </summary>
         private static int indexCounter = -1;
-        private static int TIMEOUT_SERIAL = ((int)(3000));
-        private static int TIMEOUT_TCP = ((int)(5000));
-        private static int TIMEOUT_MODEM = ((int)(5000));
-        private static int MAX_ATTEMPTS = ((int)(20));
+        private static int TIMEOUT_SERIAL = 3000;
+        private static int TIMEOUT_TCP = 5000;
+        private static int TIMEOUT_MODEM = 5000;
+        private static int MAX_ATTEMPTS = 20;
         /// <summary>
         /// Stage of StripGarbage, from 1 to 5: 1 cuts at the first '$', 2 and 4 drop the start flag
         /// byte, 3 searches for the empty register block, and 5 passes data through unchanged.
@@ -73,10 +73,6 @@ namespace ZalraNo.Connection {
             indexCounter = -1;
             garbageStripFix = 1;
             latestBlockString = new string('x', 128);
-
-            System.Globalization.NumberFormatInfo percentFormatProvider = new System.Globalization.NumberFormatInfo();
-            percentFormatProvider.PercentDecimalDigits = 0;
-            percentFormatProvider.PercentSymbol = "";
 
             // Sets the serial timeout to 5000 ms for modem links; a SafeModeTimeoutSerial setting
             // read below still wins.
@@ -219,15 +215,10 @@ namespace ZalraNo.Connection {
             } catch (Exception ex) {
                 throw new CalrevelConnectionException("Safe mode download failed", ex);
             } finally {
-                try {
-                    using (FileStream fs = new FileStream(filePath, FileMode.Create)) {
-                        Byte[] bytes = ms.ToArray();
-                        fs.Write(bytes, 0, bytes.Length);
+                using (FileStream fs = new FileStream(filePath, FileMode.Create)) {
+                    Byte[] bytes = ms.ToArray();
+                    fs.Write(bytes, 0, bytes.Length);
 
-                    }
-
-                } catch {
-                    throw;
                 }
 
                 try {
@@ -357,7 +348,7 @@ namespace ZalraNo.Connection {
 
                 if (wholePacket.Length < 132) throw new Exception("Only " + wholePacket.Length.ToString() + " bytes read");
 
-                int indexCounter = ((int)wholePacket[0] << 8) + wholePacket[1];
+                int packetIndex = ((int)wholePacket[0] << 8) + wholePacket[1];
                 int receivedCheckSum = ((int)wholePacket[130] << 8) + wholePacket[131];
 
                 byte[] block = new byte[128];
@@ -366,21 +357,21 @@ namespace ZalraNo.Connection {
                 byte[] wholePacketWithoutCheck = new byte[130];
                 Array.Copy(wholePacket, 0, wholePacketWithoutCheck, 0, 130);
 
-                Utils.Logger.LogPackage("P index " + indexCounter.ToString());
+                Utils.Logger.LogPackage("P index " + packetIndex.ToString());
                 Utils.Logger.LogBytesPackage("SM_OLD_PACK>", wholePacket);
 
                 // The index wraps from 0xFFFF to 0; any other jump, or a repeated index, is
                 // rejected.
-                if (SafeModeDataHandler.indexCounter == 0xffff && indexCounter == 0) {
+                if (indexCounter == 0xffff && packetIndex == 0) {
                 } else {
-                    if (indexCounter != SafeModeDataHandler.indexCounter + 1) throw new Exception("Unexpected package index: " + indexCounter.ToString() + ", latest index: " + SafeModeDataHandler.indexCounter.ToString());
+                    if (packetIndex != indexCounter + 1) throw new Exception("Unexpected package index: " + packetIndex.ToString() + ", latest index: " + indexCounter.ToString());
                 }
 
                 if (!CheckSumOK(wholePacketWithoutCheck, receivedCheckSum)) throw new Exception("Check sum not OK");
 
                 // The index is stored only after the checksum passes, so a failed frame is
                 // expected again with the same index.
-                SafeModeDataHandler.indexCounter = indexCounter;
+                indexCounter = packetIndex;
 
                 return block;
 
@@ -442,30 +433,18 @@ namespace ZalraNo.Connection {
         }
 
         private static void WriteOK() {
-            try {
-                conn.WriteData("0");
-                ZalraNo.Utils.Logger.LogPackage("---OK");
-            } catch {
-                throw;
-            }
+            conn.WriteData("0");
+            ZalraNo.Utils.Logger.LogPackage("---OK");
         }
 
         private static void WriteResend() {
-            try {
-                conn.WriteData("1");
-                ZalraNo.Utils.Logger.LogPackage("---Resend");
-            } catch {
-                throw;
-            }
+            conn.WriteData("1");
+            ZalraNo.Utils.Logger.LogPackage("---Resend");
         }
 
         private static void WriteAbort() {
-            try {
-                conn.WriteData("2");
-                ZalraNo.Utils.Logger.LogPackage("---Abort");
-            } catch {
-                throw;
-            }
+            conn.WriteData("2");
+            ZalraNo.Utils.Logger.LogPackage("---Abort");
         }
 
         /// <summary>

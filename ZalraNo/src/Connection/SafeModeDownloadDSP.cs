@@ -84,14 +84,7 @@ namespace ZalraNo.Connection
 
     public void Download(string filePath, bool reqMedMinMax, bool reqHarmonics, bool reqFreq, bool interHarm, bool shortFlicker, DateTime from, DateTime to)
     {
-      try
-      {
-        Download(filePath, reqMedMinMax, reqHarmonics, reqFreq, interHarm, shortFlicker, false, from, to);
-      }
-      catch
-      {
-        throw;
-      }
+      Download(filePath, reqMedMinMax, reqHarmonics, reqFreq, interHarm, shortFlicker, false, from, to);
     }
     public void Download(string filePath, bool reqMedMinMax, bool reqHarmonics, bool reqFreq, bool interHarm, bool shortFlickerEverything, bool hourValues, DateTime from, DateTime to)
     {
@@ -119,8 +112,7 @@ namespace ZalraNo.Connection
           else if (reqFreq) { cmd += "0"; } else { cmd += "3"; }
         }
         else { cmd += "2"; }
-        string argPackLen = ARG_PACKET_LENGTH_NA;
-        cmd += argPackLen;
+        cmd += ARG_PACKET_LENGTH_NA;
         string arguments = from.ToString("yyyy-MM-dd;HH:mm:ss;fff", System.Globalization.CultureInfo.InvariantCulture) + to.ToString("yyyy-MM-dd;HH:mm:ss;fff", System.Globalization.CultureInfo.InvariantCulture);
         cmd += arguments;
         this.Connection.WriteData(this.connectedMeter.SerialNumber + cmd);
@@ -175,8 +167,7 @@ namespace ZalraNo.Connection
             if (bytesReceived < fileLength)
             {
             
-              string message = "Transfer interrupted";
-              throw (new CalrevelConnectionException(message));
+              throw new CalrevelConnectionException("Transfer interrupted");
             }
             else
             {
@@ -366,8 +357,7 @@ namespace ZalraNo.Connection
 
       try
       {
-        int readTimeout = this.READ_TIMEOUT;
-        return this.Connection.ReadDataBytes(noOfBytes, readTimeout);
+        return this.Connection.ReadDataBytes(noOfBytes, this.READ_TIMEOUT);
       }
       catch { }
       return new byte[0];
@@ -375,50 +365,29 @@ namespace ZalraNo.Connection
 
     private void WriteSendNext()
     {
-      try
-      {
-        System.Threading.Thread.Sleep(20);
+      System.Threading.Thread.Sleep(20);
 
-        Logger.LogPackage("-> SEND NEXT AT INDEX: " + indexCounter.ToString());
-        string ss = this.ConnectedMeter.SerialNumber + "C200";
-        this.Connection.WriteData(ss);
-        Logger.LogBytesPackage("WRITE SEND NEXT", Encoding.ASCII.GetBytes(ss));
-      }
-      catch
-      {
-        throw;
-      }
+      Logger.LogPackage("-> SEND NEXT AT INDEX: " + indexCounter.ToString());
+      string ss = this.ConnectedMeter.SerialNumber + "C200";
+      this.Connection.WriteData(ss);
+      Logger.LogBytesPackage("WRITE SEND NEXT", Encoding.ASCII.GetBytes(ss));
     }
     private void WriteResend()
     {
-      try
-      {
-        System.Threading.Thread.Sleep(this.WAIT_BEFORE_RESEND);
+      System.Threading.Thread.Sleep(this.WAIT_BEFORE_RESEND);
 
-        Logger.LogPackage("-> RESEND AT INDEX: " + indexCounter.ToString());
-        string ss = this.ConnectedMeter.SerialNumber + "C210";
-        this.Connection.WriteData(ss);
-        Logger.LogBytesPackage("WRITE RESEND", Encoding.ASCII.GetBytes(ss));
-      }
-      catch
-      {
-        throw;
-      }
+      Logger.LogPackage("-> RESEND AT INDEX: " + indexCounter.ToString());
+      string ss = this.ConnectedMeter.SerialNumber + "C210";
+      this.Connection.WriteData(ss);
+      Logger.LogBytesPackage("WRITE RESEND", Encoding.ASCII.GetBytes(ss));
     }
     private void DownloadComplete()
     {
-      try
-      {
-        Logger.LogPackage("-> COMPLETE AT INDEX: " + indexCounter.ToString());
+      Logger.LogPackage("-> COMPLETE AT INDEX: " + indexCounter.ToString());
 
-        string ss = this.ConnectedMeter.SerialNumber + "C220";
-        this.Connection.WriteData(ss);
-        Logger.LogBytesPackage("WRITE COMPLETE", Encoding.ASCII.GetBytes(ss));
-      }
-      catch
-      {
-        throw;
-      }
+      string ss = this.ConnectedMeter.SerialNumber + "C220";
+      this.Connection.WriteData(ss);
+      Logger.LogBytesPackage("WRITE COMPLETE", Encoding.ASCII.GetBytes(ss));
     }
 
     private bool ExcSaysSamePacket(Exception exc)

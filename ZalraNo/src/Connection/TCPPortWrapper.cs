@@ -171,7 +171,6 @@ namespace ZalraNo.Connection
       byte[] bytesIn = new Byte[nrOfBytes];
       Byte[] readData = new Byte[0];
       int bytesRead = 0;
-      string sData = String.Empty;
 
       try
       {
@@ -212,14 +211,7 @@ namespace ZalraNo.Connection
     }
     private void writeByteData(String data)
     {
-      try
-      {
-        writeData(data);
-      }
-      catch (Exception ex)
-      {
-        throw;
-      }
+      writeData(data);
     }
     public bool login(MeterInfoModel meterInfoModel)
     {
